@@ -1,0 +1,9 @@
+namespace Robotics.ConsumerProgramming.Messages
+{
+    public class ApplicationUpdateAvailableMessage
+    {
+        public ApplicationUpdateAvailableMessage()
+        {
+        }
+    }
+}

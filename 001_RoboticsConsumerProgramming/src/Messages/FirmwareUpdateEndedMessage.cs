@@ -1,0 +1,5 @@
+namespace Robotics.ConsumerProgramming.Messages;
+
+public class FirmwareUpdateEndedMessage
+{
+}

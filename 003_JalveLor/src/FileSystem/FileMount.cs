@@ -1,0 +1,7 @@
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using NLog;
+
+namespace JalveLor.FileSystem
+{
+}

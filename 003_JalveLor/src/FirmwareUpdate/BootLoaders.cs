@@ -1,0 +1,85 @@
+namespace JalveLor.FirmwareUpdate
+{
+    /// <summary>
+    /// Each image is Motorola S-record text with one record per line separated by CRLF. The closing
+    /// S9 record has no trailing CRLF.
+    /// </summary>
+    public static class BootLoaders
+    {
+        /// <summary>
+        /// In an S1 record the count 0x13 is 19 bytes: 2 address, 16 data and 1 checksum. The
+        /// checksum is the complement of the low byte of the sum of count, address and data. For
+        /// S903FFFFFE: 03+FF+FF = 0x201, low byte 01, complement FE. Editing any byte means
+        /// recomputing that line's checksum. This image has 14 data records from 0x00A0, and its
+        /// last record holds only 4 data bytes.
+        /// </summary>
+        public const string Version100 = "S00F000044656275675C626C2E736D3899\r\n" +
+            "S11300A05F3F907209008E16CD605FB690E7005CEA\r\n" +
+            "S11300B04CB790A12126F1A620B7885F3F90E600B7\r\n" +
+            "S11300C0A12026073F8AAE4000200C3F8AAE008064\r\n" +
+            "S11300D0425858581C8000905FCD605F9EB78B9F3C\r\n" +
+            "S11300E0B78CA620C7505B43C7505C4F92BD008AB3\r\n" +
+            "S11300F05C9FB78C4F92BD008A5C9FB78C4F92BDBA\r\n" +
+            "S1130100008A5C9FB78C4F92BD008A7205505FFBDA\r\n" +
+            "S113011090A30007270A905C1D00031C008020B9EF\r\n" +
+            "S1130120B690B18827085F3C90B690972090815F85\r\n" +
+            "S1130130720D008E1A720000940BA601C7505B4327\r\n" +
+            "S1130140C7505C200A3581505B357E505C3F94CDAE\r\n" +
+            "S1130150605FF692A7008A720C008E057205505FEC\r\n" +
+            "S1130160FB9FB18827035C20E6720D008E057205A3\r\n" +
+            "S1070170505FFB815C\r\n" +
+            "S903FFFFFE";
+
+        /// <summary>
+        /// This image has 19 full data records from 0x00A0 to 0x01CF, more than Version100. Never
+        /// assume a fixed image length or record count.
+        /// </summary>
+        public const string Version102 = "S00F000044656275675C626C2E736D3899\r\n" +
+            "S11300A05F3F903F977209008E16CD606DB690E762\r\n" +
+            "S11300B0005C4CB790A12126F1A620B7885F3F9041\r\n" +
+            "S11300C0E600A12026073F8AAE4000200C3F8AAEFE\r\n" +
+            "S11300D00080425858581C8000905FCD606D9EB7D8\r\n" +
+            "S11300E08B9FB78CA620C7505B43C7505C4F92BD13\r\n" +
+            "S11300F0008A5C9FB78C4F92BD008A5C9FB78C4F7F\r\n" +
+            "S113010092BD008A5C9FB78C4F92BD008A720050EA\r\n" +
+            "S11301105F077205505FFB20047210009790A300E4\r\n" +
+            "S113012007270A905C1D00031C008020AEB690B126\r\n" +
+            "S113013088271C5F3C90B69097CC00C09D9D9D9DE8\r\n" +
+            "S11301409D9D9D9D9D9D9D9D9D9D9D9D9D9D9D81F7\r\n" +
+            "S1130150CD606D5F3F98720D008E18720000940B95\r\n" +
+            "S1130160A601C7505B43C7505C20083581505B35FE\r\n" +
+            "S11301707E505C3F94CD606DF692A7008A720C00AD\r\n" +
+            "S11301808E137200505F077205505FFB20047210DB\r\n" +
+            "S11301900098CD606D9FB18827035C20D8720D0054\r\n" +
+            "S11301A08E107200505F077205505FFB20217210A1\r\n" +
+            "S11301B00098201B9D9D9D9D9D9D9D9D9D9D9D9D0C\r\n" +
+            "S11301C09D9D9D9D9D9D9D9D9D9D9D9D9D9D9D8177\r\n" +
+            "S903FFFFFE";
+
+        /// <summary>
+        /// The address span and record count match Version102, but some lines differ. Each changed
+        /// line carries its own checksum.
+        /// </summary>
+        public const string Version103 = "S00F000044656275675C626C2E736D3899\r\n" +
+            "S11300A05F3F903F967209008E16CD6065B690E76B\r\n" +
+            "S11300B0005C4CB790A12126F1A620B7885F3F9041\r\n" +
+            "S11300C0E600A12026073F8AAE4000200C3F8AAEFE\r\n" +
+            "S11300D00080425858581C8000905FCD60659EB7E0\r\n" +
+            "S11300E08B9FB78CA620C7505B43C7505C4F92BD13\r\n" +
+            "S11300F0008A5C9FB78C4F92BD008A5C9FB78C4F7F\r\n" +
+            "S113010092BD008A5C9FB78C4F92BD008A720050EA\r\n" +
+            "S11301105F077205505FFB20047210009690A300E5\r\n" +
+            "S113012007270A905C1D00031C008020AEB690B126\r\n" +
+            "S113013088271C5F3C90B69097CC00C09D9D9D9DE8\r\n" +
+            "S11301409D9D9D9D9D9D9D9D9D9D9D9D9D9D9D81F7\r\n" +
+            "S1130150CD60655F3F97720D008E18720000940B9E\r\n" +
+            "S1130160A601C7505B43C7505C20083581505B35FE\r\n" +
+            "S11301707E505C3F94F692A7008A720C008E137234\r\n" +
+            "S113018000505F077205505FFB200472100097CD8A\r\n" +
+            "S113019060659FB18827035C20DB720D008E1072AE\r\n" +
+            "S11301A000505F077205505FFB20247210009720F7\r\n" +
+            "S11301B01E9D9D9D9D9D9D9D9D9D9D9D9D9D9D9DEA\r\n" +
+            "S11301C09D9D9D9D9D9D9D9D9D9D9D9D9D9D9D8177\r\n" +
+            "S903FFFFFE";
+    }
+}

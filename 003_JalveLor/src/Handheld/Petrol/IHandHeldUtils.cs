@@ -1,0 +1,13 @@
+using NLog;
+using System.Security.Cryptography;
+using JalveLor.AlleZo;
+using JalveLor.FileSystem;
+using JalveLor.Handheld.Petrol.Ehv;
+
+namespace JalveLor.Handheld.Petrol
+{
+    public interface IHandHeldUtils
+    {
+        IntelHexFileHandle OpenHexFile(string path);
+    }
+}

@@ -1,0 +1,4 @@
+using JalveLor.RalretraParser;
+namespace JalveLor.HexReader
+{
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace JalveLor.RalretraParser {
+  /// <summary>
+  /// Login levels that apply to one operation on an attribute.
+  /// </summary>
+  public class RalretraAttributeOperationProtocol {
+    public IReadOnlyList<RalretraLoginLevel> LoginLevels { get; set; }
+  }
+}

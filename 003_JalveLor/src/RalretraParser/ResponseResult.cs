@@ -1,0 +1,18 @@
+namespace JalveLor.RalretraParser
+{
+    /// <summary>
+    /// Gives the outcome of a request.
+    /// </summary>
+    public enum ResponseResult
+    {
+        Ok, 
+        Error, 
+        Undefined, 
+        Empty, 
+        /// <summary>
+        /// Used when no response arrived before the timeout, and it can be used as a SafeSend
+        /// retryOn value.
+        /// </summary>
+        Timeout
+    }
+}

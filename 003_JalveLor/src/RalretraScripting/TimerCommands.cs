@@ -1,0 +1,12 @@
+using JalveLor.Interfaces;
+using JalveLor.RalretraParser;
+using JalveLor.AlleZo;
+using JalveLor.Statistics;
+using JalveLor.Bundle;
+using JalveLor.TestSuite;
+using JalveLor.AlleZo.Definitions;
+using NLog;
+
+namespace JalveLor.RalretraScripting
+{
+}

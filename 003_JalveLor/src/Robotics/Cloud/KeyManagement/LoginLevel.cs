@@ -1,0 +1,12 @@
+namespace JalveLor.Robotics.Cloud.KeyManagement
+{
+    /// <summary>
+    /// Access levels available for login.
+    /// </summary>
+    public enum LoginLevel
+    {
+        Operator,
+        Service,
+        Advanced
+    }
+}

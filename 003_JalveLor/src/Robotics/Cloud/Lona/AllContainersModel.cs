@@ -1,0 +1,7 @@
+namespace JalveLor.Robotics.Cloud.Lona
+{
+    public class AllContainersModel
+    {
+        public ContainerModel[] Containers { get; set; }
+    }
+}

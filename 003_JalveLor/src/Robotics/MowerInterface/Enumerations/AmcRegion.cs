@@ -1,0 +1,12 @@
+namespace JalveLor.Robotics.MowerInterface.Enumerations
+{
+    /// <summary>
+    /// Unknown is 0 and is the default.
+    /// </summary>
+    public enum AmcRegion
+    {
+        Unknown,
+        International,
+        China
+    }
+}

@@ -1,0 +1,11 @@
+namespace JalveLor.Robotics.MowerInterface.Enumerations
+{
+    /// <summary>
+    /// Implicit values 0 and 1.
+    /// </summary>
+    public enum BatteryType
+    {
+        BatteryA,
+        BatteryB
+    }
+}

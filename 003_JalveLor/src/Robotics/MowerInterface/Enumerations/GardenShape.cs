@@ -1,0 +1,13 @@
+namespace JalveLor.Robotics.MowerInterface.Enumerations
+{
+    /// <summary>
+    /// Unknown is 0 and is the default.
+    /// </summary>
+    public enum GardenShape
+    {
+        Unknown,
+        Open,
+        Normal,
+        Complex
+    }
+}

@@ -1,0 +1,21 @@
+using NLog;
+using JalveLor.Data;
+using JalveLor.Nodes.Data;
+using JalveLor.Robotics.MowerInterface.G4;
+using JalveLor.Robotics.MowerInterface.G4.Data;
+using JalveLor.Robotics.MowerInterface.G4.RequestObjects;
+
+namespace JalveLor.Robotics.MowerInterface.G4.Components
+{
+    /// <summary>
+    /// Adds no members of its own; all behaviour comes from ComponentBoardBase.
+    /// </summary>
+    public class AccessoryHubComponent : ComponentBoardBase
+    {
+        /// <summary>
+        /// Both arguments are passed to the base constructor as given.
+        /// </summary>
+        public AccessoryHubComponent(MowerNode mowerNode, SendHelper sendHelper)
+            : base(mowerNode, sendHelper) { }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace JalveLor.Robotics.MowerInterface
+{
+    public class MowerCounter
+    {
+        public ushort Value { get; set; }
+
+        public DateTime ResetTime { get; set; }
+    }
+}

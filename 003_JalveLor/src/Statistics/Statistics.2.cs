@@ -1,0 +1,17 @@
+using NLog;
+using Dahomey.Cbor;
+using Dahomey.Cbor.Serialization;
+using Dahomey.Cbor.ObjectModel;
+using JalveLor.Format;
+using JalveLor.AlleZo;
+using JalveLor.Bundle;
+using System.IO.Compression;
+using JalveLor.TestSuite;
+using JalveLor.FileSystem;
+using JalveLor.Hardware.Definitions;
+using JalveLor.FnApi;
+using JalveLor.Cryptography;
+
+namespace JalveLor.Statistics
+{
+}

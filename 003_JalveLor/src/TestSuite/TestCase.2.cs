@@ -1,0 +1,12 @@
+using JalveLor.Interfaces;
+using JalveLor.Linking;
+using JalveLor.Statistics;
+using JalveLor.TestSuite;
+using JalveLor.FnApi;
+using JalveLor.AlleZo;
+using JalveLor.RalretraParser;
+using JalveLor.Format;
+
+namespace JalveLor.TestSuite
+{
+}
