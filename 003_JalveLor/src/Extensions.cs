@@ -177,8 +177,14 @@ public static class Extensions
         return os.ToArray();
     }
     
-    internal static string[] SplitTrim(this string str, char separator)
+    /// <summary>
+    /// Splits a string using a character separator ignoring empty entries
+    /// and removing whitespaces around splitted values.
+    /// </summary>
+    public static string[] SplitTrim(this string str, char separator)
     {
+        // For example, " a | | b " gives ["a","b"], and blank input gives an empty array. str
+        // must not be null.
         return str.Split(separator, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
     }
 }

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Robotics.DemoMower.Communication;
 using Robotics.DemoMower.Models;
 using JalveLor.RalretraParser;
 

@@ -1,7 +1,6 @@
 using NLog;
 using Robotics.DemoMower.Exceptions;
 using Robotics.DemoMower.Reflection;
-using Robotics.DemoMower.RalretraCommands;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

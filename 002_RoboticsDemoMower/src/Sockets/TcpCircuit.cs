@@ -1,6 +1,5 @@
 using System.Net.Sockets;
 using NLog;
-using Robotics.DemoMower.Extension;
 
 namespace Robotics.DemoMower.Sockets;
 

@@ -1,5 +1,4 @@
 using System;
-using JalveLor.Catagory;
 
 namespace JalveLor.AlleZo
 {

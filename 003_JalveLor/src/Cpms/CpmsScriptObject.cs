@@ -1,4 +1,3 @@
-using JalveLor.KeyManagement;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Text;
 using JalveLor.Interfaces;
 using JalveLor.Statistics;
 using JalveLor.TestSuite;
-using JalveLor.Utils;
 
 namespace JalveLor.Cpms
 {

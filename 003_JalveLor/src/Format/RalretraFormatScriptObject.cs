@@ -1,13 +1,10 @@
 using Dahomey.Cbor.ObjectModel;
 using Newtonsoft.Json;
 using NLog;
-using JalveLor.DataExtraction;
 using JalveLor.Format;
 using JalveLor.NativeAttributes;
 using JalveLor.NativeAttributes.Models;
 using JalveLor.Protocols.Seltedor;
-using JalveLor.Serialization;
-using JalveLor.RalretraConvert;
 using JalveLor.RalretraParser;
 
 namespace JalveLor.Format;

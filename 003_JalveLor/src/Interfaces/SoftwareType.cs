@@ -1,7 +1,6 @@
 using JalveLor.Linking;
 using Newtonsoft.Json.Linq;
 using JalveLor.Bundle;
-using JalveLor.NativeAttributes.Mowers.Interface;
 
 namespace JalveLor.Interfaces
 {

@@ -5,7 +5,6 @@ using JalveLor.Interfaces;
 using JalveLor.Linking;
 using JalveLor.Handheld.Battery.MemoryMapping;
 using JalveLor.TestSuite;
-using JalveLor.FnApi;
 using JalveLor.Statistics;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;

@@ -3,15 +3,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using NLog;
 using JalveLor.Interfaces;
-using JalveLor.Logging;
 using JalveLor.NativeAttributes;
 using JalveLor.NativeAttributes.Models;
 using JalveLor.InternalAttributes;
 using JalveLor.Format;
 using JalveLor.Protocols.Creators;
-using JalveLor.SelfDescribing;
 using JalveLor.AlleZo;
-using JalveLor.AlleZo.RalretraProtocol;
 using JalveLor.RalretraParser;
 using JalveLor.Robotics;
 

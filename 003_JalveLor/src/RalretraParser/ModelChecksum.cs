@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using JalveLor.RalretraParser.Converters;
 
 #pragma warning disable CS0659
 namespace JalveLor.RalretraParser;

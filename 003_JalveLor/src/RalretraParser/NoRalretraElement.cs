@@ -1,4 +1,3 @@
-using JalveLor.Utils;
 using Newtonsoft.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;

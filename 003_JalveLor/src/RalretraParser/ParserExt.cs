@@ -1,5 +1,4 @@
 using JalveLor.Robotics;
-using JalveLor.Robotics.Navigation;
 
 namespace JalveLor.RalretraParser;
 

@@ -4,7 +4,6 @@ using JalveLor.AlleZo;
 using JalveLor.Statistics;
 using JalveLor.Bundle;
 using JalveLor.TestSuite;
-using JalveLor.AlleZo.Definitions;
 using NLog;
 
 namespace JalveLor.RalretraScripting

@@ -11,12 +11,9 @@ using JalveLor;
 using JalveLor.Exceptions;
 using JalveLor.NativeAttributes;
 using JalveLor.NativeAttributes.Models;
-using JalveLor.Node;
-using JalveLor.Node.Wtcl;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 using JalveLor.RalretraServer.Json;
-using JalveLor.RalretraSystem;
 using Extensions = JalveLor.RalretraServer.Json.Extensions;
 
 namespace JalveLor.RalretraServer;

@@ -1,10 +1,8 @@
 using System.IO.Compression;
 using NLog;
-using JalveLor.Protocols.Helpers;
 using JalveLor.Robotics.Cloud;
 using JalveLor.RalretraParser;
 using JalveLor.RalretraSync;
-using JalveLor.Web;
 
 namespace JalveLor.RalretraSync
 {

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using JalveLor.Cpms;
 using JalveLor.Linking;
-using JalveLor.Linking.Fields;
 using JalveLor.Robotics.Models.Snapshot;
 using JalveLor.Robotics.MowerInterface;
 using JalveLor.Robotics.MowerInterface.G4;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using JalveLor.Robotics.MowerInterface;
 using JalveLor.RalretraParser;
-using JalveLor.RalretraParser.RalretraArgumentValueSetters;
 
 namespace JalveLor.Robotics
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using NLog;
-using JalveLor.IO;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 

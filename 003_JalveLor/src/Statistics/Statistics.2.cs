@@ -8,9 +8,6 @@ using JalveLor.Bundle;
 using System.IO.Compression;
 using JalveLor.TestSuite;
 using JalveLor.FileSystem;
-using JalveLor.Hardware.Definitions;
-using JalveLor.FnApi;
-using JalveLor.Cryptography;
 
 namespace JalveLor.Statistics
 {

@@ -18,7 +18,7 @@ namespace JalveLor.Statistics
     /// run's resource files.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class Statistics : TestResult, IStatistics, IResourceContainer
+    public class Statistics : JalveLor.Robotics.Cloud.Devices.TestResult, IStatistics, IResourceContainer
     {
         private readonly DeviceState _device;
         private readonly IDeviceQuery _deviceQuery;

@@ -2,7 +2,6 @@ using JalveLor.Interfaces;
 using JalveLor.Linking;
 using JalveLor.Statistics;
 using JalveLor.TestSuite;
-using JalveLor.FnApi;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 using JalveLor.Format;

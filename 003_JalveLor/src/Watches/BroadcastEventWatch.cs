@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using JalveLor.Linking;
-using JalveLor.Logging;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 

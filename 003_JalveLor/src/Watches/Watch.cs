@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using JalveLor.Linking;
-using JalveLor.Logging;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 

@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using JalveLor.NativeAttributes.Helpers;
 using NLog;
 using Robotics.DemoMower.Models;
-using Robotics.DemoMower.RalretraManagers.Software;
 using JalveLor.Robotics.MowerInterface.Extensions;
 using JalveLor.RalretraParser;
 

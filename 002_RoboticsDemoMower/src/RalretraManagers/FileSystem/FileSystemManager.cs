@@ -4,8 +4,6 @@ using NLog;
 using Robotics.DemoMower.Models;
 using JalveLor.RalretraParser;
 using JalveLor.Protocols.Seltedor;
-using JalveLor.ByteConverter;
-using JalveLor.Var;
 
 namespace Robotics.DemoMower.RalretraManagers.FileSystem;
 

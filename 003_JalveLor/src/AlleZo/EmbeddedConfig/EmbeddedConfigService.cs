@@ -9,7 +9,6 @@ using System.IO;
 using JalveLor.Robotics.Cloud.Configuration;
 using JalveLor.RalretraParser;
 using JalveLor.Protocols.Seltedor;
-using JalveLor.Logging;
 
 namespace JalveLor.AlleZo.EmbeddedConfig
 {

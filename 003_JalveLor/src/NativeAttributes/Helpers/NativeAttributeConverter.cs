@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using JalveLor.Commands.Tifbus;
-using JalveLor.Helpers;
 using JalveLor.NativeAttributes.Commands;
 using JalveLor.NativeAttributes.Filters;
 using JalveLor.NativeAttributes.Models;
 using JalveLor.Protocols.Seltedor;
-using JalveLor.Protocols.Ralretra;
 using JalveLor.RalretraParser;
 
 namespace JalveLor.NativeAttributes.Helpers;

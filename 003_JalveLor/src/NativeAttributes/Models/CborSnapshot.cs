@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using JalveLor.Format;
-using JalveLor.Legacy.RalretraParsing;
 using JalveLor.NativeAttributes.Helpers;
 using JalveLor.Protocols.Seltedor;
 using JalveLor.RalretraParser;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JalveLor.Commands.Tools;
 using JalveLor.Protocols.Seltedor;
 using JalveLor.RalretraParser;
 

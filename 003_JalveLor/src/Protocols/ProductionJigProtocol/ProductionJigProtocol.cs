@@ -9,7 +9,6 @@ using NLog;
 using JalveLor.Exceptions;
 using JalveLor.Interfaces;
 using JalveLor.AlleZo;
-using JalveLor.RalretraEnums;
 using JalveLor.RalretraParser;
 
 namespace JalveLor.Protocols.ProductionJigProtocol

@@ -2,7 +2,6 @@ using JalveLor.Interfaces;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 using NLog;
-using JalveLor.Publisher;
 
 namespace JalveLor.Protocols.Seltedor
 {

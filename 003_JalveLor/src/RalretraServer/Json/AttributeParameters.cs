@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using JalveLor.Defs;
 using JalveLor.RalretraParser;
 
 namespace JalveLor.RalretraServer.Json;

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NLog;
-using JalveLor.Components.Interfaces;
 using JalveLor.Linking;
 using JalveLor.Robotics.Commands.CommandResults;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 using JalveLor.Watches;
-using JalveLor.Watches.Statistics;
 
 namespace JalveLor.Robotics.Commands
 {

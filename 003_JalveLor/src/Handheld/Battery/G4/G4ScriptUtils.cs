@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using NLog;
-using JalveLor.Communication.RalretraCommunication;
 using JalveLor.Handheld.Battery.G4.Service;
 using JalveLor.Interfaces;
 using JalveLor.AlleZo;

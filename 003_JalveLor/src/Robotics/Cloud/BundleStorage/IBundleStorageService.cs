@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading.Tasks;
 using JalveLor.Bundle;
 using JalveLor.Robotics.Cloud.Authentication;
-using JalveLor.Robotics.Cloud.ExtraBundles;
 
 namespace JalveLor.Robotics.Cloud.BundleStorage
 {

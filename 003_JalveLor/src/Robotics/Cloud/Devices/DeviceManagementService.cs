@@ -7,7 +7,6 @@ using JalveLor.Robotics.Cloud.Authentication;
 using System.Threading.Tasks;
 using JalveLor.Exceptions;
 using System.Text;
-using JalveLor.Models;
 using NLog;
 using JalveLor.Robotics.Models.Snapshot;
 using JalveLor.Robotics.Models.Snapshot.DeviceInformation;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using JalveLor.Robotics.Models.Snapshot.DeviceInformation;
-using JalveLor.Robotics.Models.TestSuiteResults;
 
 namespace JalveLor.Robotics.Cloud.Devices
 {

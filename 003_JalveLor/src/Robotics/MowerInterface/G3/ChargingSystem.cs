@@ -1,7 +1,6 @@
 using JalveLor.Robotics.MowerInterface.Cache;
 using JalveLor.Robotics.MowerInterface.Enumerations;
 using JalveLor.Robotics.MowerInterface.Extensions;
-using JalveLor.Robotics.MowerInterface.Fota;
 using JalveLor.Robotics.MowerInterface.Models;
 
 namespace JalveLor.Robotics.MowerInterface.G3;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using JalveLor.Robotics.MowerInterface.Cache;
 using JalveLor.Robotics.MowerInterface.Enumerations;
 using JalveLor.Robotics.MowerInterface.Models;
-using JalveLor.TGeneralTools.TExtensions;
 
 namespace JalveLor.Robotics.MowerInterface.G3;
 

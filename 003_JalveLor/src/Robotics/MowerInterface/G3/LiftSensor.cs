@@ -1,8 +1,6 @@
 using System.Collections;
 using JalveLor.Robotics.MowerInterface.Cache;
 using JalveLor.Robotics.MowerInterface.Enumerations;
-using JalveLor.Robotics.MowerInterface.G2;
-using JalveLor.Robotics.MowerInterface.State;
 
 namespace JalveLor.Robotics.MowerInterface.G3;
 

@@ -1,9 +1,7 @@
 using NLog;
 using JalveLor.Cpms;
 using JalveLor.Robotics.Enumerations;
-using JalveLor.Robotics.MowerInterface.Cloud;
 using JalveLor.Robotics.MowerInterface.Enumerations;
-using JalveLor.Robotics.MowerInterface.G2;
 using JalveLor.Robotics.MowerInterface.G4;
 using JalveLor.Robotics.Models;
 

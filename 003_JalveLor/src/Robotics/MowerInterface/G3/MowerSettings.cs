@@ -13,9 +13,7 @@ using JalveLor.Robotics.Models.Snapshot.Settings;
 using JalveLor.Robotics.Models.Snapshot.Timer;
 using JalveLor.Robotics.MowerInterface.Cache;
 using JalveLor.Robotics.MowerInterface.Enumerations;
-using JalveLor.Robotics.MowerInterface.EventArgs;
 using JalveLor.Robotics.MowerInterface.Extensions;
-using JalveLor.Robotics.MowerInterface.MowerState;
 using JalveLor.Robotics.MowerInterface.TimeTable;
 
 namespace JalveLor.Robotics.MowerInterface.G3

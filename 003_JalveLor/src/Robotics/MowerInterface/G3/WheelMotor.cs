@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using JalveLor.Robotics.MowerInterface.Cache;
 using JalveLor.Robotics.MowerInterface.Enumerations;
-using JalveLor.Robotics.MowerInterface.G3.Interfaces;
 
 namespace JalveLor.Robotics.MowerInterface.G3;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using JalveLor.Robotics.Logging;
-using JalveLor.Robotics.MowerInterface.Service;
 using JalveLor.Robotics.MowerInterface.Enumerations;
 
 namespace JalveLor.Robotics.MowerInterface.G4

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using JalveLor.Robotics.Logging;
 using JalveLor.Robotics.MowerInterface.Enumerations;
 using JalveLor.Robotics.MowerInterface.Extensions;
 using JalveLor.Robotics.MowerInterface.Models;
-using JalveLor.Robotics.MowerInterface.Service;
 // ReSharper disable InconsistentNaming
 
 namespace JalveLor.Robotics.MowerInterface.G4

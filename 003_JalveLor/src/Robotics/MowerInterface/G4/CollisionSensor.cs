@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using JalveLor.Robotics.Logging;
 using JalveLor.Robotics.MowerInterface.Enumerations;
-using JalveLor.Robotics.MowerInterface.Service;
 using JalveLor.Robotics.MowerInterface.Exceptions;
 using JalveLor.Robotics.MowerInterface.G4.Components;
 

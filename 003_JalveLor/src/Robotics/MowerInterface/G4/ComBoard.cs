@@ -1,6 +1,4 @@
-using JalveLor.Robotics.MowerInterface.Components;
 using JalveLor.Robotics.MowerInterface.Enumerations;
-using JalveLor.Robotics.MowerInterface.G4.Models.Components;
 
 namespace JalveLor.Robotics.MowerInterface.G4;
 

@@ -1,4 +1,3 @@
-using JalveLor.Robotics.MowerInterface.Components;
 
 namespace JalveLor.Robotics.MowerInterface.G4;
 

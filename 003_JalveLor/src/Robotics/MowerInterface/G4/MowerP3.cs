@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using JalveLor.Interface.Graphql.Objects.Callario.CoreEnums;
-using JalveLor.Robotics.MowerInterface.AutomaticJmpTo;
-using JalveLor.Robotics.MowerInterface.Commands;
 using JalveLor.Robotics.MowerInterface.Enumerations;
 
 namespace JalveLor.Robotics.MowerInterface.G4;

@@ -3,8 +3,6 @@ using Newtonsoft.Json.Converters;
 using System.Reflection.Metadata;
 using System.Threading.Tasks;
 using JalveLor.Robotics.MowerInterface;
-using JalveLor.Robotics.MowerInterface.G4.Json.Send;
-using JalveLor.Robotics.MowerInterface.Json.Types;
 
 namespace JalveLor.Robotics.MowerInterface.G4
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using JalveLor.NativeAttributes.Models;
 using JalveLor.Robotics.MowerInterface.Enumerations;
 using JalveLor.Robotics.MowerInterface.Extensions;
-using JalveLor.Robotics.MowerInterface.MowerData;
 using JalveLor.Robotics.MowerInterface.Models;
 
 namespace JalveLor.Robotics.MowerInterface.G4

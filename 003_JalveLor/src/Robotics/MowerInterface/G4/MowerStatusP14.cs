@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using JalveLor.Robotics.MowerInterface.MowerData;
 using JalveLor.Robotics.MowerInterface.Models;
 
 namespace JalveLor.Robotics.MowerInterface.G4

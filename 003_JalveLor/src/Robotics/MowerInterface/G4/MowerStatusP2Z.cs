@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using JalveLor.Robotics.MowerInterface.Enumerations;
-using JalveLor.Robotics.MowerInterface.MowerData;
 using JalveLor.Robotics.MowerInterface.Models;
 
 namespace JalveLor.Robotics.MowerInterface.G4

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using NLog;
 using JalveLor.NativeAttributes;
-using JalveLor.Robotics.MowerInterface.CommClient;
 using JalveLor.Robotics.MowerInterface.Models;
 using JalveLor.RalretraParser;
 

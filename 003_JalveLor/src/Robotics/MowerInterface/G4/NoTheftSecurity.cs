@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using JalveLor.Models;
 using JalveLor.NativeAttributes;
 using JalveLor.RalretraParser;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using JalveLor.Interfaces;
-using JalveLor.RalretraDb;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using JalveLor.Robotics.Models.Utility;
 
 namespace JalveLor.Robotics.Models.Snapshot.DeviceInformation
 {

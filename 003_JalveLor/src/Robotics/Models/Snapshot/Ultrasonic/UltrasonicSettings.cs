@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using JalveLor.Robotics.Types;
 
 namespace JalveLor.Robotics.Models.Snapshot.Ultrasonic
 {

@@ -1,9 +1,5 @@
 using NLog;
-using JalveLor.Data;
-using JalveLor.Nodes.Data;
 using JalveLor.Robotics.MowerInterface.G4;
-using JalveLor.Robotics.MowerInterface.G4.Data;
-using JalveLor.Robotics.MowerInterface.G4.RequestObjects;
 
 namespace JalveLor.Robotics.MowerInterface.G4.Components
 {

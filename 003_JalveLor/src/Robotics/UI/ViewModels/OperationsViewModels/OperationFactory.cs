@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using JalveLor.Robotics.MowerInterface;
 using JalveLor.Robotics.UI.ViewModels.OperationsViewModels;
 using JalveLor.RalretraParser;
-using JalveLor.RalretraParser.Interactive;
 using JalveLor.RalretraParser.RalretraAttributeCompilation;
 using Version = System.Version;
 
