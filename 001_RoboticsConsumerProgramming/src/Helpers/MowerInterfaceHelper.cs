@@ -225,7 +225,7 @@ namespace Robotics.ConsumerProgramming.Helpers
             var resp = await device
                 .SendAsync(message, _cancel, timeout, true);
 
-            if (resp.ResponseResult != RalretraElement.ResponseResultType.ExecuteOk)
+            if (resp.ResponseResult != ResponseResult.Ok)
             {
                 return new Response
                 {

@@ -113,7 +113,7 @@ public class CheckFirmwareService
             var results = _scriptHandler.LoadScriptFile(scriptFile);
             cancellationToken.ThrowIfCancellationRequested();
 
-            if (results.Result == ScriptResult.Failed)
+            if (results.Result == ScriptResult.Error)
                 return new CheckFirmwareResult()
                 {
                     Failed = true,

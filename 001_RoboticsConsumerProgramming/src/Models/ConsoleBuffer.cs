@@ -67,7 +67,7 @@ namespace Robotics.ConsumerProgramming.Models;
 
         public void LogWarning(string text)
         {
-            AddTextWithMore(text, ElementType.Warning, null, null, 0, false);
+            AddTextWithMore(text, ElementType.Warn, null, null, 0, false);
         }
 
         public void LogError(string text)
@@ -115,7 +115,7 @@ namespace Robotics.ConsumerProgramming.Models;
                 case ProtocolLogType.Info:
                     _logger.Info(logMessage);
                     break;
-                case ProtocolLogType.Warning:
+                case ProtocolLogType.Warn:
                     _logger.Warn(logMessage);
                     break;
                 case ProtocolLogType.Error:

@@ -85,7 +85,7 @@ public class FotaBehavior(bool useSsl = true) : IBehavior
             new NodeDescriptor(255, "FotaBackend", alleZo.Link, 0),
             newLinkId,
             alleZo.Link, alleZo.LinkHost);
-        serverNode.PayloadType = PayloadType.Ralretra;
+        serverNode.PayloadType = (int)PayloadType.RoboticsProtocol1;
         (alleZo.LinkHost as LinkHost)!.AddNode(serverNode);
         // LoadedModel already includes the backend definition loaded above.
         serverNode.Model = parser.LoadedModel;

@@ -15,7 +15,7 @@ public class DefaultRalretraManager : IRalretraManager
         foreach (var outParameter in response.OutParameters.Values)
         {
             // Bytes must be initialized as some value because they can't be 0-length. Rest of data types are automatically 0 initialized
-            if (outParameter.Type.SimpleType == RalretraSimpleType.Bytes)
+            if (outParameter.Type.SimpleType == RalretraSimpleType.ByteArray)
             {
                 // The array has the parameter's declared length and is filled with zero bytes.
                 outParameter.Value = new byte[outParameter.Length];

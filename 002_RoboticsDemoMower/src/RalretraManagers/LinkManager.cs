@@ -140,7 +140,7 @@ public class LinkManager : IRalretraManager
         foreach (var nodeModel in _demoMower.MowerModel.Nodes)
         {
             var clonedRequest = request.CloneElement();
-            clonedRequest.ResponseResult = ResponseResult.Success;
+            clonedRequest.ResponseResult = ResponseResult.Ok;
             clonedRequest.EncodeAsType = RalretraElementType.Response;
             clonedRequest.OutParameters["tracebackId"].Value = tracebackId;
             clonedRequest.OutParameters["nodeType"].Value = nodeModel.Type;

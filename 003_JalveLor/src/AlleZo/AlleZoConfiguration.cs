@@ -59,7 +59,7 @@ namespace JalveLor.AlleZo
                         // The node must also implement IAlleZo, otherwise the cast throws and
                         // the catch returns false.
                         var setResponse = await ((IAlleZo)node).SendAsync(commandString, cancel, 300, false, model, node.Id);
-                        if (setResponse.ResponseResult != ResponseResult.Success)
+                        if (setResponse.ResponseResult != ResponseResult.Ok)
                         {
                             _logger.Error("Response error (" + setResponse.Error + ") when trying to apply configuration with command: " + commandString);
                             return false;
@@ -70,7 +70,7 @@ namespace JalveLor.AlleZo
 
                         // Only the success of the read-back is checked; its returned values are
                         // not compared with what was set.
-                        if (getResponse.ResponseResult != ResponseResult.Success)
+                        if (getResponse.ResponseResult != ResponseResult.Ok)
                         {
                             _logger.Error("Response error (" + getResponse.Error + ") when trying to confirm configuration with command: " + commandString);
                             return false;

@@ -60,7 +60,7 @@ namespace JalveLor.FirmwareUpdate
             do
             {
                 responseElement = _alleZo.Send(message, timeoutMs);
-                if (responseElement.ResponseResult == RalretraParser.ResponseResult.Executed)
+                if (responseElement.ResponseResult == RalretraParser.ResponseResult.Ok)
                     return;
             } while (--retryCounter > 0);
 
@@ -77,7 +77,7 @@ namespace JalveLor.FirmwareUpdate
             for (int retryCounter = 0; retryCounter < 3; retryCounter++)
             {
                 RalretraParser.RalretraElement response = alleZo.Send("SoftwareUpdate.FlashBootSwFromLoaderSw(address:0x08000000, length:0, data:0)", 2000);
-                if (response.ResponseResult == RalretraParser.ResponseResult.Executed)
+                if (response.ResponseResult == RalretraParser.ResponseResult.Ok)
                 {
                     break;
                 }

@@ -86,7 +86,7 @@ internal class SubDeviceSoftware : BaseSoftware
             // result aborts only the loader step.
             var response = alleZo.Send("SoftwareUpdate.SlaveBootSw(address:0xA0, length:0, data:0)");
 
-            if (response.ResponseResult != RalretraParser.RalretraElement.ResponseResultType.Ok)
+            if (response.ResponseResult != RalretraParser.ResponseResult.Ok)
             {
                 throw new InvalidOperationException($"Software update failed! Response result: {response.ResponseResult}");
             }

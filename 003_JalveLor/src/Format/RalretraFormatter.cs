@@ -36,7 +36,7 @@ namespace JalveLor.Format
 
             // Family, event and node are only added on success. Other results carry only the
             // response result, empty parameters and any error.
-            if (args.Element.ResponseResult == CommandResult.ResultCode_OK)
+            if (args.Element.ResponseResult == ResponseResult.Ok)
             {
                 objectToConvert.Add(nameof(args.Element.Family), args.Element.Family);
                 objectToConvert.Add("Event", args.Element.Command);
@@ -108,7 +108,7 @@ namespace JalveLor.Format
         public static List<RalretraAttribute> DeserializeAttributes(string jsonString, RalretraModel ralretraModel, bool throwException = true)
         {
             return DeserializeAttributes(jsonString, ralretraModel,
-                throwException ? ExceptionBehavior.Throw : ExceptionBehavior.LogAndGoOn);
+                throwException ? ExceptionBehavior.Throw : ExceptionBehavior.Ignore);
         }
 
         /// <returns>Can not contain null-elements</returns>
@@ -116,7 +116,7 @@ namespace JalveLor.Format
             bool throwException = true)
         {
             return DeserializeAttributes(jsonObject, ralretraModel,
-                throwException ? ExceptionBehavior.Throw : ExceptionBehavior.LogAndGoOn);
+                throwException ? ExceptionBehavior.Throw : ExceptionBehavior.Ignore);
         }
 
         /// <returns>Can not contain null-elements</returns>
@@ -1081,7 +1081,7 @@ namespace JalveLor.Format
         {
             var response = new Dictionary<string, object> { { "ResponseResult", ralretraElement.ResponseResult.ToString() } };
 
-            if (ralretraElement.ResponseResult == CommandResult.ResultCode_OK)
+            if (ralretraElement.ResponseResult == ResponseResult.Ok)
             {
                 response.Add("Parameters", GetJsonParametersObject(ralretraElement.OutParameters));
             }

@@ -6,7 +6,8 @@ using JalveLor.Linking;
 namespace JalveLor.Interfaces
 {
     /// <summary>
-    /// Members and order match ProtocolLogType, so casting between the two keeps the level.
+    /// Members and order match ProtocolLogType, so casting between the two keeps the level;
+    /// Default, for text of no level, comes after them.
     /// </summary>
     public enum ElementType
     {
@@ -14,7 +15,8 @@ namespace JalveLor.Interfaces
         Warn,
         Error,
         Debug,
-        Trace
+        Trace,
+        Default
     }
 
     public interface IConsoleBuffer

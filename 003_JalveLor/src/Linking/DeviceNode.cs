@@ -226,7 +226,7 @@ public class DeviceNode : INode, IAlleZo, IDisposable
         // The query is sent silently. A blank reply keeps the old name and raises no NameChanged.
         // A failed or missing reply throws, which aborts initialization.
         var result = await SendAsync(_device.Link.GetNodeNameCommand(_linkId, _descriptor), cancel, DefaultResponseTimeout, true, null, 0u);
-        if (result != null && result is not NoRalretraElement && (int)result.ResponseResult == (int)ResponseResultType.Ok)
+        if (result != null && result is not NoRalretraElement && (int)result.ResponseResult == (int)ResponseResult.Ok)
         {
             var name = _device.Link.GetNodeName(result);
             if(!string.IsNullOrWhiteSpace(name))
@@ -246,7 +246,7 @@ public class DeviceNode : INode, IAlleZo, IDisposable
         var result = await SendAsync(_device.Link.GetVersionStringCommand(_linkId, _descriptor), cancel, DefaultResponseTimeout, true, null, _linkId);
         // A reply whose result is Ok but carries a blank version leaves the model unchanged
         // without throwing.
-        if (result is { ResponseResult: ResponseResultType.Ok })
+        if (result is { ResponseResult: ResponseResult.Ok })
         {
             var version = _device.Link.GetModelVersion(result);
             if (!string.IsNullOrWhiteSpace(version))
@@ -446,7 +446,7 @@ public class DeviceNode : INode, IAlleZo, IDisposable
         if (Model != null && alleZo.Parser.CanExecute("LinkManager.GetNodeId()", Model))
         {
             var result = await SendAsync("LinkManager.GetNodeId()",cancel, DefaultResponseTimeout, true, null, _linkId);
-            if (result != null && (int)result.ResponseResult == (int)ResponseResultType.Ok)
+            if (result != null && (int)result.ResponseResult == (int)ResponseResult.Ok)
             {
                 // An Ok reply without a "nodeId" out parameter also leaves the static id at 0.
                 if(result.OutParameters.TryGetValue("nodeId", out var staticId))

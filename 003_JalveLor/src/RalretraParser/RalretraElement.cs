@@ -434,7 +434,7 @@ namespace JalveLor.RalretraParser
 
     public override string ToString()
     {
-      if (this.ResponseResult != ResponseResult.ResponseOK)
+      if (this.ResponseResult != ResponseResult.Ok)
       {
         return $"{FamilyAndCommand}: {this.ResponseResult}";
       }

@@ -13,6 +13,10 @@ namespace JalveLor.RalretraParser
         /// Used when no response arrived before the timeout, and it can be used as a SafeSend
         /// retryOn value.
         /// </summary>
-        Timeout
+        Timeout,
+        /// <summary>
+        /// The device refused the request for the current login level.
+        /// </summary>
+        AccessDenied
     }
 }

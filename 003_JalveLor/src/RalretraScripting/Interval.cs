@@ -82,7 +82,7 @@ public class Interval
                             await (_node ?? _device).SendAsync(RalretraRequest, _cancelGlobal.Token, RequestTimeout);
                         // A non-OK response ends the loop only when breaking is enabled; otherwise
                         // the loop keeps going.
-                        if (response.ResponseResult != ResponseResult.OK && BreakOnResponseNotOk)
+                        if (response.ResponseResult != ResponseResult.Ok && BreakOnResponseNotOk)
                         {
                             // Cleared before the event fires, so the handler's Stop call does not
                             // also raise Stopped.

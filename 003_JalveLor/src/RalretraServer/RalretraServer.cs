@@ -541,7 +541,7 @@ namespace JalveLor.RalretraServer
                                 default:
                                     output.Add(new RalretraServerMessageResponse
                                     {
-                                        ResponseResult = executionResult.Success ? ResponseResult.Ok : ResponseResult.NotOk,
+                                        ResponseResult = executionResult.Success ? ResponseResult.Ok : ResponseResult.Error,
                                         Message = executionResult.Text
                                     });
                                     break;
@@ -559,7 +559,7 @@ namespace JalveLor.RalretraServer
                     return SerializeToJson(new RalretraServerMessageResponse
                     {
                         Message = result.Text,
-                        ResponseResult = result.Success ? ResponseResult.Ok : ResponseResult.NotOk
+                        ResponseResult = result.Success ? ResponseResult.Ok : ResponseResult.Error
                     });
             }
         }

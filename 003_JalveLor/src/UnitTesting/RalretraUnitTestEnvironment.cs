@@ -216,7 +216,7 @@ namespace JalveLor.UnitTesting
             var sendResponse = await device.SendAsync(message, CancellationToken.None, timeoutMs: timeout, silent: true);
             // Any result other than Done, including the NoRalretraElement for an unscripted command,
             // becomes a failed response.
-            if (sendResponse.ResponseResult != ResponseResult.Done)
+            if (sendResponse.ResponseResult != ResponseResult.Ok)
             {
                 return new Response { Failed = true };
             }

@@ -168,7 +168,7 @@ public class Watches : IWatches
     private void WatchOnWatchResponseTriggered(object? sender, RalretraElement? ralretraElement)
     {
         // Null or unsuccessful responses are neither recorded nor forwarded.
-        if (ralretraElement is { ResponseResult: JalveLor.RalretraParser.ResponseResult.Successful })
+        if (ralretraElement is { ResponseResult: JalveLor.RalretraParser.ResponseResult.Ok })
         {
             // The entry is keyed by the watch's current list position, not by its Id.
             if (Recording) Recorder.AddEntry(_items.IndexOf((IWatch)sender!), ralretraElement.OutParameters);

@@ -144,7 +144,7 @@ namespace JalveLor.Protocols.HacsProtocol
             // with one Int parameter tagged "-x" holding 5 becomes "set -x 5".
             foreach (var parameter in ralretraElement.InParameters.Values)
             {
-                if (parameter.Type.SimpleType == VarType.Int)
+                if (parameter.Type.SimpleType == RalretraSimpleType.Int32)
                 {
                     builder.Append($" {parameter.Tags[0]} {parameter.ValueAsString}");
                 }

@@ -295,7 +295,7 @@ namespace JalveLor.Protocols.Seltedor
 
             // This separates a device that is connected but rejects the status command from a link
             // that failed altogether.
-            if (res.ResponseResult != ResponseCode.Ok)
+            if (res.ResponseResult != ResponseResult.Ok)
             {
                 if (device.ConnectionStatus == AlleZoConnectionStatus.Connected)
                     throw new NotSupportedException("The current device does not support the seltedor protocol.");
@@ -313,7 +313,7 @@ namespace JalveLor.Protocols.Seltedor
                 var versionString = await device.SendAsync("LinkManager.GetVersionString()", cancel, useContinuousTelegramSupervision: true);
                 // The model is chosen from the reported version string. If the version is
                 // unavailable, the fallback model is used instead.
-                if (versionString.ResponseResult == ResponseCode.Ok && versionString.OutParameters.ContainsKey("versionString"))
+                if (versionString.ResponseResult == ResponseResult.Ok && versionString.OutParameters.ContainsKey("versionString"))
                 {
                     var model = _parser?.LoadModelAsync(versionString.OutParameters["versionString"].ValueAsString,  cancel);
                     if (model != null)

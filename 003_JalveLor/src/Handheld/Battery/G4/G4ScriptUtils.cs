@@ -211,7 +211,7 @@ namespace JalveLor.Handheld.Battery.G4
                     // land at the same position they hold in data.
                     RalretraElement response = await SendImageBlock(device, node.NodeId, node.Subunit, imageBlock, dataOffset, timeout.Token);
 
-                    if (response is NoRalretraElement || response.ResponseResult != RalretraResponseResult.Ok)
+                    if (response is NoRalretraElement || response.ResponseResult != ResponseResult.Ok)
                     {
                         return false;
                     }
