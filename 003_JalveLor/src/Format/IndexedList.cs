@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dahomey.Cbor;
-using Dahomey.Cbor.Serialization;
 
 namespace JalveLor.Format
 {

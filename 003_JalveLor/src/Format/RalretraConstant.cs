@@ -1,7 +1,5 @@
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Dahomey.Cbor;
-using Dahomey.Cbor.Serialization;
 using System.Buffers;
 using System.Buffers.Binary;
 using NLog;

@@ -1,4 +1,3 @@
-using Dahomey.Cbor.ObjectModel;
 using Newtonsoft.Json;
 using NLog;
 using JalveLor.Format;

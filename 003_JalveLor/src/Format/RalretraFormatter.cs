@@ -1,4 +1,3 @@
-using Dahomey.Cbor;
 using Dahomey.Cbor.ObjectModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Dahomey.Cbor.Serialization;
 using Newtonsoft.Json;
 using NLog;
 using JalveLor.Interfaces;

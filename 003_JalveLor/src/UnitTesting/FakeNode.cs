@@ -1,4 +1,3 @@
-using Dahomey.Cbor.ObjectModel;
 using JalveLor.Linking;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Dahomey.Cbor.Attributes;
 using NLog;
 using Robotics.DemoMower.Models;
 using JalveLor.RalretraParser;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Dahomey.Cbor;
 using Dahomey.Cbor.Attributes;
 using NLog;
 using Robotics.DemoMower.Exceptions;
