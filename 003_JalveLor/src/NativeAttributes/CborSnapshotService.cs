@@ -5,7 +5,7 @@ using JalveLor.NativeAttributes.Models;
 using JalveLor.Protocols.Seltedor;
 using JalveLor.Robotics.Cloud.Configuration;
 using JalveLor.RalretraParser;
-using static Extensions;
+using static JalveLor.Extensions;
 
 namespace JalveLor.NativeAttributes;
 public static class CborSnapshotService

@@ -10,7 +10,7 @@ public static class BytesUtility
     /// shorter. Example: 10 bytes with size 4 give 4, 4 and 2. Empty data still yields one empty
     /// chunk. A chunkSize of 0 or less never moves position, so the loop does not end.
     /// </summary>
-    public static List<byte[]> SplitBytes(byte[] data, int chunkSize)
+    public static List<byte[]> SplitBytes(this byte[] data, int chunkSize)
     {
         int position = 0;
         var rawData = new List<byte>(data);

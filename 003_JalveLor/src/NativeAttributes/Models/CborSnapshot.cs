@@ -72,7 +72,7 @@ public class CborSnapshot : IDynamicModel
         // attribute.
         attributes = NativeAttributesHandler.PackNestedAttributes(attributes, ralretraModel, seltedor, getAttributeFormat);
 
-        var nativeAttributes = attributes.Select(a => a.ConvertToNativeAttribute(seltedor));
+        var nativeAttributes = attributes.Select(a => NativeAttributeConverter.ConvertToNativeAttribute(a, seltedor));
         return CreateFromNativeAttributes(ralretraModel.Version, nativeAttributes);
     }
 
