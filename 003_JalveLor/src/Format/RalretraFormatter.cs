@@ -48,7 +48,7 @@ namespace JalveLor.Format
         }
 
         public static string Serialize(
-            IEnumerable<RalretraAttribute> ralretraAttributes,
+            this IEnumerable<RalretraAttribute> ralretraAttributes,
             Formatting formatting = Formatting.Indented, AttributeJsonFormat jsonFormat = AttributeJsonFormat.Default)
         {
             jsonFormat = jsonFormat.SimplifyFromDefault();
