@@ -1,4 +1,3 @@
-using Dahomey.Cbor;
 using Dahomey.Cbor.ObjectModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -49,7 +48,7 @@ namespace JalveLor.Format
         }
 
         public static string Serialize(
-            IEnumerable<RalretraAttribute> ralretraAttributes,
+            this IEnumerable<RalretraAttribute> ralretraAttributes,
             Formatting formatting = Formatting.Indented, AttributeJsonFormat jsonFormat = AttributeJsonFormat.Default)
         {
             jsonFormat = jsonFormat.SimplifyFromDefault();
