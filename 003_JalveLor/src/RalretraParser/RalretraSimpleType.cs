@@ -25,6 +25,10 @@ namespace JalveLor.RalretraParser
         /// <summary>
         /// Used when a type name cannot be resolved, so a lookup does not throw.
         /// </summary>
-        NotFound
+        NotFound,
+        /// <summary>
+        /// Named by protocols that do not support it.
+        /// </summary>
+        BitArray
     }
 }
