@@ -266,7 +266,7 @@ namespace JalveLor.Robotics.Cloud
 
         /// <summary>Indicates if the model has a keypad at all. </summary>
         [JsonIgnore]
-        public bool HasKeypad => KeypadType != KeypadType.Unknown;
+        public bool HasKeypad => KeypadType != KeypadType.None;
 
         /// <summary>Information about the different states of batteries in a mower.</summary>
         [JsonProperty(propertyName: "batteryInfo")]

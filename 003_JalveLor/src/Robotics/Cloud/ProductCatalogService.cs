@@ -79,7 +79,7 @@ namespace JalveLor.Robotics.Cloud
             UserProfile.AssertAccessAndThrow(user, RequiredRole, RoleAccessLevel.Read);
             try
             {
-                var response = await _client.GetWithUserCredentialsAsync(requestUri: _url, user, cancellationToken: cancellationToken);
+                var response = await _client.GetWithUserCredentialsAsync(url: _url, user, cancellationToken: cancellationToken);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -124,7 +124,7 @@ namespace JalveLor.Robotics.Cloud
             UserProfile.AssertAccessAndThrow(user, RequiredRole, RoleAccessLevel.Read);
             try
             {
-                var response = await _client.GetWithUserCredentialsAsync(requestUri: _url, user, cancellationToken: cancellationToken);
+                var response = await _client.GetWithUserCredentialsAsync(url: _url, user, cancellationToken: cancellationToken);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -166,7 +166,7 @@ namespace JalveLor.Robotics.Cloud
             try
             {
                 var body = new StringContent(content: JsonConvert.SerializeObject(value: catalog), encoding: System.Text.Encoding.UTF8, mediaType: "application/json");
-                var response = await _client.PostWithCredentialsAsync(requestUri: _url, body, user, cancellationToken: cancellationToken);
+                var response = await _client.PostWithCredentialsAsync(url: _url, body, user, cancellationToken: cancellationToken);
                 if (!response.IsSuccessStatusCode)
                 {
                     // The inner throw is always replaced by the ReasonPhrase exception below.

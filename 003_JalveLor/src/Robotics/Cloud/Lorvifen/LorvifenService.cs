@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using NLog;
 using JalveLor.Exceptions;
 using JalveLor.Format;
+using JalveLor.RalretraParser;
 using JalveLor.Robotics.Cloud.Authentication;
 
 namespace JalveLor.Robotics.Cloud.Lorvifen;

@@ -8,7 +8,7 @@ namespace JalveLor.Robotics.Cloud.MowerClones;
 
 public class MowerCloneHttpException : JalveLorException
 {
-	public MowerCloneHttpException(HttpStatusCode statusCode, string errorMessage) : base(message: errorMessage)
+	public MowerCloneHttpException(HttpStatusCode statusCode, string errorMessage) : base(errorMessage)
 	{
 		StatusCode = statusCode;
 	}

@@ -10,8 +10,6 @@ using System.Security.Cryptography;
 using System.Runtime.Versioning;
 using JalveLor.Robotics.Cloud.SecureConfig;
 using System.Runtime.CompilerServices;
-using Dahomey.Cbor;
-using Dahomey.Cbor.Attributes;
 
 namespace JalveLor.Robotics.Cloud.SecureConfig
 {

@@ -1,5 +1,3 @@
-using Dahomey.Cbor;
-using Dahomey.Cbor.Attributes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
