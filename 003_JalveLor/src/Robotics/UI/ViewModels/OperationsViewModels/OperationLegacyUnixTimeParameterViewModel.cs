@@ -28,7 +28,7 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
 
         public ObservableCollection<string> AmPmDesignators { get; set; } = new();
 
-        public OperationLegacyUnixTimeParameterViewModel(RalretraAttributeCompilation.CompiledAttributeCommand.Parameter parameterInfo) : base(parameterInfo)
+        public OperationLegacyUnixTimeParameterViewModel(RalretraParser.RalretraAttributeCompilation.CompiledAttributeCommand.Parameter parameterInfo) : base(parameterInfo)
         {
             SetUpCultureInfo();
         }

@@ -80,8 +80,7 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
             }
             else
             {
-                // Bound at run time to the overload for the value's type, as the JSON protocol does.
-                RalretraArgument.SafeAssignValue((dynamic)value);
+                RalretraArgument.SafeAssignValue(value);
             }
 
             ArgumentEdited();
