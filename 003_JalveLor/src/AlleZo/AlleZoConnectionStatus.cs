@@ -40,6 +40,10 @@ namespace JalveLor.AlleZo
         /// Failed to discover any device implementing either of the protocol types this version of
         /// Protocols library supports. This is mostly used for fixed statical ports, such as SerialPort.
         /// </summary>
-        FailedDiscoverAndConnect
+        FailedDiscoverAndConnect,
+        // Names the app uses for the members above.
+        Disconnected = NotConnected,
+        CONNECTED = Connected,
+        CONNECTION_PENDING = Pending
     }
 }

@@ -7,7 +7,7 @@ public class NodeDescriptor
     /// <summary>
     /// The traceback id defaults to zero when the caller has none.
     /// </summary>
-    public NodeDescriptor(int typeId, string name, ILinkable parent, UInt32 tracebackId = 0)
+    public NodeDescriptor(int typeId, string name, ILinkable parent = null, UInt32 tracebackId = 0)
     {
         TypeId = typeId;
         Name = name;
