@@ -700,7 +700,7 @@ namespace JalveLor.AlleZo
         {
             _logger.Trace("AwaitEventAsync");
 
-            var eventElement = new NoRalretraElement { ResponseResult = ResponseResult.Timeout };
+            RalretraElement eventElement = new NoRalretraElement { ResponseResult = ResponseResult.Timeout };
             var canEnter = false;
 
             try
@@ -786,7 +786,7 @@ namespace JalveLor.AlleZo
         {
             _logger.Trace("SendAndAwaitEventAsync");
 
-            var eventElement = new NoRalretraElement { ResponseResult = ResponseResult.Timeout };
+            RalretraElement eventElement = new NoRalretraElement { ResponseResult = ResponseResult.Timeout };
             var canEnter = false;
 
             try
@@ -892,7 +892,7 @@ namespace JalveLor.AlleZo
             _logger.Trace("SetRawAttributeAndAwaitEventAsync");
 
             var cancelToken = cancellationToken ?? CancellationToken.None;
-            var eventElement = new NoRalretraElement { ResponseResult = ResponseResult.Timeout };
+            RalretraElement eventElement = new NoRalretraElement { ResponseResult = ResponseResult.Timeout };
             var canEnter = false;
 
             try
@@ -969,7 +969,7 @@ namespace JalveLor.AlleZo
             return openTask.Result;
         }
 
-        public virtual async Task<AlleZoConnectionStatus> OpenAsync(ProtocolCreator protocolFactory, CancellationToken cancel)
+        public virtual async Task<AlleZoConnectionStatus> OpenAsync(ProtocolCreator protocolFactory, CancellationToken cancel = default)
         {
             return await OpenAsync(protocolFactory, cancel, null);
         }

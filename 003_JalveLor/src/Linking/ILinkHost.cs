@@ -70,7 +70,7 @@ namespace JalveLor.Linking
         /// <summary>
         /// The model is only activated when activateModel is true.
         /// </summary>
-        Task SetModelAsync(INode node, string modelVersion, System.Threading.CancellationToken cancel, bool activateModel=false);
+        Task SetModelAsync(INode node, string modelVersion, System.Threading.CancellationToken cancel, bool activateModel=false, bool notifyListeners=true);
 
     }
 }

@@ -117,7 +117,7 @@ public class FakeLinkHost : ILinkHost
         throw new NotImplementedException();
     }
 
-    public Task SetModelAsync(INode node, string modelVersion, CancellationToken cancel, bool activateModel = false)
+    public Task SetModelAsync(INode node, string modelVersion, CancellationToken cancel, bool activateModel = false, bool notifyListeners = true)
     {
         throw new NotImplementedException();
     }

@@ -21,7 +21,7 @@ namespace JalveLor.Protocols.Creators
         /// The query is stored as given. A null argument is kept and later returned from
         /// CreateQueryable.
         /// </summary>
-        public SeltedorCreator(IDeviceQuery queryable) : base("Seltedor")
+        public SeltedorCreator(IDeviceQuery queryable = null) : base("Seltedor")
         {
             DeviceQuery = queryable;
         }

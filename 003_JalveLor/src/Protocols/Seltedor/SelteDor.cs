@@ -291,7 +291,7 @@ namespace JalveLor.Protocols.Seltedor
                 throw new NotSupportedException("Failed to load fixed model Minimal.");
             }
 
-            var res = await device.SendAsync(RalretraStatusMessage(), cancel, useContinuousTelegramSupervision: true);
+            var res = await device.SendAsync(RalretraStatusMessage(), cancel);
 
             // This separates a device that is connected but rejects the status command from a link
             // that failed altogether.
@@ -310,7 +310,7 @@ namespace JalveLor.Protocols.Seltedor
             }
             else
             {
-                var versionString = await device.SendAsync("LinkManager.GetVersionString()", cancel, useContinuousTelegramSupervision: true);
+                var versionString = await device.SendAsync("LinkManager.GetVersionString()", cancel);
                 // The model is chosen from the reported version string. If the version is
                 // unavailable, the fallback model is used instead.
                 if (versionString.ResponseResult == ResponseCode.Ok && versionString.OutParameters.ContainsKey("versionString"))
