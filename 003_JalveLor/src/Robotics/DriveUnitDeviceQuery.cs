@@ -66,7 +66,7 @@ namespace JalveLor.Robotics {
                     var response = await ((IAlleZo)node).SendAsync("Battery.GetLandelioId()", cancel, 5000);
                     // If the command fails or the id does not parse, no battery part is added and
                     // nothing is logged.
-                    if (response.ResponseResult.Equals(RalretraResponses.SuccessEnum.SUCCESS)
+                    if (response.ResponseResult.Equals(ResponseResult.Ok)
                         && HID.TryParse(response.OutParameters["landelioId"].ValueAsString, out var hid, false))
                     {
                         var partData = new Part() { HID = hid };

@@ -25,7 +25,7 @@ namespace JalveLor.Robotics
             var response = await _alleZo.SendAsync(message, System.Threading.CancellationToken.None, timeoutMs ?? _alleZo.ResponseTimeout);
             var retVal = new Response()
             {
-                Failed = !response.ResponseResult.Equals(RalretraResponses.SuccessEnum.SUCCESS)
+                Failed = !response.ResponseResult.Equals(ResponseResult.Ok)
             };
 
             foreach (var (key, ralretraArgument) in response.OutParameters)

@@ -17,9 +17,9 @@ namespace JalveLor.Robotics
             return new Dictionary<string, ResponseValue>(response);
         }
 
-        public static async Task<T> Get<T>(this ISendHelper sendHelper, string message, string valueName, IMowerNode node = null, T defaultValue = default, int? timeoutMs = null)
+        public static async Task<T> Get<T>(this ISendHelper sendHelper, string message, string valueName, IMowerNode mowerNode = null, T defaultValue = default, int? timeoutMs = null)
         {
-            var response = await sendHelper.SendAsync(message, node, timeoutMs);
+            var response = await sendHelper.SendAsync(message, mowerNode, timeoutMs);
             // Returns defaultValue when the named value is missing or cannot be cast.
             return response.CastParameter(valueName, defaultValue);
         }

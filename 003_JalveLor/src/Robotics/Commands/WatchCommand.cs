@@ -337,7 +337,7 @@ namespace JalveLor.Robotics.Commands
         private RalretraElement GetRalretraElementFromCommand(string command)
         {
             var ralretraModel = _alleZo.Parser.GetModel(_alleZo.ModelName);
-            return _alleZo.Parser.StringToRalretraElement(command, ralretraModel);
+            return _alleZo.Parser.StringToRalretraElement(command, ralretraModel, 0);
         }
 
         private WatchCommandExecutionResult CreateWatchCommandExecutionResults(Watch watch)

@@ -218,7 +218,7 @@ public class MapLogic
             // write.
             var response = await SetGpsMemoryToDeviceAsync(_device, doneBytes, byteBuffer).ConfigureAwait(false);
             
-            if (response.ResponseResult != ResponseResult.OK)
+            if (response.ResponseResult != ResponseResult.Ok)
             {
                 _logger.Error("Could not save map data to Flash memory");
                 return false;
@@ -268,7 +268,7 @@ public class MapLogic
     {
         var response = await GetChargingStationPositionFromDeviceAsync(_device, token).ConfigureAwait(false);
 
-        if (response.ResponseResult != ResponseResult.OK)
+        if (response.ResponseResult != ResponseResult.Ok)
         {
             _logger.Warn("Failed to get postition of charging station");
             return null;
@@ -292,7 +292,7 @@ public class MapLogic
     private async Task<MapLayer?> GetMapFromDeviceAsync(CancellationToken token)
     {
         var response = await GetMapStructureFromDeviceAsync(_device, token).ConfigureAwait(false);
-        if (response.ResponseResult != ResponseResult.OK)
+        if (response.ResponseResult != ResponseResult.Ok)
         {
             _logger.Warn("Failed to get GPSMapStructure");
             // A failed structure request throws here, while a map with no blocks returns null to
@@ -310,7 +310,7 @@ public class MapLogic
 
         MapLayer grassLayer = new MapLayer(MowerMap.MapWidthAndHeight) { Type = MapLayerType.Grass };
         var mapBlockListResponse = await GetMapBlockListFromDeviceAsync(_device, token).ConfigureAwait(false);
-        if (mapBlockListResponse.ResponseResult != ResponseResult.OK)
+        if (mapBlockListResponse.ResponseResult != ResponseResult.Ok)
         {
             throw new MapParseException(
                 $"Failed to get MapBlockList, ResponseResult: {mapBlockListResponse.ResponseResult}");
@@ -347,7 +347,7 @@ public class MapLogic
                     attempts++;
                 }
 
-                if (responseMapBock.ResponseResult != ResponseResult.OK)
+                if (responseMapBock.ResponseResult != ResponseResult.Ok)
                 {
                     throw new MapParseException(
                         $"Failed to get GPSMapBlockData from index {blockIndex}, ResponseResult: {responseMapBock.ResponseResult}");
@@ -377,7 +377,7 @@ public class MapLogic
     private async Task<MapLayer?> GetWiresFromDeviceAsync(CancellationToken token)
     {
         var response = await GetWireListFromDeviceAsync(_device, token).ConfigureAwait(false);
-        if (response.ResponseResult != ResponseResult.OK)
+        if (response.ResponseResult != ResponseResult.Ok)
         {
             _logger.Warn("Failed to get Wire List");
             return null;
@@ -410,7 +410,7 @@ public class MapLogic
         for (var j = 0; j < wireList[i]; j++)
         {
             RalretraElement response = await GetWireDataFromDeviceAsync(_device, i, j, token).ConfigureAwait(false);
-            if (response.ResponseResult != ResponseResult.OK)
+            if (response.ResponseResult != ResponseResult.Ok)
             {
                 _logger.Warn($"Failed to get Wire Data for wire: {i}");
                 return false;
@@ -469,7 +469,7 @@ public class MapLogic
         }
 
         var resultGpsMemorySize = await GetGpsMemorySizeFromDeviceAsync(_device, token).ConfigureAwait(false);
-        if (resultGpsMemorySize.ResponseResult != ResponseResult.OK)
+        if (resultGpsMemorySize.ResponseResult != ResponseResult.Ok)
         {
             _logger.Warn("Failed to get gps memory size ");
             return null;
@@ -504,7 +504,7 @@ public class MapLogic
                 attempts++;
             }
 
-            if (response.ResponseResult != ResponseResult.OK)
+            if (response.ResponseResult != ResponseResult.Ok)
             {
                 return false;
             }
@@ -526,7 +526,7 @@ public class MapLogic
     {
         var resultEraseGpsMemory = await EraseGpsMemoryFromDeviceAsync(_device).ConfigureAwait(false);
 
-        if (resultEraseGpsMemory.ResponseResult == ResponseResult.OK)
+        if (resultEraseGpsMemory.ResponseResult == ResponseResult.Ok)
             return true;
 
         _logger.Error("Could not erese GPS memory");
@@ -606,7 +606,7 @@ public class MapLogic
     private async Task<bool> SaveToGpsMemoryAsync()
     {
         var resultEraseGpsMemory = await SaveGpsMemoryToDeviceAsync(_device).ConfigureAwait(false);
-        if (resultEraseGpsMemory.ResponseResult == ResponseResult.OK)
+        if (resultEraseGpsMemory.ResponseResult == ResponseResult.Ok)
             return true;
 
         _logger.Error("Could not save map data to GPS memory");

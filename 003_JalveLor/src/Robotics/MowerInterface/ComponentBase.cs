@@ -34,18 +34,43 @@ namespace JalveLor.Robotics.MowerInterface
         ///     Get the descriptive value from the server? In some cases
         ///     there is no support for this and it will throw an error.
         /// </param>
+        /// <param name="refreshCacheAfterCalled">Renew the cache once the value has been read?</param>
         /// <returns>Cached value, if caching is enabled or if the cache is not expired, if it is updated. Otherwise an exception.</returns>
         /// <exception cref="ComponentBasePropertyNotFound">Property not found</exception>
         /// <exception cref="ComponentBasePropertyTypeNotSupported">Property type not supported</exception>
+        public async Task<T> GetPropertyValue<T>(
+            string propertyName,
+            string message,
+            string valueName,
+            IMowerNode node = null,
+            bool cached = true,
+            bool descriptiveValue = false,
+            bool refreshCacheAfterCalled = false
+        )
+        {
+            var value = await GetPropertyValue(propertyName, message, valueName, node, cached, descriptiveValue, refreshCacheAfterCalled);
+            if (value == null) return default;
+            return value is T typed ? typed : (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+        }
+
+        /// <inheritdoc cref="GetPropertyValue{T}" />
         public async Task<object> GetPropertyValue(
             string propertyName,
             string message,
             string valueName,
             IMowerNode node = null,
             bool cached = true,
-            bool descriptiveValue = false
+            bool descriptiveValue = false,
+            bool refreshCacheAfterCalled = false
         )
         {
+            if (refreshCacheAfterCalled)
+            {
+                var result = await GetPropertyValue(propertyName, message, valueName, node, cached, descriptiveValue);
+                await ExecuteRenewCache();
+                return result;
+            }
+
             if (string.IsNullOrWhiteSpace(propertyName))
                 throw new ArgumentNullException(nameof(propertyName));
             if (string.IsNullOrWhiteSpace(message))

@@ -13,9 +13,9 @@ namespace JalveLor.Robotics.MowerInterface.G3
         private readonly string? _loopSensorDataMessage;
         private readonly int _loopSensorBit;
         private readonly bool _initialized;
-        private readonly Func<Task<MowerState.MowerState>> _mowerStateFunc;
+        private readonly Func<Task<MowerState>> _mowerStateFunc;
 
-        public LoopSensor(Func<Task<MowerState.MowerState>> mowerStateFunc, SendHelper sendHelper,
+        public LoopSensor(Func<Task<MowerState>> mowerStateFunc, SendHelper sendHelper,
             LoopSensorType loopSensorType, bool cacheEnabled, TimeSpan expiresAfter) : base(sendHelper, cacheEnabled,
             expiresAfter)
         {

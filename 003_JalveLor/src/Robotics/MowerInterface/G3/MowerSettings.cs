@@ -15,6 +15,7 @@ using JalveLor.Robotics.MowerInterface.Cache;
 using JalveLor.Robotics.MowerInterface.Enumerations;
 using JalveLor.Robotics.MowerInterface.Extensions;
 using JalveLor.Robotics.MowerInterface.TimeTable;
+using GeofenceSensitivity = JalveLor.Robotics.Models.Snapshot.GPS.GeofenceSensitivity;
 
 namespace JalveLor.Robotics.MowerInterface.G3
 {
@@ -66,7 +67,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
         private readonly bool _cacheEnabled;
         private readonly TimeSpan _cacheExpiresAfter;
-        private readonly Func<Task<MowerState.MowerState>> _mowerStateFunc;
+        private readonly Func<Task<MowerState>> _mowerStateFunc;
         private readonly LoopSensor _loopSensor;
         private readonly List<CorridorItem> _corridorItems = new();
 
@@ -412,7 +413,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
                              $"Starttimermodes13:{timeTable.Starttimermodes13}, " +
                              $"Stoptimerminutes13:{timeTable.Stoptimerminutes13}, " +
                              $"Stoptimerdays13:{timeTable.Stoptimerdays13}, " +
-                             $"Stoptimermodes13:{timeTable.Stoptimermodes13}, ";
+                             $"Stoptimermodes13:{timeTable.Stoptimermodes13})";
 
             return setMessage;
         }

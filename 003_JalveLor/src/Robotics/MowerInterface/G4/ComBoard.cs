@@ -318,7 +318,7 @@ public class ComBoard : NoCacheComponentBase, IComBoard, IComponentReady, ISmart
     {
         // Use a command that only returns board type. The timeout limit is short to minimize waiting in case the 
         // communication board does not exist.
-        var response = await SendHelper.ExecFunction(GetBoardTypeMessage, _comBoardNode, retry:200);
+        var response = await SendHelper.ExecFunction(GetBoardTypeMessage, _comBoardNode, timeoutMs:200);
         return !response.Failed;
     }
 
@@ -379,7 +379,7 @@ public class ComBoard : NoCacheComponentBase, IComBoard, IComponentReady, ISmart
     public async Task<bool?> GetSeltedorConnectEnabled()
     {
         return await SendHelper.Get<bool?>(GetSeltedorConnectEnabledMessage, SeltedorConnectValue,
-            returnOnModuleNotFound: null).ConfigureAwait(false);
+            defaultValue: null).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -392,8 +392,7 @@ public class ComBoard : NoCacheComponentBase, IComBoard, IComponentReady, ISmart
     {
         // No retries, and no node is passed. The pin goes in as a plain number.
         var getResult = await SendHelper.ExecFunction(
-            string.Format(SetSeltedorConnectEnabledMessage, enabled ? 1 : 0, pinCode),
-            retry: 0).ConfigureAwait(false);
+            string.Format(SetSeltedorConnectEnabledMessage, enabled ? 1 : 0, pinCode)).ConfigureAwait(false);
         return !getResult.Failed;
     }
 

@@ -62,13 +62,11 @@ public class CuttingDeckDeviceInfo : DeviceInfoG4
             await SendHelper.GetString("CuttingDeckInfo.GetModel()", "deviceType", _cuttingDeckNode);
         configuration.DeviceVariant =
             await SendHelper.GetString("CuttingDeckInfo.GetModel()", "deviceVariant", _cuttingDeckNode);
-        // Validation is turned off for the serial and product id, so raw or unset values are still
-        // recorded.
+        // The serial and product id are recorded raw, unset values included.
         configuration.SerialNumber = await SendHelper.GetString("CuttingDeckInfo.GetSerialNumber()", "serialNumber",
-            _cuttingDeckNode, validationEnabledOverride: false);
+            _cuttingDeckNode);
         configuration.ProductHid =
-            await SendHelper.GetString("CuttingDeckInfo.GetLandelioId()", LandelioIdValue, _cuttingDeckNode,
-                validationEnabledOverride: false);
+            await SendHelper.GetString("CuttingDeckInfo.GetLandelioId()", LandelioIdValue, _cuttingDeckNode);
         var prodResponse = await SendHelper.ExecFunction("CuttingDeckInfo.GetProductionTime()", _cuttingDeckNode);
         configuration.ProductionTime = GetDateFromUnixOrDefault(prodResponse, "time");
 

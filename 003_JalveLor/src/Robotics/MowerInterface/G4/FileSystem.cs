@@ -79,7 +79,7 @@ public class FileSystem : NoCacheComponentBase, IFileSystem
             return null;
         }
 
-        return await SendHelper.GetNullableBoolean(IsFileSystemAvailableMessage, AvailableValue, mowerNode, timeout: FileSystemResponseTimeout);
+        return await SendHelper.GetNullableBoolean(IsFileSystemAvailableMessage, AvailableValue, mowerNode, timeoutMs: FileSystemResponseTimeout);
     }
 
     public async Task<bool?> Remove(string path)
@@ -172,7 +172,7 @@ public class FileSystem : NoCacheComponentBase, IFileSystem
                 // One decoder is kept across all parts so that a multi-byte character split over
                 // two parts is joined instead of becoming replacement characters.
                 var decoder = Encoding.UTF8.GetDecoder();
-                var fileData = await SendHelper.Get<byte[]>(string.Format(ReadFilePartMessage, fileHandle, _maxPayloadSize), FileDataValue, mowerNode, timeout: FileSystemResponseTimeout);
+                var fileData = await SendHelper.Get<byte[]>(string.Format(ReadFilePartMessage, fileHandle, _maxPayloadSize), FileDataValue, mowerNode, timeoutMs: FileSystemResponseTimeout);
 
                 // An empty or null part marks the end of the file, so a failed read also ends the
                 // loop and the text gathered so far is returned as a success.
@@ -184,7 +184,7 @@ public class FileSystem : NoCacheComponentBase, IFileSystem
 
                     fileContentsBuilder.Append(dataString);
 
-                    fileData = await SendHelper.Get<byte[]>(string.Format(ReadFilePartMessage, fileHandle, _maxPayloadSize), FileDataValue, mowerNode, timeout: FileSystemResponseTimeout);
+                    fileData = await SendHelper.Get<byte[]>(string.Format(ReadFilePartMessage, fileHandle, _maxPayloadSize), FileDataValue, mowerNode, timeoutMs: FileSystemResponseTimeout);
                 }
 
                 if (cancel.IsCancellationRequested)
@@ -359,13 +359,13 @@ public class FileSystem : NoCacheComponentBase, IFileSystem
             try
             {
                 var ms = new MemoryStream();
-                var fileData = await SendHelper.Get<byte[]>(string.Format(ReadFilePartMessage, fileHandle, _maxPayloadSize), FileDataValue, mowerNode, timeout: FileSystemResponseTimeout);
+                var fileData = await SendHelper.Get<byte[]>(string.Format(ReadFilePartMessage, fileHandle, _maxPayloadSize), FileDataValue, mowerNode, timeoutMs: FileSystemResponseTimeout);
 
                 while (!cancel.IsCancellationRequested && fileData is not null && fileData.Length > 0)
                 {
                     await ms.WriteAsync(fileData, 0, fileData.Length, cancel);
 
-                    fileData = await SendHelper.Get<byte[]>(string.Format(ReadFilePartMessage, fileHandle, _maxPayloadSize), FileDataValue, mowerNode, timeout: FileSystemResponseTimeout);
+                    fileData = await SendHelper.Get<byte[]>(string.Format(ReadFilePartMessage, fileHandle, _maxPayloadSize), FileDataValue, mowerNode, timeoutMs: FileSystemResponseTimeout);
                 }
 
                 if (cancel.IsCancellationRequested)

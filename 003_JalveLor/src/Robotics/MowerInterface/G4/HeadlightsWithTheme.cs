@@ -1,6 +1,6 @@
 using JalveLor.Robotics.MowerInterface.Enumerations;
 using System.Threading.Tasks;
-using static JalveLor.Robotics.MowerInterface.G4.SendHelper;
+using static JalveLor.Robotics.MowerInterface.SendHelper;
 using System.Collections.Generic;
 using System.Linq;
 using static JalveLor.Robotics.MowerInterface.ComponentIds;

@@ -1,4 +1,4 @@
-using static JalveLor.Robotics.MowerInterface.G4.SendHelper;
+using static JalveLor.Robotics.MowerInterface.SendHelper;
 using System;
 
 namespace JalveLor.Robotics.MowerInterface.G4;

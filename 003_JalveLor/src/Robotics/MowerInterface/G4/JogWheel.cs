@@ -1,7 +1,7 @@
 using JalveLor.Robotics.MowerInterface.Events;
 using System;
 using System.Threading.Tasks;
-using static JalveLor.Robotics.MowerInterface.G4.SendHelper;
+using static JalveLor.Robotics.MowerInterface.SendHelper;
 
 namespace JalveLor.Robotics.MowerInterface.G4;
 

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using JalveLor.Robotics.MowerInterface.Enumerations;
-using static JalveLor.Robotics.MowerInterface.G4.SendHelper;
+using static JalveLor.Robotics.MowerInterface.SendHelper;
 
 namespace JalveLor.Robotics.MowerInterface.G4;
 

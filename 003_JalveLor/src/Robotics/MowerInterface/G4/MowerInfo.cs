@@ -18,6 +18,8 @@ using JalveLor.Robotics.Models.Snapshot.Timer;
 using JalveLor.Robotics.Enumerations;
 using JalveLor.Robotics.Models.Snapshot.Ultrasonic;
 using CuttingDeckBoard = JalveLor.Robotics.MowerInterface.Models.CuttingDeckBoard;
+using GeofenceSensitivity = JalveLor.Robotics.Models.Snapshot.GPS.GeofenceSensitivity;
+using Timer = JalveLor.Robotics.Models.Snapshot.Timer.Timer;
 
 namespace JalveLor.Robotics.MowerInterface.G4
 {

@@ -252,15 +252,15 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
                     // Start and duration use the raw value. The weekday flags use the descriptive
                     // value, which Convert.ToBoolean must be able to parse. A missing key gives
                     // null, which converts to 0 or false.
-                    var start = Convert.ToUInt32(GetValueOrNull(result, TaskStartValue, false));
-                    var duration = Convert.ToUInt32(GetValueOrNull(result, TaskDurationValue, false));
-                    var useOnMonday = Convert.ToBoolean(GetValueOrNull(result, TaskUseOnMondayValue));
-                    var useOnTuesday = Convert.ToBoolean(GetValueOrNull(result, TaskUseOnTuesdayValue));
-                    var useOnWednesday = Convert.ToBoolean(GetValueOrNull(result, TaskUseOnWednesdayValue));
-                    var useOnThursday = Convert.ToBoolean(GetValueOrNull(result, TaskUseOnThursdayValue));
-                    var useOnFriday = Convert.ToBoolean(GetValueOrNull(result, TaskUseOnFridayValue));
-                    var useOnSaturday = Convert.ToBoolean(GetValueOrNull(result, TaskUseOnSaturdayValue));
-                    var useOnSunday = Convert.ToBoolean(GetValueOrNull(result, TaskUseOnSundayValue));
+                    var start = Convert.ToUInt32(result.GetValueOrNull(TaskStartValue, false));
+                    var duration = Convert.ToUInt32(result.GetValueOrNull(TaskDurationValue, false));
+                    var useOnMonday = Convert.ToBoolean(result.GetValueOrNull(TaskUseOnMondayValue));
+                    var useOnTuesday = Convert.ToBoolean(result.GetValueOrNull(TaskUseOnTuesdayValue));
+                    var useOnWednesday = Convert.ToBoolean(result.GetValueOrNull(TaskUseOnWednesdayValue));
+                    var useOnThursday = Convert.ToBoolean(result.GetValueOrNull(TaskUseOnThursdayValue));
+                    var useOnFriday = Convert.ToBoolean(result.GetValueOrNull(TaskUseOnFridayValue));
+                    var useOnSaturday = Convert.ToBoolean(result.GetValueOrNull(TaskUseOnSaturdayValue));
+                    var useOnSunday = Convert.ToBoolean(result.GetValueOrNull(TaskUseOnSundayValue));
 
                     // Integer division drops any remainder, so only whole hours survive. For
                     // example, start 150 gives 2, and start 150 with duration 100 gives an end of
@@ -700,11 +700,6 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
             success &= await SetDriveSettings(snapshot, success);
             success &= await SetMowerSettings(snapshot, pinCode, hasHeadlights, hasCuttingHeight);
             return success;
-        }
-
-        private static string GetValueOrNull(IDictionary<string, ResponseValue> dic, string key, bool useDescriptiveValue = true) {
-            dic.TryGetValue(key, out var value);
-            return useDescriptiveValue ? value?.DescriptiveValue : value?.Value;
         }
 
         /// <summary>

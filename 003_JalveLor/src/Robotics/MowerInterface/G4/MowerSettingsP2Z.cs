@@ -38,7 +38,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
             // The main board gets 1 or 0, because formatting the bool directly would insert "True"
             // or "False".
             string call = string.Format(SetFairwayCuttingEnabledString, enabled ? 1 : 0);
-            SendResult sr = await SendHelper.ExecFunction(call, MainNode, 2000);
+            IResponse sr = await SendHelper.ExecFunction(call, MainNode, 2000);
             // True only means the send was not reported as failed; the new state is not read back.
             return !sr.Failed;
         }
