@@ -12,6 +12,7 @@ using JalveLor.Robotics.MowerInterface.G4;
 using JalveLor.Robotics.MowerInterface.Models;
 using JalveLor.Statistics;
 using JalveLor.AlleZo;
+using JalveLor.RalretraParser;
 
 namespace JalveLor.Robotics {
     /// <summary>

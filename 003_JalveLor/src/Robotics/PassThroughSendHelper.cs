@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 using JalveLor.Robotics.MowerInterface;
 using JalveLor.AlleZo;
+using JalveLor.RalretraParser;
 
 namespace JalveLor.Robotics
 {

@@ -40,8 +40,8 @@ namespace JalveLor.Robotics.MowerInterface
         }
 
         /// <summary>
-        /// The value as the given type: its typed value when it is one, else converted from it (bools from
-        /// 0/1 or true/false, enums, Version, byte[] from hex, DateTime and TimeSpan from seconds).
+        /// The value as the given type: its typed value when it is one, else converted from it (numbers,
+        /// bools, enums by name or number, Version, DateTime and TimeSpan from seconds).
         /// </summary>
         internal static bool TryConvert(this ResponseValue value, Type type, bool useDescriptiveValue, out object result)
         {
@@ -60,8 +60,7 @@ namespace JalveLor.Robotics.MowerInterface
             {
                 if (target == typeof(string)) result = text;
                 else if (target == typeof(Version)) result = source as Version ?? Version.Parse(text);
-                else if (target == typeof(byte[])) result = SendHelper.ConvertToByteArray(text);
-                else if (target == typeof(bool) && source is string boolText) result = SendHelper.ConvertToNullableBool(boolText);
+                else if (target == typeof(bool) && source is string boolText && long.TryParse(boolText, out var number)) result = number != 0;
                 else if (target.IsEnum) result = source is string enumText ? Enum.Parse(target, enumText, true) : Enum.ToObject(target, source);
                 else if (target == typeof(DateTime) && source is not string) result = DateTimeExtensions.ConvertFromUnixTimeStamp(Convert.ToInt64(source));
                 else if (target == typeof(TimeSpan)) result = TimeSpan.FromSeconds(Convert.ToDouble(source, CultureInfo.InvariantCulture));
