@@ -36,10 +36,9 @@ namespace JalveLor.Robotics.MowerInterface.Snapshot
         private static (string, bool) GetKey(PropertyInfo property, Generation generation)
         {
             var useDescriptiveValue = property.GetCustomAttribute<UseDescriptiveValue>()?.ShouldUse ?? false;
-            if (generation == Generation.G3 && property.GetCustomAttribute<G3ResponseValueKeyAttribute>() is { } g3)
-                return (g3.Key, g3.UseDescriptiveValue || useDescriptiveValue);
-            if (generation == Generation.G4 && property.GetCustomAttribute<G4ResponseValueKeyAttribute>() is { } g4)
-                return (g4.Key, g4.UseDescriptiveValue || useDescriptiveValue);
+            var keyType = generation == Generation.G3 ? typeof(G3ResponseValueKeyAttribute) : typeof(G4ResponseValueKeyAttribute);
+            if (property.GetCustomAttribute(keyType) is ResponseValueKeyAttribute key)
+                return (key.Key, key.UseDescriptiveValue || useDescriptiveValue);
             return (property.GetCustomAttribute<JsonPropertyAttribute>()?.PropertyName ?? property.Name, useDescriptiveValue);
         }
     }
