@@ -340,7 +340,7 @@ public class MapLogic
             {
                 var responseMapBock = await _device.SendAsync($"GPSMapCommands.GetGPSMapBlockData(index:{blockIndex}, offset:{pageIndex * PacketSizeMap}, size:{PacketSizeMap})", token, 300, false).ConfigureAwait(false);
 
-                while (responseMapBock.ResponseResult != ResponseResult.OK && attempts < 5)
+                while (responseMapBock.ResponseResult != ResponseResult.Ok && attempts < 5)
                 {
                     responseMapBock = await _device.SendAsync($"GPSMapCommands.GetGPSMapBlockData(index:{blockIndex}, offset:{pageIndex * PacketSizeMap}, size:{PacketSizeMap})", token, 300, false).ConfigureAwait(false);
                     _logger.Warn($"Failed to get GPSMapBlockData from index {blockIndex}, ResponseResult: {responseMapBock.ResponseResult}");
@@ -497,7 +497,7 @@ public class MapLogic
             }
             RalretraElement response = await GetGpsMemoryFromDeviceAsync(_device, doneBytes, packetSize, token).ConfigureAwait(false);
 
-            while (response.ResponseResult != ResponseResult.OK && attempts < 5)
+            while (response.ResponseResult != ResponseResult.Ok && attempts < 5)
             {
                 response = await GetGpsMemoryFromDeviceAsync(_device, doneBytes, packetSize, token).ConfigureAwait(false);
                 _logger.Warn($"Failed to get gps memory at: {doneBytes} bytes.");
