@@ -625,9 +625,9 @@ namespace JalveLor.Robotics.MowerInterface
                         Success = true,
                         Files = structAttribute.Items.Select(item => new FileSystemItem()
                         {
-                            Type = (FileSystemItemType)item["type"],
-                            Path = item["path"],
-                            Size = item["size"],
+                            Type = (FileSystemItemType)item.Parameters["type"].ValueAsInt32,
+                            Path = item.Parameters["path"].ValueAsString,
+                            Size = item.Parameters["size"].ValueAsUInt32,
                         }).Where(fsi => string.IsNullOrEmpty(filter) || fsi.Path.StartsWith(filter)).ToList()
                     };
                 }
