@@ -5,6 +5,7 @@ using JalveLor.Exceptions;
 using JalveLor.Format;
 using JalveLor.InternalAttributes.Producers;
 using JalveLor.RalretraParser;
+using JalveLor.Robotics;
 
 namespace JalveLor.InternalAttributes;
 
