@@ -41,7 +41,7 @@ namespace JalveLor.Robotics
         private UserProfile _user;
         private bool _isMowerG4;
 
-        public RoboticsLoginHandler(uint g3LoginAdvancedKey)
+        public RoboticsLoginHandler(uint g3LoginAdvancedKey = 0)
         {
             _g3LoginAdvancedKey = g3LoginAdvancedKey;
         }
@@ -52,7 +52,7 @@ namespace JalveLor.Robotics
         /// A null mower leaves every field unset, so later logins fail the null check in LoginAsync
         /// and return false.
         /// </summary>
-        public void Init(IMower mower, UserProfile user)
+        public void Init(IMower mower, UserProfile user = null)
         {
             if (mower == null)
             {

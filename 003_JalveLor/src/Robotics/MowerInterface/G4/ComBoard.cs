@@ -307,7 +307,7 @@ public class ComBoard : NoCacheComponentBase, IComBoard, IComponentReady, ISmart
         {
             modemAvailable =(await SendHelper.GetNullableBoolean(GetModemAvailableMessage, ModemAvailableValue, null)).GetValueOrDefault(); // To support legacy com-boards
         }
-        return modemAvailable ? ReadyState.NoError : ReadyState.MCUComBoardNotResponding;
+        return modemAvailable ? ReadyState.Available : ReadyState.NotAvailable;
     }
 
     /// <summary>
@@ -395,6 +395,17 @@ public class ComBoard : NoCacheComponentBase, IComBoard, IComponentReady, ISmart
             string.Format(SetSeltedorConnectEnabledMessage, enabled ? 1 : 0, pinCode)).ConfigureAwait(false);
         return !getResult.Failed;
     }
+
+    /// <summary>
+    /// The linked com board reports no built-in test result, so the result is unknown (null).
+    /// </summary>
+    public Task<byte?> GetComBoardBitResult(bool cached = true) => Task.FromResult<byte?>(null);
+
+    /// <summary>
+    /// Upside-down detection sits with the main board's tilt sensor on linked mowers, so the com
+    /// board gives no answer (null).
+    /// </summary>
+    public Task<bool?> CheckUpsideDown() => Task.FromResult<bool?>(null);
 
     private async Task<bool?> GetUseLogin()
     {

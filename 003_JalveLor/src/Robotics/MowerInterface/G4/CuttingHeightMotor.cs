@@ -223,7 +223,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
         /// A key missing from the reply leaves that side null. A value that does not fit a short
         /// throws from Convert.ToInt16.
         /// </summary>
-        public virtual async Task<(short? LeftOffset, short? RightOffset)> GetOffset()
+        public virtual async Task<(short?, short?)> GetOffset()
         {
             short? leftOffset = default;
             short? rightOffset = default;

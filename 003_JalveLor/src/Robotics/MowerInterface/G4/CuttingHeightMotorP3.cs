@@ -208,7 +208,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
         /// A key missing from the reply leaves that side null. A value that does not fit a short
         /// throws from Convert.ToInt16.
         /// </summary>
-        public override async Task<(short? LeftOffset, short? RightOffset)> GetOffset()
+        public override async Task<(short?, short?)> GetOffset()
         {
             short? leftOffset = default;
             short? rightOffset = default;

@@ -2,7 +2,6 @@ using JalveLor.Robotics.MowerInterface.Enumerations;
 using System;
 using System.Threading.Tasks;
 using static JalveLor.Robotics.MowerInterface.SendHelper;
-using static JalveLor.Robotics.MowerInterface.EventDistributionExtensions;
 
 namespace JalveLor.Robotics.MowerInterface.G4;
 
@@ -10,7 +9,7 @@ namespace JalveLor.Robotics.MowerInterface.G4;
 /// The port is fixed inside the message text, so the position is always Unknown; cacheEnabled and
 /// expiresAfter are not passed to the base.
 /// </summary>
-public class IndependentCollisionSensor(SendHelper sendHelper,MowerNode mowerNode, bool cacheEnabled, TimeSpan expiresAfter) : CollisionSensor(sendHelper, mowerNode, MagneticSensorPosition.Unknown)
+public class IndependentCollisionSensor(SendHelper sendHelper,MowerNode mowerNode, bool cacheEnabled, TimeSpan expiresAfter) : CollisionSensor(sendHelper, mowerNode, MagneticSensorPosition.Unknown, 0)
 {
     public const string IndependentCollisionMessage = "CollisionRaw.IsCollision(portId: ICOLLISIONSENSORRAWCFG_ID)";
     private const string CollisionValue = "isCollision";

@@ -2,14 +2,13 @@ using JalveLor.Robotics.MowerInterface.Enumerations;
 using System;
 using System.Threading.Tasks;
 using static JalveLor.Robotics.MowerInterface.SendHelper;
-using static JalveLor.Robotics.MowerInterface.EventDistributionExtensions;
 
 namespace JalveLor.Robotics.MowerInterface.G4;
 
 /// <summary>
 /// The port is fixed inside the message text, so the position is Unknown.
 /// </summary>
-public class IndependentLiftSensor(SendHelper sendHelper, MowerNode mowerNode) : LiftSensor(sendHelper, mowerNode, MagneticSensorPosition.Unknown)
+public class IndependentLiftSensor(SendHelper sendHelper, MowerNode mowerNode) : LiftSensor(sendHelper, mowerNode, MagneticSensorPosition.Unknown, 0)
 {
     private const string LiftSensorIsLiftedMessage = "LiftSensorRaw.IsLifted(portId:ILIFTSENSORRAWCFG_ID)";
     private const string LiftedValue = "isLifted";

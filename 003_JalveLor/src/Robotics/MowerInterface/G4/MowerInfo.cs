@@ -30,7 +30,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
         private const string AutoTimerEnabledMessage = "Autotimer.GetEnabled()";
         private const string NumberOfTasksMessage = "Calendar.GetNumberOfTasks()";
         private const string GetTaskByIndexMessage = "Calendar.GetTask(index:{0})";
-        private const string SetHusqvarnaIdMessage = "System.SetHusqvarnaId(husqvarnaId:{0})";
+        private const string SetLandelioIdMessage = "System.SetLandelioId(landelioId:{0})";
         private const string SetWheelMotorTypeMessage = "WheelController.SetMotorType(motorType:{0})";
         private const string GetUserMowerNameMessage = "System.GetUserMowerName()";
         private const string GetUserMowerNameAsciiMessage = "System.GetUserMowerNameAsAsciiString()";
@@ -279,9 +279,9 @@ namespace JalveLor.Robotics.MowerInterface.G4
             return !response.Failed;
         }
 
-        public async Task<bool> SetHusqvarnaId(string husqvarnaId)
+        public async Task<bool> SetLandelioId(string landelioId)
         {
-            var response = await SendHelper.ExecFunction(string.Format(SetHusqvarnaIdMessage, husqvarnaId), _mainNode, 3000);
+            var response = await SendHelper.ExecFunction(string.Format(SetLandelioIdMessage, landelioId), _mainNode, 3000);
             return !response.Failed;
         }
 
@@ -304,11 +304,11 @@ namespace JalveLor.Robotics.MowerInterface.G4
             var configProvider = GetConfigProvider();
 
             await configProvider.PopulateBaseConfigForBoard(_mainNode, configuration.MainBoard);
-            configuration.ProductHid = await SendHelper.GetString(ProductHidMessage, HusqvarnaIdValue);
+            configuration.ProductHid = await SendHelper.GetString(ProductHidMessage, LandelioIdValue);
 
             if (hasComboard && _comboardNode != null)
             {
-                configuration.ComBoard = new ComBoard();
+                configuration.ComBoard = new Models.ComBoard();
                 await configProvider.PopulateBaseConfigForBoard(_comboardNode, configuration.ComBoard);
             }
 
@@ -362,7 +362,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
                 configuration.CuttingDeckBoard.DeviceVariant = await SendHelper.GetString("CuttingDeckInfo.GetModel()", "deviceVariant", _cuttingDeckNode, null, true);
                 configuration.CuttingDeckBoard.DeviceTypeGroup = await SendHelper.GetString("CuttingDeckInfo.GetDeviceGroup()", "group", _cuttingDeckNode, null, true);
                 configuration.CuttingDeckBoard.CuttingDeckSerialNumber = await SendHelper.GetString("CuttingDeckInfo.GetSerialNumber()", SerialNumberValue, node: _cuttingDeckNode);
-                configuration.CuttingDeckBoard.CuttingDeckHusqvarnaId = await SendHelper.GetString("CuttingDeckInfo.GetHusqvarnaId()", HusqvarnaIdValue, node: _cuttingDeckNode);
+                configuration.CuttingDeckBoard.CuttingDeckHusqvarnaId = await SendHelper.GetString("CuttingDeckInfo.GetLandelioId()", LandelioIdValue, node: _cuttingDeckNode);
                 configuration.CuttingDeckBoard.CuttingDeckProductionTime = await SendHelper.GetNullableDateTime("CuttingDeckInfo.GetProductionTime()", "time", _cuttingDeckNode, true);
             }
 
@@ -406,9 +406,9 @@ namespace JalveLor.Robotics.MowerInterface.G4
             productInfo = await SendHelper.GetAll($"System.GetProductionTime()", _mainNode);
             configuration.ProductionTime = GetDateFromUnixOrDefault(productInfo, "productionTime");
             productInfo = await SendHelper.GetAll(BatteryHid, _bmsNode);
-            configuration.BatteryHid = GetValueOrNull(productInfo, HusqvarnaIdValue);
+            configuration.BatteryHid = GetValueOrNull(productInfo, LandelioIdValue);
             productInfo = await SendHelper.GetAll(BMSHid, _bmsNode);
-            configuration.BMSHid = GetValueOrNull(productInfo, HusqvarnaIdValue);
+            configuration.BMSHid = GetValueOrNull(productInfo, LandelioIdValue);
             productInfo = await SendHelper.GetAll($"System.GetDeviceGroup()", _mainNode);
             configuration.DeviceTypeGroup = GetValueOrNull(productInfo, "group", false);
 

@@ -48,7 +48,7 @@ public class MowerP005 : MowerG4
             : new LiftSensor(SendHelper, MainNode, MagneticSensorPosition.Front, 0);
         TiltSensorA = new TiltSensor(SendHelper, MainNode);
         Keypad = new KeypadP005(MowerInfo.GetMowerState, SendHelper);
-        WheelMotorA = new WheelMotor(MowerInfo.GetMowerState, SendHelper, MainNode, MainNode, cacheEnabled: false, true, Expire500Ms);
+        WheelMotorA = new WheelMotor(MowerInfo.GetMowerState, SendHelper, MainNode, MainNode, isFront: false, true, Expire500Ms);
         BatteryA = new Battery(SendHelper, MainNode, true, ExpireOneSecond);
         LoopSensorA = new LoopSensor(SendHelper, MainNode, FrontCenterLoopSensorIndex, true, Expire200Ms);
         LoopSensorB = new LoopSensor(SendHelper, MainNode, RearCenterLoopSensorIndex, true, Expire200Ms);

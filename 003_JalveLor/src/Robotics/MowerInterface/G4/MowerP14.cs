@@ -63,7 +63,7 @@ public class MowerP14 : MowerG4
         Keypad = new KeypadP14(MowerInfo.GetMowerState, SendHelper);
         BlueTooth = new BlueTooth(chargingDockBleId, SendHelper);
         LiftSensorA = new LiftSensor(SendHelper, MainNode, MagneticSensorPosition.Front, 1);
-        WheelMotorA = new WheelMotor(MowerInfo.GetMowerState, SendHelper, motorControlNode, MainNode, cacheEnabled: false, true, Expire500Ms);
+        WheelMotorA = new WheelMotor(MowerInfo.GetMowerState, SendHelper, motorControlNode, MainNode, isFront: false, true, Expire500Ms);
         // On rear-only devices the main disk motor drives the Rear position, otherwise Front.
         var motorsForFrontDisc = new Dictionary<CuttingDiskPosition, int>
         {

@@ -48,7 +48,7 @@ public class MowerP16 : MowerG4
 
         Security = new Security(SendHelper, null, motorControlNode, MainNode);
         LiftSensorA = new LiftSensor(SendHelper, MainNode, MagneticSensorPosition.Front, 0);
-        WheelMotorA = new WheelMotor(MowerInfo.GetMowerState, SendHelper, motorControlNode, MainNode, cacheEnabled: false, true, Expire500Ms);
+        WheelMotorA = new WheelMotor(MowerInfo.GetMowerState, SendHelper, motorControlNode, MainNode, isFront: false, true, Expire500Ms);
         LoopSensorA = new IndependentLoopSensor(SendHelper, frontLoopNode, FrontLeftLoopSensorIndex, true, Expire200Ms);
         LoopSensorB = new IndependentLoopSensor(SendHelper, frontLoopNode, FrontCenterLoopSensorIndex, true, Expire200Ms);
         LoopSensorC = new IndependentLoopSensor(SendHelper, frontLoopNode, FrontRightLoopSensorIndex, true, Expire200Ms);

@@ -64,7 +64,7 @@ public class MowerP21 : MowerG4
 
         // Settings takes LoopSensorA (front left) and LoopSensorD (rear left) as its reference
         // loop sensors.
-        Settings = new MowerSettings(MainNode, LoopSensorA, LoopSensorD, SendHelper);
+        Settings = new MowerSettings(MainNode, (LoopSensor)LoopSensorA, (LoopSensor)LoopSensorD, SendHelper);
         Radar = new Radar(this.SendHelper, radarNode, MainNode);
 
         Led = new LedP21(this.SendHelper, MainNode, mainNode);

@@ -74,7 +74,7 @@ public class MowerP22 : MowerG4
 
         WheelMotorA = new WheelMotor(MowerInfo.GetMowerState, SendHelper, motorNode, MainNode, false, true, Expire500Ms);
 
-        Settings = new MowerSettings(MainNode, LoopSensorA, LoopSensorD, SendHelper);
+        Settings = new MowerSettings(MainNode, (LoopSensor)LoopSensorA, (LoopSensor)LoopSensorD, SendHelper);
         Radar = new Radar(SendHelper, radarNode, MainNode);
 
         TiltSensorA = new TiltSensor(SendHelper, MainNode);

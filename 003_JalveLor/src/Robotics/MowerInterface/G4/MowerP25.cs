@@ -131,7 +131,7 @@ public class MowerP25 : MowerG4
 
         // Settings uses front left (index 0) and rear left (index 2) as its reference loop
         // sensors.
-        Settings = new MowerSettings(mainNode, LoopSensorA, LoopSensorD, SendHelper);
+        Settings = new MowerSettings(mainNode, (LoopSensor)LoopSensorA, (LoopSensor)LoopSensorD, SendHelper);
         Display = new Display(SendHelper, mainNode);
         JogWheel = new JogWheel(SendHelper, mainNode);
         BlueTooth = new BlueTooth(bleNode, SendHelper);

@@ -47,7 +47,7 @@ public class MowerP2Z : MowerG4
         LoopSensorB = new LoopSensor(SendHelper, MainNode, RearRightLoopSensorIndex, true, Expire200Ms);
         LoopSensorC = new LoopSensor(SendHelper, MainNode, RearLeftLoopSensorIndex, true, Expire200Ms);
         LoopSensorD = new LoopSensor(SendHelper, MainNode, FrontRightLoopSensorIndex, true, Expire200Ms);
-        Settings = new MowerSettingsP2Z(MainNode, LoopSensorA, LoopSensorD, SendHelper);
+        Settings = new MowerSettingsP2Z(MainNode, (LoopSensor)LoopSensorA, (LoopSensor)LoopSensorD, SendHelper);
 
         // Maps headlight themes to indices: solid orange 0, flashing orange 1.
         var headlightPositions = new Dictionary<HeadlightTheme, int>

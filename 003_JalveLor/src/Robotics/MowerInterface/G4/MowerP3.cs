@@ -132,7 +132,7 @@ public class MowerP3 : MowerG4
             ultrasonicSensorsP3);
         MowerStatus = new MowerStatusP3(SendHelper, MainNode, bms, mainInstaller, true, Expire200Ms);
         CuttingHeightMotor = new CuttingHeightMotorP3(MowerInfo.GetMowerState, SendHelper, controlBoardRear, MainNode,
-            true, Expire200Ms, supplyVoltage: 50);
+            true, Expire200Ms, heightMotorMaxHeight: 50);
         // The keys map each disk position to the id given to its CuttingDiskMotorV2 below. For
         // example, Right maps to 0, which is the motor built on cuttingMotor3.
         Dictionary<CuttingDiskPosition, int> cuttingDiskPositionP3 = new()
@@ -142,13 +142,13 @@ public class MowerP3 : MowerG4
             { CuttingDiskPosition.Left, 2 }
         };
         CuttingDiskMotorA = new CuttingDiskMotorV2(MowerInfo.GetMowerState, SendHelper, cuttingMotor3,
-                MainNode, controlBoardRear, id: 0, true, ExpireOneSecond, ImbalancedBladeDetectorGroupMain,
+                MainNode, controlBoardRear, motorIndex: 0, true, ExpireOneSecond, ImbalancedBladeDetectorGroupMain,
             cuttingDiskPositionP3);
         CuttingDiskMotorB = new CuttingDiskMotorV2(MowerInfo.GetMowerState, SendHelper, cuttingMotor1,
-                MainNode, controlBoardRear, id: 1, true, ExpireOneSecond, ImbalancedBladeDetectorGroupMain,
+                MainNode, controlBoardRear, motorIndex: 1, true, ExpireOneSecond, ImbalancedBladeDetectorGroupMain,
             cuttingDiskPositionP3);
         CuttingDiskMotorC = new CuttingDiskMotorV2(MowerInfo.GetMowerState, SendHelper, cuttingMotor2,
-            MainNode, controlBoardRear, id: 2, true, ExpireOneSecond, ImbalancedBladeDetectorGroupMain,
+            MainNode, controlBoardRear, motorIndex: 2, true, ExpireOneSecond, ImbalancedBladeDetectorGroupMain,
             cuttingDiskPositionP3);
         StopButton = new StopButton(SendHelper, MainNode);
         Security = new Security(SendHelper, motorControl, motorControl, MainNode);

@@ -78,7 +78,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
       _rtkNode = rtkNode;
       _mainNode = mainNode;
       // Component details are read from the main node, not the RTK node.
-      ComponentInfo = new RtkComponent(mainNode, sendHelper);
+      ComponentInfo = new RtkComponent(mainNode, sendHelper, false, TimeSpan.Zero);
     }
 
     public IComponentInfo ComponentInfo { get; }
