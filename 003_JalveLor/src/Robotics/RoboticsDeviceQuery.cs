@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using JalveLor.Cpms;
 using JalveLor.Robotics.Models.Snapshot;
 using JalveLor.Robotics.MowerInterface;
+using JalveLor.Robotics.MowerInterface.Models;
 using JalveLor.Statistics;
 using JalveLor.AlleZo;
 
