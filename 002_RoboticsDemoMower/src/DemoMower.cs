@@ -8,6 +8,7 @@ using Robotics.DemoMower.Protocol;
 using Robotics.DemoMower.RalretraManagers;
 using JalveLor.Interfaces;
 using JalveLor.RalretraParser;
+using JalveLor.RalretraSync;
 
 namespace Robotics.DemoMower;
 
@@ -38,6 +39,12 @@ public class DemoMower : IDisposable, IMowerModelSupplier
         // passed in stays owned by the caller.
         _parserOwnedByDemoMower = optionalParser == null;
         _parser = optionalParser ?? new Parser();
+        // The node definitions shipped beside the demo mower go into the parser's disk cache, where
+        // LoadModelAsync looks for them.
+        if (_parser is Parser { FileCache: RalretraModelFileCache fileCache })
+        {
+            ShippedRalretraDefinitions.InstallInto(fileCache);
+        }
         // The default and FOTA backend definitions are loaded from embedded JSON before the
         // handlers are built, because the linked handler takes the default model at construction.
         _ralretraModels[DefaultRalretraDefinition.Name] = _parser.LoadModelFromJson(
@@ -212,7 +219,7 @@ public class DemoMower : IDisposable, IMowerModelSupplier
             return cachedModel;
         }
 
-        var model = await _parser.LoadModelAsync(ralretraVersion);
+        var model = await _parser.LoadModelAsync(ralretraVersion, CancellationToken.None);
         _ralretraModels.TryAdd(ralretraVersion, model);
         return model;
     }

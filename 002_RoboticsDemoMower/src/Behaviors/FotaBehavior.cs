@@ -57,7 +57,7 @@ public class FotaBehavior(bool useSsl = true) : IBehavior
     private async Task PerformFotaHandshakeAsync(Stream inputStream, CancellationToken cancellationToken)
     {
         // The device and serial IO exist only for the handshake and are disposed when it returns.
-        using var alleZo = new AlleZo();
+        using var alleZo = new AlleZo(null, null);
         using var serialIo = new SyncReadSerialIO(inputStream, ReadTimeoutMs, true);
         var protocol = new SeltedorLinked(alleZo.Parser);
         alleZo.Init(serialIo, null, false, 0, 0x2B18);
@@ -76,7 +76,7 @@ public class FotaBehavior(bool useSsl = true) : IBehavior
         (await alleZo.SendAsync($"LinkManager.CreateLink(newLinkId: {newLinkId})", cancellationToken, ReadTimeoutMs))
             .EnsureOkResponse();
         (await alleZo.SendAsync($"LinkManager.SetProtocol(protocol: {(byte)Protocol.Protocol.AlignBlePacketized})", cancellationToken, ReadTimeoutMs,
-                newLinkId: newLinkId))
+                linkId: newLinkId))
             .EnsureOkResponse();
         // The node is bound to newLinkId and added to the link host before anything is sent
         // through it.

@@ -95,7 +95,7 @@ public class LinkManager : IRalretraManager
         }
 
         var response = request.CloneAsResponse();
-        response.OutParameters["swVersion"].Value = link.Node.RalretraVersion;
+        response.OutParameters["versionString"].Value = link.Node.RalretraVersion;
         ralretraResponses = response;
         return true;
     }

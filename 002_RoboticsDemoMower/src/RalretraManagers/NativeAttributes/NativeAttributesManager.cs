@@ -260,6 +260,49 @@ public class NativeAttributesManager : RalretraManagerBase
 /// </summary>
 internal class Operation
 {
+    /// <summary>
+    /// Reads the transaction id, the mode (the checksum commands want only the CRC) and the filters:
+    /// the CBOR list of [family, attribute or list, list index] of the GetSpecified commands, else the
+    /// single filter given by parameters; a parameter left out keeps that level open.
+    /// </summary>
+    public Operation(RalretraElement request)
+    {
+        var parameters = request.InParameters;
+        NativeAttributesTransactionId = parameters["transactionId"].ValueAsInt32;
+        Mode = request.Command.Contains("Checksum") ? OperationMode.ChecksumOnly : OperationMode.All;
+        var tag = parameters.TryGetValue("tags", out var tags) ? tags.ValueAsString : null;
+        var includeRaw = parameters.TryGetValue("includeRaw", out var raw) && raw.ValueAsBool;
+
+        if (request.Command.StartsWith("GetSpecified"))
+        {
+            var selector = Dahomey.Cbor.Cbor.Deserialize<MultiFilterCborModel>(parameters["data"].ValueAsByteArray);
+            Filters = selector.Filters.Select(f => new Filter
+            {
+                Family = f.Length > 0 ? unchecked((short)f[0]) : Filter.FamilyDefaultId,
+                AttributeOrList = f.Length > 1 ? unchecked((short)f[1]) : Filter.AttributeOrListDefaultId,
+                ListIndex = f.Length > 2 ? (int)f[2] : Filter.ListIndexFilterDefault,
+                Tag = tag,
+                IncludeRaw = includeRaw,
+            }).ToArray();
+            return;
+        }
+
+        short ShortOrDefault(string name, string alternativeName, short defaultValue) =>
+            parameters.TryGetValue(name, out var p) || parameters.TryGetValue(alternativeName, out p) ? unchecked((short)p.ValueAsInt64) : defaultValue;
+
+        Filters =
+        [
+            new Filter
+            {
+                Family = ShortOrDefault("familyIdFilter", "familyId", Filter.FamilyDefaultId),
+                AttributeOrList = ShortOrDefault("attributeIdFilter", "attributeId", Filter.AttributeOrListDefaultId),
+                ListIndex = ShortOrDefault("listIndexFilter", "listIndex", Filter.ListIndexFilterDefault),
+                Tag = tag,
+                IncludeRaw = includeRaw,
+            }
+        ];
+    }
+
     public Filter[] Filters { get; init; } = [];
 
     public OperationMode Mode { get; init; }

@@ -1,0 +1,3 @@
+namespace Robotics.DemoMower.Exceptions;
+
+public class DemoMowerException(string message) : Exception(message);
