@@ -1,4 +1,3 @@
-using Dahomey.Cbor;
 using Dahomey.Cbor.ObjectModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -36,7 +35,7 @@ namespace JalveLor.Format
 
             // Family, event and node are only added on success. Other results carry only the
             // response result, empty parameters and any error.
-            if (args.Element.ResponseResult == CommandResult.ResultCode_OK)
+            if (args.Element.ResponseResult == ResponseResult.Ok)
             {
                 objectToConvert.Add(nameof(args.Element.Family), args.Element.Family);
                 objectToConvert.Add("Event", args.Element.Command);
@@ -49,7 +48,7 @@ namespace JalveLor.Format
         }
 
         public static string Serialize(
-            IEnumerable<RalretraAttribute> ralretraAttributes,
+            this IEnumerable<RalretraAttribute> ralretraAttributes,
             Formatting formatting = Formatting.Indented, AttributeJsonFormat jsonFormat = AttributeJsonFormat.Default)
         {
             jsonFormat = jsonFormat.SimplifyFromDefault();
@@ -108,7 +107,7 @@ namespace JalveLor.Format
         public static List<RalretraAttribute> DeserializeAttributes(string jsonString, RalretraModel ralretraModel, bool throwException = true)
         {
             return DeserializeAttributes(jsonString, ralretraModel,
-                throwException ? ExceptionBehavior.Throw : ExceptionBehavior.LogAndGoOn);
+                throwException ? ExceptionBehavior.Throw : ExceptionBehavior.Ignore);
         }
 
         /// <returns>Can not contain null-elements</returns>
@@ -116,7 +115,7 @@ namespace JalveLor.Format
             bool throwException = true)
         {
             return DeserializeAttributes(jsonObject, ralretraModel,
-                throwException ? ExceptionBehavior.Throw : ExceptionBehavior.LogAndGoOn);
+                throwException ? ExceptionBehavior.Throw : ExceptionBehavior.Ignore);
         }
 
         /// <returns>Can not contain null-elements</returns>
@@ -1081,7 +1080,7 @@ namespace JalveLor.Format
         {
             var response = new Dictionary<string, object> { { "ResponseResult", ralretraElement.ResponseResult.ToString() } };
 
-            if (ralretraElement.ResponseResult == CommandResult.ResultCode_OK)
+            if (ralretraElement.ResponseResult == ResponseResult.Ok)
             {
                 response.Add("Parameters", GetJsonParametersObject(ralretraElement.OutParameters));
             }
