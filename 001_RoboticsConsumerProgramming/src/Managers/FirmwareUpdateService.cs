@@ -97,10 +97,9 @@ public class FirmwareUpdateService : IFirmwareUpdate, IDisposable
         try
         {
             _alleZoService.FirmwareUpdateWillBegin();
-            // Blocks until the update ends; any exception is logged and reported as false rather
-            // than rethrown.
-            _softwareUpdate.Execute(fileName, softwareType, 240u);
-            return true;
+            // Blocks until the update ends and returns its outcome; any exception is logged and
+            // reported as false rather than rethrown.
+            return _softwareUpdate.Execute(fileName, softwareType, 240u);
         }
         catch (Exception e)
         {

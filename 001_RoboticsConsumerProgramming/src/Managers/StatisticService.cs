@@ -31,7 +31,7 @@ public class StatisticService : ConsumerBackendApiBase
     /// </summary>
     public async Task SummarizeTestResult(string bundleName, bool passed)
     {
-        var statistics = TestCaseStatisticsCollector.Statistics;
+        var statistics = (JalveLor.Statistics.Statistics)TestCaseStatisticsCollector.Statistics;
         {
             statistics.Source = Source;
             statistics.Type = Type;

@@ -7,7 +7,6 @@ using JalveLor.Statistics;
 using JalveLor.TestSuite;
 using JalveLor.AlleZo;
 using JalveLor.RalretraScripting;
-using ILogger = JalveLor.Interfaces.ILogger;
 
 namespace JalveLor.Cpms;
 
@@ -74,7 +73,7 @@ public static class UnitTestSuite
         {
             // Waits for pending statistics writes so the caller sees complete output. Returns null
             // if no statistics event was raised.
-            await result.WaitForPendingWritesAsync();
+            await result.WaitForPendingWritesAsync(default);
         }
 
         return result;

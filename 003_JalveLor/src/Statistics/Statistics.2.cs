@@ -1,7 +1,4 @@
 using NLog;
-using Dahomey.Cbor;
-using Dahomey.Cbor.Serialization;
-using Dahomey.Cbor.ObjectModel;
 using JalveLor.Format;
 using JalveLor.AlleZo;
 using JalveLor.Bundle;

@@ -1,4 +1,3 @@
-using Dahomey.Cbor.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
