@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using JalveLor.Bundle;
 using JalveLor.Interfaces;
 using JalveLor.Linking;
-using JalveLor.Handheld.Battery.MemoryMapping;
 using JalveLor.TestSuite;
 using JalveLor.Statistics;
 using JalveLor.AlleZo;
