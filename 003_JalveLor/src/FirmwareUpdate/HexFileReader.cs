@@ -47,14 +47,7 @@ namespace JalveLor.FirmwareUpdate
         /// </summary>
         private static MemoryStructure ReadIntelRecord(string line, ref uint baseAddress)
         {
-            var bytes = ToBytes(line, 1);
-            if (bytes.Length < 5 || bytes.Length != bytes[0] + 5)
-                throw new FormatException($"Bad Intel HEX record length: {line}");
-            byte sum = 0;
-            foreach (var b in bytes)
-                sum += b;
-            if (sum != 0)
-                throw new FormatException($"Bad Intel HEX checksum: {line}");
+            var bytes = ToCheckedBytes(line, 1, 5, 0);
 
             var payload = new byte[bytes[0]];
             Array.Copy(bytes, 4, payload, 0, payload.Length);
@@ -82,14 +75,7 @@ namespace JalveLor.FirmwareUpdate
         {
             if (line.Length < 4 || line[0] != 'S')
                 throw new FormatException($"Not a firmware record: {line}");
-            var bytes = ToBytes(line, 2);
-            if (bytes.Length < 2 || bytes.Length != bytes[0] + 1)
-                throw new FormatException($"Bad S-record length: {line}");
-            byte sum = 0;
-            foreach (var b in bytes)
-                sum += b;
-            if (sum != 0xFF)
-                throw new FormatException($"Bad S-record checksum: {line}");
+            var bytes = ToCheckedBytes(line, 2, 1, 0xFF);
 
             int addressLength = line[1] - '0';
             if (addressLength < 1 || addressLength > 3)
@@ -103,11 +89,23 @@ namespace JalveLor.FirmwareUpdate
             return new MemoryStructure { Address = address, Data = payload, DataLen = payload.Length };
         }
 
-        private static byte[] ToBytes(string line, int offset)
+        /// <summary>
+        /// The record's bytes after its start characters: there are as many as the first byte plus
+        /// countOffset, and they sum to checksum modulo 256.
+        /// </summary>
+        private static byte[] ToCheckedBytes(string line, int offset, int countOffset, byte checksum)
         {
             if ((line.Length - offset) % 2 != 0)
                 throw new FormatException($"Odd number of hex digits: {line}");
-            return Convert.FromHexString(line.AsSpan(offset));
+            var bytes = Convert.FromHexString(line.AsSpan(offset));
+            if (bytes.Length < 2 || bytes.Length != bytes[0] + countOffset)
+                throw new FormatException($"Bad record length: {line}");
+            byte sum = 0;
+            foreach (var b in bytes)
+                sum += b;
+            if (sum != checksum)
+                throw new FormatException($"Bad record checksum: {line}");
+            return bytes;
         }
     }
 }
