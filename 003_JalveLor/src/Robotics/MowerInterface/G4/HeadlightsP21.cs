@@ -1,8 +1,6 @@
 using JalveLor.Robotics.MowerInterface.Enumerations;
 using System.Threading.Tasks;
 using static JalveLor.Robotics.MowerInterface.SendHelper;
-using static JalveLor.Robotics.MowerInterface.EventDistributionExtensions;
-using static JalveLor.Robotics.MowerInterface.ComponentIds;
 using System;
 using System.Diagnostics.CodeAnalysis;
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using static JalveLor.Robotics.MowerInterface.SendHelper;
 using System.Collections.Generic;
 using System.Linq;
-using static JalveLor.Robotics.MowerInterface.ComponentIds;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using JalveLor.Robotics.MowerInterface.Events;

@@ -2,7 +2,6 @@ using JalveLor.Robotics.MowerInterface.Enumerations;
 using System;
 using System.Threading.Tasks;
 using static JalveLor.Robotics.MowerInterface.SendHelper;
-using static JalveLor.Robotics.MowerInterface.EventDistributionExtensions;
 
 namespace JalveLor.Robotics.MowerInterface.G4;
 

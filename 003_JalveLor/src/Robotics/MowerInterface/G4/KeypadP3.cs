@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using JalveLor.Robotics.MowerInterface.Enumerations;
 using static JalveLor.Robotics.MowerInterface.SendHelper;
-using static JalveLor.Robotics.MowerInterface.ComponentIds;
 
 namespace JalveLor.Robotics.MowerInterface.G4;
 
