@@ -1,10 +1,13 @@
 using System.Net;
 using JalveLor.Bundle;
 using JalveLor.Exceptions;
+using JalveLor.RalretraParser;
+using JalveLor.RalretraParser.RalretraAttributeCompilation;
 using JalveLor.Robotics.Cloud.Authentication;
 using JalveLor.Robotics.Cloud.BundleSelector;
 using JalveLor.Robotics.Cloud.RollOutManagement;
 using JalveLor.Robotics.RollOutManagement;
+using JalveLor.Robotics.UI.ViewModels.OperationsViewModels;
 using Xunit;
 
 namespace Robotics.Tests;
@@ -59,5 +62,20 @@ public class CloudTests
         Assert.Equal("release", Assert.IsType<BaseBranchBundleMatch>(matches[1]).BranchName);
         Assert.Equal("b3", Assert.IsType<FallbackBundleMatch>(matches[2]).Bundle.Id);
         Assert.Equal("token", handler.Request!.Headers.GetValues("token").Single());
+    }
+
+    [Fact]
+    public void DurationEditReachesTheArgument()
+    {
+        var argument = new RalretraArgument { Name = "timeout", Type = new RalretraTypeElement { SimpleType = RalretraSimpleType.UInt32 }, Value = 0u };
+        var parameter = new CompiledAttributeCommand.SimpleTypeParameter { Name = "timeout", Type = RalretraSimpleType.UInt32 };
+        var viewModel = (OperationDurationParameterViewModel)GlobalOperationSettings.OperationFactory.CreateParameterViewModel(
+            RalretraSimpleType.UInt32, parameter, "", "", "Timeout", argument, "tDuration");
+
+        viewModel.Hours = 1;
+        viewModel.Minutes = 2;
+
+        Assert.Equal(3720u, argument.ValueAsUInt32);
+        Assert.True(viewModel.Edited);
     }
 }
