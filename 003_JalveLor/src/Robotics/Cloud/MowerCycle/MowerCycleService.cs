@@ -101,7 +101,7 @@ public static class MowerCycleService
 			// logged there, and rethrown.
 			if (throwException)
 				throw new JalveLorHttpException(
-					message: $"Got non-success status code when trying to get {nameof(GetMowerCycleFileLinks)}",
+					msg: $"Got non-success status code when trying to get {nameof(GetMowerCycleFileLinks)}",
 					statusCode: response.StatusCode);
 			else
 				_logger.Error(
@@ -158,7 +158,7 @@ public static class MowerCycleService
 			}
 			if (throwException)
 				throw new JalveLorHttpException(
-					message: $"Got non-success status code when trying to get {nameof(GetMowerCycleFileLinksByFilePaths)}",
+					msg: $"Got non-success status code when trying to get {nameof(GetMowerCycleFileLinksByFilePaths)}",
 					statusCode: response.StatusCode);
 			else
 				_logger.Error(
@@ -230,7 +230,7 @@ public static class MowerCycleService
 			}
 			if (throwException)
 				throw new JalveLorHttpException(
-					message: $"Got non-success status code when trying to get {nameof(GetMowerCycleMetadataRecords)}",
+					msg: $"Got non-success status code when trying to get {nameof(GetMowerCycleMetadataRecords)}",
 					statusCode: response.StatusCode);
 			else
 				_logger.Error(
@@ -280,7 +280,7 @@ public static class MowerCycleService
 			}
 			if (throwException)
 				throw new JalveLorHttpException(
-					message: $"Got non-success status code when trying to get {nameof(GetMowerCycleTimeRange)}",
+					msg: $"Got non-success status code when trying to get {nameof(GetMowerCycleTimeRange)}",
 					statusCode: response.StatusCode);
 			else
 				_logger.Error(
@@ -338,7 +338,7 @@ public static class MowerCycleService
 			// data.
 			if (throwException)
 				throw new JalveLorHttpException(
-					message: $"Got non-success status code when trying to get {nameof(GetSerialNumbersWithMowerCycleDataAsync)}",
+					msg: $"Got non-success status code when trying to get {nameof(GetSerialNumbersWithMowerCycleDataAsync)}",
 					statusCode: response.StatusCode);
 			else
 				_logger.Error(
