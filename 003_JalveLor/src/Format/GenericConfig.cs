@@ -7,7 +7,7 @@ namespace JalveLor.Format
     /// A device configuration as the formatter reads and writes it: the device identity and its
     /// nodes.
     /// </summary>
-    public class GenericConfig
+    public class GenericConfig : JalveLorConfig
     {
         public string Version { get; set; }
 
