@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 using JalveLor.Robotics.MowerInterface;
 using JalveLor.AlleZo;
+using JalveLor.RalretraParser;
 
 namespace JalveLor.Robotics
 {
@@ -25,7 +26,7 @@ namespace JalveLor.Robotics
             var response = await _alleZo.SendAsync(message, System.Threading.CancellationToken.None, timeoutMs ?? _alleZo.ResponseTimeout);
             var retVal = new Response()
             {
-                Failed = !response.ResponseResult.Equals(RalretraResponses.SuccessEnum.SUCCESS)
+                Failed = !response.ResponseResult.Equals(ResponseResult.Ok)
             };
 
             foreach (var (key, ralretraArgument) in response.OutParameters)
