@@ -88,17 +88,15 @@ namespace JalveLor.Protocols.Seltedor
         }
 
         /// <summary>
-        /// Link manager commands (protocol key linked=true) go with ctrl 0, on the root link when
-        /// JalveLorFeature.RoboticsOnlyLinkLayerCommandsOnRoot is set; everything else is data for
-        /// the element's link, in the payload type of its node.
+        /// Link manager commands (protocol key linked=true) go with ctrl 0, everything else as data
+        /// in the payload type of the node; both on the element's link.
         /// </summary>
         public byte[] RalretraElementToByteArray(RalretraElement ralretraElement, out int transactionId)
         {
-            var isLinkManager = IsLinkManagerElement(ralretraElement);
-            var linkId = isLinkManager && JalveLorFeature.RoboticsOnlyLinkLayerCommandsOnRoot ? 0 : ralretraElement.LinkId;
+            var ctrl = IsLinkManagerElement(ralretraElement) ? LinkManagerCtrl : DataCtrl;
             var node = FindNode(ralretraElement.LinkId, false, 0);
             var buffer = new byte[EstimateFrameSize(ralretraElement)];
-            var length = _encoder.Encode(ralretraElement, linkId, isLinkManager ? LinkManagerCtrl : DataCtrl, buffer, 0, node, out transactionId);
+            var length = _encoder.Encode(ralretraElement, ralretraElement.LinkId, ctrl, buffer, 0, node, out transactionId);
             return buffer.Take(length).ToArray();
         }
 
