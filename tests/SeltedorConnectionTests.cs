@@ -1,0 +1,153 @@
+using JalveLor.AlleZo;
+using JalveLor.Interfaces;
+using JalveLor.Protocols.Creators;
+using JalveLor.Protocols.Seltedor;
+using JalveLor.RalretraParser;
+using Xunit;
+
+namespace Robotics.Tests;
+
+public class SeltedorConnectionTests
+{
+    // An in-process device answering as 002's LegacyMessageHandler (probe, IsPacketTypeSupported)
+    // and LinkManager (Discover, Connect, GetVersionString) do. Its nodes report the minimal link
+    // model as their version, which the connecting parser already holds.
+    private sealed class LoopbackMower : ISerialIO
+    {
+        private static readonly byte[] PacketTypeSupportedRequest = { 0x02, 0x60, 0x02, 0x06, 0xFD, 0xFC, 0x03 };
+        private static readonly byte[] PacketTypeSupportedResponse = { 0x02, 0x61, 0x02, 0x00, 0x01, 0x0E, 0x03 };
+        private readonly (int Type, string Name)[] _nodes = { (40, "Main"), (51, "Wifi") };
+        private readonly IParser _parser = new Parser();
+        private readonly LinkManagerEncoder _encoder;
+
+        public LoopbackMower()
+        {
+            _parser.SetActiveModel(_parser.LoadModelFromJson(SeltedorLinked.MinimalLinkModelVersion, MinimalLinkModel.MinimalModel));
+            _encoder = new LinkManagerEncoder { Owner = new SeltedorLinked(_parser) };
+        }
+
+        // How the data answer (G3 payload after the header) is sent back: as is, NAK, bad CRC, none.
+        public string DataAnswer { get; set; } = "ok";
+
+        public event EventHandler<byte[]>? BytesReceived;
+        public event EventHandler<byte[]>? BytesSent;
+        public event EventHandler<string>? Connected;
+        public event EventHandler<string>? ConnectionFailed;
+        public event EventHandler<string>? Disconnected;
+        public void Terminate() { }
+        public void Close() { }
+        public bool Open() => true;
+        public void Init(string portName = "") { }
+        public Task<bool> OpenAsync(CancellationToken cancel) => Task.FromResult(true);
+        public Task SendAsync(byte[] message, CancellationToken cancel) { Send(message); return Task.CompletedTask; }
+
+        public void Send(byte[] message)
+        {
+            BytesSent?.Invoke(this, message);
+            foreach (var answer in Answer(message))
+            {
+                BytesReceived?.Invoke(this, answer);
+            }
+        }
+
+        private IEnumerable<byte[]> Answer(byte[] frame)
+        {
+            if (frame[1] != LinkManagerEncoder.LinkedPacketType)
+            {
+                // The legacy handler answers the probe with a bare NAK.
+                yield return frame.SequenceEqual(PacketTypeSupportedRequest) ? PacketTypeSupportedResponse : new byte[] { 0x02, 0x7F };
+                yield break;
+            }
+
+            var body = frame[1..^1];
+            var linkId = BitConverter.ToUInt32(body, 3);
+            if (body[7] == 0x01)
+            {
+                // G3 data: only LinkManager.GetVersionString (96, sub command 0) is answered.
+                var version = System.Text.Encoding.ASCII.GetBytes(SeltedorLinked.MinimalLinkModelVersion + "\0");
+                var payload = DataAnswer == "nak" ? new byte[] { 0x7F, 0x01, 0x00 } : new byte[] { 0x61, (byte)(version.Length + 1), 0x00 }.Concat(version).ToArray();
+                if (DataAnswer != "none") yield return DataFrame(linkId, payload, DataAnswer == "badcrc");
+                yield break;
+            }
+
+            var request = _encoder.Decode(body, 0, body.Length, out _, out _, out _, out _, out _, out _, _parser, out _, new List<RalretraElement>());
+            var nodes = request.Command == "Discover" ? _nodes : _nodes.Where(n => n.Type == request.InParameters["nodeType"].ValueAsInt32).Take(1).ToArray();
+            foreach (var node in nodes)
+            {
+                var response = request.CloneElement();
+                response.EncodeAsType = RalretraElementType.Response;
+                if (request.Command == "Discover")
+                {
+                    response.OutParameters["tracebackId"].Value = request.InParameters["tracebackId"].ValueAsUInt32;
+                    response.OutParameters["nodeType"].Value = (uint)node.Type;
+                    response.OutParameters["nodeName"].Value = node.Name;
+                }
+                else
+                {
+                    response.OutParameters["newLinkId"].Value = request.InParameters["linkId"].ValueAsUInt32;
+                }
+
+                var buffer = new byte[256];
+                var length = _encoder.Encode(response, 0, 0, buffer, 0, PayloadType.RoboticsProtocol1, out _);
+                yield return buffer[..length];
+            }
+        }
+
+        private static byte[] DataFrame(uint linkId, byte[] payload, bool badCrc)
+        {
+            var frame = new List<byte> { 0x02, 0xFD, 0, 0 };
+            frame.AddRange(BitConverter.GetBytes(linkId));
+            frame.Add(0x01);
+            var length = (ushort)(frame.Count - 4 + 1 + payload.Length + 2);
+            frame[2] = (byte)length;
+            frame[3] = (byte)(length >> 8);
+            frame.Add(Checksum.CalcCrc8(frame.ToArray(), 1, frame.Count - 1));
+            frame.AddRange(payload);
+            frame.Add((byte)(Checksum.CalcCrc8(payload, 0, payload.Length - 1) ^ (badCrc ? 0xFF : 0)));
+            frame.Add(0x03);
+            return frame.ToArray();
+        }
+    }
+
+    private static async Task<(AlleZo AlleZo, LoopbackMower Mower)> ConnectAsync()
+    {
+        var mower = new LoopbackMower();
+        var alleZo = new AlleZo(null, null, null);
+        alleZo.LinkHost.DiscoverTimeout = 200;
+        alleZo.Init(mower, null);
+        Assert.Equal(AlleZoConnectionStatus.Connected, await alleZo.OpenAsync(new SeltedorCreator()));
+        return (alleZo, mower);
+    }
+
+    [Fact]
+    public async Task OpenAsyncDetectsTheLinkedProtocolDiscoversTheNodesAndGetsAResponse()
+    {
+        var (alleZo, _) = await ConnectAsync();
+        using var device = alleZo;
+
+        Assert.Equal(SeltedorLinked.ProtocolName, alleZo.Protocol.Name());
+        Assert.Equal(new[] { "Main", "Wifi" }, alleZo.LinkHost.Nodes.Select(n => n.Name));
+        Assert.All(alleZo.LinkHost.Nodes, n => Assert.Equal(SeltedorLinked.MinimalLinkModelVersion, n.ModelVersion));
+
+        var response = await alleZo.SendAsync("LinkManager.GetVersionString()", CancellationToken.None);
+        Assert.Equal(ResponseResult.Ok, response.ResponseResult);
+        Assert.Equal(SeltedorLinked.MinimalLinkModelVersion, response.OutParameters["versionString"].ValueAsString);
+    }
+
+    // A NAK refuses the request; a frame with a bad CRC is dropped, so the request times out as
+    // one that gets no answer at all.
+    [Theory]
+    [InlineData("nak", ResponseResult.Error)]
+    [InlineData("badcrc", ResponseResult.Timeout)]
+    [InlineData("none", ResponseResult.Timeout)]
+    public async Task ARefusedCorruptOrMissingAnswerIsReported(string answer, ResponseResult expected)
+    {
+        var (alleZo, mower) = await ConnectAsync();
+        using var device = alleZo;
+        mower.DataAnswer = answer;
+
+        var response = await alleZo.SendAsync("LinkManager.GetVersionString()", CancellationToken.None);
+
+        Assert.Equal(expected, response.ResponseResult);
+    }
+}
