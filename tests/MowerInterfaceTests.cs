@@ -3,6 +3,7 @@ using JalveLor.Robotics.Enumerations;
 using JalveLor.Robotics.Models.Snapshot.DeviceInformation;
 using JalveLor.Robotics.Models.Snapshot.Timer;
 using JalveLor.Robotics.MowerInterface;
+using JalveLor.Robotics.MowerInterface.G3;
 using JalveLor.Robotics.MowerInterface.Snapshot;
 using JalveLor.Robotics.MowerInterface.TimeTable;
 using Xunit;
@@ -51,5 +52,30 @@ public class MowerInterfaceTests
         Assert.Equal(("09:30", "24:00", true), (back[0].Start.ToString(), back[0].End.ToString(), back[0].Enabled));
         Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Sunday }, back[0].EnabledWeekDays);
         Assert.Equal(("01:00", "02:00", false, DayOfWeek.Wednesday), (back[1].Start.ToString(), back[1].End.ToString(), back[1].Enabled, back[1].EnabledWeekDays.Single()));
+    }
+
+    [Fact]
+    public async Task ComponentReadsThroughSendHelperAndKeepsValuesUntilExpiry()
+    {
+        var sent = new List<string>();
+        var sendHelper = new SendHelper((message, node, timeoutMs) =>
+        {
+            sent.Add(message);
+            return Task.FromResult<IResponse>(MakeResponse(("mowertemp", (short)123)));
+        }, (family, command, node) => true, (command, node, outParameters) => true, 300, null);
+
+        var sensor = new FrostSensor(sendHelper, true, TimeSpan.FromMilliseconds(200));
+        Assert.Equal(12.3f, await sensor.GetTemperature());
+        Assert.Equal(12.3f, await sensor.GetTemperature());
+        Assert.Equal(new[] { "RealTimeData.GetSensorData()" }, sent);
+
+        await Task.Delay(300);
+        Assert.Equal(12.3f, await sensor.GetTemperature());
+        Assert.Equal(2, sent.Count);
+
+        var uncached = new FrostSensor(sendHelper, false, TimeSpan.FromMinutes(1));
+        await uncached.GetTemperature();
+        await uncached.GetTemperature();
+        Assert.Equal(4, sent.Count);
     }
 }

@@ -149,7 +149,7 @@ namespace JalveLor.Robotics.MowerInterface
         /// </summary>
         /// <param name="fileData"></param>
         /// <returns></returns>
-        internal async Task<NativeAttributeSetResult> SetCurrentSiteCloneFileWorkaroundAsync(byte[] fileData, CancellationToken cancellationToken)
+        internal async Task<NativeAttributeSetResult> SetCurrentSiteCloneFileWorkaroundAsync(byte[] fileData, CancellationToken cancellationToken = default)
         {
             // The family and attribute ids are set explicitly on the command, and IsValidCmd is
             // forced true. These ids must match those in GetMowerCloneFileDataWorkaroundAsync so
