@@ -1047,7 +1047,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
                 case MowerCloneFileType.CurrentSite:
                     var siteNativeAttributeResult = await SendHelper.NativeAttributesHandler.SetRawAsync("SiteManager/CurrentSite", fileData, CancellationToken.None, CloneChecksumTimeout, false, 230, 60_000);
                     if (siteNativeAttributeResult.Success) return true;
-                    siteNativeAttributeResult = await SendHelper.SetCurrentSiteCloneFileWorkaroundAsync(fileData, CancellationToken.None);
+                    siteNativeAttributeResult = await SendHelper.SetCurrentSiteCloneFileWorkaroundAsync(fileData);
                     if (!siteNativeAttributeResult.Success) _logger.Error($"Failed setting mower clone data for {fileType}, {siteNativeAttributeResult.Error}");
                     return siteNativeAttributeResult.Success;
                 case MowerCloneFileType.MowerApi:
