@@ -88,5 +88,5 @@ public interface ICuttingHeightMotor : IComponentReady
     ///     Gets the left and right offsets of the cutting height
     /// </summary>
     /// <returns>The left and right offsets</returns>
-    public Task<(short?, short?)> GetOffset();
+    public Task<(short? LeftOffset, short? RightOffset)> GetOffset();
 }

@@ -126,7 +126,7 @@ public class CuttingHeightMotor : ComponentBase, ICuttingHeightMotor, IComponent
         return await Task.FromResult(false);
     }
 
-    public async Task<(short? offsetLeft, short? offsetRight)> GetOffset() {
+    public async Task<(short? LeftOffset, short? RightOffset)> GetOffset() {
         return await Task.FromResult((((short?)null), ((short?)null)));
     }
 

@@ -134,6 +134,11 @@ public class MowerStatus : ComponentBase,
         return message;
     }
 
+    /// <summary>
+    /// Reads the first message slot; a zero code means the list is empty.
+    /// </summary>
+    public async Task<bool> HasMessages() => (await this.GetMessage(1)).Code != 0;
+
     public async Task<bool> ClearMessages()
     {
         var result = await this.SendHelper.ExecFunction(this.ClearMessagesMessage);

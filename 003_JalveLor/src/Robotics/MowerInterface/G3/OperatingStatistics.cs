@@ -18,6 +18,7 @@ public class OperatingStatistics : ComponentBase,
     private const    string OperatingDataMessage           = "OperatingData.GetOperatingData()";
     private const    string StatisticCountersMessage       = "OperatingData.GetMowerStatisticCounters()";
     private const    string GetAllStatisticsMessage        = "Statistics.GetAllStatistics()";
+    private const    string GetCounterMessage              = "OperatingData.GetCounter(counterId:{0})";
     private const    string CompleteChargesValue           = "completecharges";
     private const    string TotalRunningTimeValue          = "totalrunningtime";
     private const    string TotalCuttingTimeValue          = "totalcuttingtime";
@@ -194,6 +195,13 @@ public class OperatingStatistics : ComponentBase,
 
         var result = await this.SendHelper.ExecFunction(command);
         return !result.Failed;
+    }
+
+    public async Task<MowerCounter> GetCounter(ushort index)
+    {
+        var result = await this.SendHelper.ExecFunction(string.Format(GetCounterMessage, index));
+        // A failed reply returns null and is not mapped.
+        return result.Failed ? null : SnapshotPropertyApplicator.Applicator<MowerCounter>(result, Generation.G3);
     }
 
     public async Task<MowerCompleteStatistics> GetAllStatistics()

@@ -51,6 +51,7 @@ public class WheelMotor : ComponentBase, IWheelMotor, IComponentReady
     /// the cache.
     /// </summary>
     private readonly Func<Task<MowerState>> _mowerStateFunc;
+    private readonly NLog.Logger _logger = NLog.LogManager.GetCurrentClassLogger();
     /// <summary>
     /// Guards against a second ramp loop; the loop runs only while this is true and StopWheelMotors
     /// clears it.
@@ -255,6 +256,27 @@ public class WheelMotor : ComponentBase, IWheelMotor, IComponentReady
 
         var result = await SendHelper.ExecFunction(string.Format(WheelMotorPowerMessage, WheelMotorCutPower, WheelMotorCutPower));
         return !result.Failed;
+    }
+
+    /// <summary>
+    /// G3 runs its wheels only together (different power per wheel crashes the mower, see
+    /// SetWheelMotorsPower), so a single wheel is not started and false is returned.
+    /// </summary>
+    public Task<bool> StartLeftWheelMotor(sbyte power, CancellationToken cancellationToken) => RefuseSingleWheel("left");
+
+    public Task<bool> StartRightWheelMotor(sbyte power, CancellationToken cancellationToken) => RefuseSingleWheel("right");
+
+    /// <summary>
+    /// Both wheels stop, as one wheel alone can't be left running on G3.
+    /// </summary>
+    public Task<bool> StopLeftWheelMotors() => StopWheelMotors();
+
+    public Task<bool> StopRightWheelMotors() => StopWheelMotors();
+
+    private Task<bool> RefuseSingleWheel(string wheel)
+    {
+        _logger.Warn("G3 can't run the {Wheel} wheel motor alone", wheel);
+        return Task.FromResult(false);
     }
 
     public async Task InitializeWheelMotors()
