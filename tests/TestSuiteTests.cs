@@ -73,4 +73,14 @@ public class TestSuiteTests
         Assert.True(suite.LatestTestResult.Failed);
         Assert.Contains("undefined_name", suite.LatestTestResult.FailMessage);
     }
+
+    [Fact]
+    public async Task CommandSentThroughAlleZoWithoutAnOkAnswerFailsTheTest()
+    {
+        // The AlleZo has no device, so the command gets no answer.
+        var (suite, _, _) = await RunAsync("def run():\n    ralretraTestRunner.SafeSend('System.GetSwPackageVersionString()', 100)\n");
+
+        Assert.True(suite.LatestTestResult.Failed);
+        Assert.Equal("System.GetSwPackageVersionString(): Undefined", suite.LatestTestResult.FailMessage);
+    }
 }
