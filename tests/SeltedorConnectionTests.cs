@@ -3,14 +3,16 @@ using JalveLor.Interfaces;
 using JalveLor.Protocols.Creators;
 using JalveLor.Protocols.Seltedor;
 using JalveLor.RalretraParser;
+using Robotics.DemoMower.Models;
 using Xunit;
 
 namespace Robotics.Tests;
 
 public class SeltedorConnectionTests
 {
-    // An in-process device answering as 002's LegacyMessageHandler (probe, IsPacketTypeSupported)
-    // and LinkManager (Discover, Connect, GetVersionString) do. Its nodes report the minimal link
+    // A device answering as 002's LegacyMessageHandler (probe, IsPacketTypeSupported) and
+    // LinkManager (Discover, Connect, SetProtocol, GetVersionString) do, but whose nodes keep the
+    // Robotics protocol 1 (G3) payload, the one that has a NAK. Its nodes report the minimal link
     // model as their version, which the connecting parser already holds.
     private sealed class LoopbackMower : ISerialIO
     {
@@ -71,24 +73,29 @@ public class SeltedorConnectionTests
             }
 
             var request = _encoder.Decode(body, 0, body.Length, out _, out _, out _, out _, out _, out _, _parser, out _, new List<RalretraElement>());
-            var nodes = request.Command == "Discover" ? _nodes : _nodes.Where(n => n.Type == request.InParameters["nodeType"].ValueAsInt32).Take(1).ToArray();
-            foreach (var node in nodes)
+            var responses = new List<RalretraElement>();
+            foreach (var node in request.Command == "Discover" ? _nodes : _nodes.Take(1))
             {
                 var response = request.CloneElement();
                 response.EncodeAsType = RalretraElementType.Response;
-                if (request.Command == "Discover")
+                switch (request.Command)
                 {
-                    response.OutParameters["tracebackId"].Value = request.InParameters["tracebackId"].ValueAsUInt32;
-                    response.OutParameters["nodeType"].Value = (uint)node.Type;
-                    response.OutParameters["nodeName"].Value = node.Name;
-                }
-                else
-                {
-                    response.OutParameters["newLinkId"].Value = request.InParameters["linkId"].ValueAsUInt32;
+                    case "Discover":
+                        response.OutParameters["tracebackId"].Value = request.InParameters["tracebackId"].ValueAsUInt32;
+                        response.OutParameters["nodeType"].Value = (uint)node.Type;
+                        response.OutParameters["nodeName"].Value = node.Name;
+                        break;
+                    case "Connect":
+                        response.OutParameters["newLinkId"].Value = request.InParameters["linkId"].ValueAsUInt32;
+                        break;
+                    case "SetProtocol":
+                        response.OutParameters["result"].Value = (byte)1;
+                        response.OutParameters["protocol"].Value = (byte)PayloadType.RoboticsProtocol1;
+                        break;
                 }
 
                 var buffer = new byte[256];
-                var length = _encoder.Encode(response, 0, 0, buffer, 0, PayloadType.RoboticsProtocol1, out _);
+                var length = _encoder.Encode(response, linkId, 0, buffer, 0, PayloadType.RoboticsProtocol1, out _);
                 yield return buffer[..length];
             }
         }
@@ -119,19 +126,26 @@ public class SeltedorConnectionTests
         return (alleZo, mower);
     }
 
+    // The demo mower in-process: its nodes speak Robotics protocol 2 once asked, and report its
+    // default definition, which mower and app share through one parser here.
     [Fact]
-    public async Task OpenAsyncDetectsTheLinkedProtocolDiscoversTheNodesAndGetsAResponse()
+    public async Task OpenAsyncOnTheDemoMowerDetectsTheLinkedProtocolDiscoversTheNodesAndGetsAResponse()
     {
-        var (alleZo, _) = await ConnectAsync();
-        using var device = alleZo;
+        const string version = "LinkManager_v5_rc1.json";
+        var parser = new Parser();
+        using var mower = new DemoMower.DemoMower(new MowerModel { Nodes = { new NodeModel(40, "Main", version), new NodeModel(51, "Wifi", version) } }, parser);
+        using var alleZo = new AlleZo(null, null, null, null, null, parser);
+        alleZo.LinkHost.DiscoverTimeout = 200;
+        alleZo.Init(mower.SerialIo, null);
 
+        Assert.Equal(AlleZoConnectionStatus.Connected, await alleZo.OpenAsync(new SeltedorCreator()));
         Assert.Equal(SeltedorLinked.ProtocolName, alleZo.Protocol.Name());
         Assert.Equal(new[] { "Main", "Wifi" }, alleZo.LinkHost.Nodes.Select(n => n.Name));
-        Assert.All(alleZo.LinkHost.Nodes, n => Assert.Equal(SeltedorLinked.MinimalLinkModelVersion, n.ModelVersion));
+        Assert.All(alleZo.LinkHost.Nodes, n => Assert.Equal((version, 1), (n.ModelVersion, n.PayloadType)));
 
         var response = await alleZo.SendAsync("LinkManager.GetVersionString()", CancellationToken.None);
         Assert.Equal(ResponseResult.Ok, response.ResponseResult);
-        Assert.Equal(SeltedorLinked.MinimalLinkModelVersion, response.OutParameters["versionString"].ValueAsString);
+        Assert.Equal(version, response.OutParameters["versionString"].ValueAsString);
     }
 
     // A NAK refuses the request; a frame with a bad CRC is dropped, so the request times out as

@@ -360,15 +360,23 @@ public class LinkHost : ILinkHost
     }
 
     /// <summary>
-    /// Adds the node and reads its model version, model, static id and name. A node that fails
-    /// this is removed and InitFailed raised.
+    /// Adds the node with the link model, asks for its payload type and reads its model version,
+    /// model, static id and name. A node that does not answer the payload type keeps the default
+    /// one; a node that fails the rest is removed and InitFailed raised.
     /// </summary>
     private async Task<INode> InitializeNodeAsync(NodeDescriptor descriptor, uint linkId, CancellationToken cancel)
     {
         var node = new DeviceNode(_device, _loginHandler, descriptor, linkId, Link, this);
+        node.SetModel(LinkModel);
         AddNode(node);
         try
         {
+            var payloadType = await _device.SendAsync(Link.SetPayloadTypeCommand(), cancel, ConnectTimeout, true, LinkModel, linkId).ConfigureAwait(false);
+            if (payloadType.ResponseResult == ResponseResult.Ok)
+            {
+                node.PayloadType = Link.DecodePayloadType(payloadType);
+            }
+
             await node.InitializeAsync(cancel).ConfigureAwait(false);
         }
         catch (Exception e) when (e is not OperationCanceledException)
@@ -381,11 +389,6 @@ public class LinkHost : ILinkHost
 
             InitFailed?.Invoke(this, node);
             return null;
-        }
-
-        if (node.Model == null)
-        {
-            LoadModelFailed?.Invoke(this, node);
         }
 
         Connected?.Invoke(this, node);

@@ -3,8 +3,8 @@ namespace JalveLor.Protocols.Seltedor
     public static class MinimalLinkModel
     {
         /// <summary>
-        /// Just enough model to discover, connect, name and version a node before its full model is
-        /// loaded.
+        /// Just enough model to discover, connect, set the payload type of, name and version a node
+        /// before its full model is loaded.
         /// </summary>
         public const string MinimalModel = @"{
   ""methods"": [
@@ -117,6 +117,44 @@ namespace JalveLor.Protocols.Seltedor
         {
           ""key"": ""responseId"",
           ""value"": 19
+        }
+      ]
+    },
+    {
+      ""command"": ""SetProtocol"",
+      ""family"": ""LinkManager"",
+      ""inParams"": [
+        {
+          ""name"": ""protocol"",
+          ""type"": ""uint8""
+        }
+      ],
+      ""outParams"": [
+        {
+          ""name"": ""responseId"",
+          ""type"": ""uint8""
+        },
+        {
+          ""name"": ""result"",
+          ""type"": ""uint8""
+        },
+        {
+          ""name"": ""protocol"",
+          ""type"": ""uint8""
+        }
+      ],
+      ""protocol"": [
+        {
+          ""key"": ""linked"",
+          ""value"": ""true""
+        },
+        {
+          ""key"": ""requestId"",
+          ""value"": 8
+        },
+        {
+          ""key"": ""responseId"",
+          ""value"": 9
         }
       ]
     },
