@@ -1,3 +1,5 @@
+using JalveLor.AlleZo;
+using JalveLor.Protocols.Creators;
 using JalveLor.RalretraParser;
 using JalveLor.Robotics.MowerInterface;
 using JalveLor.Robotics.MowerInterface.G4;
@@ -13,55 +15,72 @@ public class MowerG4Tests
     {
         System = { SerialNumber = 777702904, DeviceType = 29, DeviceVariant = 4 },
         Pin = 4711,
-        Battery = { BatteryLevel = 56 }
+        Battery = { BatteryLevel = 56 },
+        Nodes =
+        {
+            new(40, "Main", "40.12_Main-App-P005_73.2", 0, null, new(20, 17)),
+            new(51, "Wifi-BLE", "51.1_Wifi-BLE-App_73.2", 0, null, new(20, 21))
+        }
     };
 
-    // Answers on the Main node as the demo mower's P005 definition (40.12_Main-App-P005_73.2) names
-    // the values, read from the model at each call; other commands and nodes fail.
-    private static SendHelper DemoSendHelper(MowerModel model, string mainNodeName = "Main")
+    // Sends to the linked node named, or to the device, as the app's mower interface helper does;
+    // a node the mower lacks gives a failed response.
+    private static async Task<IResponse> Send(AlleZo alleZo, string message, IMowerNode node, int timeout)
     {
-        Task<IResponse> Send(string message, IMowerNode node, int timeout)
-        {
-            (string, object)[] values = node?.Name != mainNodeName ? null : message switch
-            {
-                "System.GetSerialNumber()" => [("serialNumber", model.System.SerialNumber)],
-                "System.GetModel()" => [("deviceType", model.System.DeviceType), ("deviceVariant", model.System.DeviceVariant)],
-                "Security.GetPinCode()" => [("pinCode", model.Pin)],
-                "Battery.GetBatteryLevel()" => [("batteryLevel", model.Battery.BatteryLevel)],
-                _ => null
-            };
-            var response = new Response { Failed = values == null };
-            foreach (var (name, value) in values ?? [])
-                response[name] = new ResponseValue(new RalretraArgument { Name = name, Value = value });
-            return Task.FromResult<IResponse>(response);
-        }
+        var target = node == null ? alleZo : alleZo.LinkHost.Nodes.FirstOrDefault(n => n.Name == node.Name && n.Type == node.Type) as IAlleZo;
+        if (target == null) return new Response { Failed = true };
 
-        return new SendHelper(Send, (_, _, _) => true, (_, _, _) => true, 3000, null);
+        var element = await target.SendAsync(message, CancellationToken.None, timeout, true);
+        var response = new Response { Failed = element.ResponseResult != ResponseResult.Ok };
+        foreach (var parameter in element.OutParameters)
+            response.Add(parameter.Key, new ResponseValue(parameter.Value));
+        return response;
+    }
+
+    private static async Task<(DemoMower.DemoMower DemoMower, AlleZo AlleZo, IMower Mower)> ConnectAsync(MowerModel model)
+    {
+        var demoMower = await DemoMower.DemoMower.CreateAsync(model);
+        var alleZo = new AlleZo(null, null, null);
+        alleZo.Init(demoMower.SerialIo, null);
+        Assert.Equal(AlleZoConnectionStatus.Connected, await alleZo.OpenAsync(new SeltedorCreator()));
+        var mower = await MowerInitializer.InitializeMower(alleZo, (message, node, timeout) => Send(alleZo, message, node, timeout),
+            (_, _, _) => false, (_, _, _) => false, 3000);
+        return (demoMower, alleZo, mower);
     }
 
     [Fact]
-    public async Task P005ReadsItsInfoPinAndBatteryFromTheModel()
+    public async Task DemoP005GivesTheG4ModelReadingInfoPinAndBatteryFromTheModel()
     {
         var model = P005();
-        var p005 = new MowerP005(DemoSendHelper(model), new Version(20, 17));
-
-        Assert.Equal(777702904u, await p005.MowerInfo.GetSerialNumber(false));
-        Assert.Equal((byte)29, await p005.MowerInfo.MainBoardComponentInfo.GetDeviceType());
-        Assert.Equal((byte)4, await p005.MowerInfo.MainBoardComponentInfo.GetDeviceVariant());
-        Assert.Equal("4711", (await p005.Security.GetPinSecurityCode()).SecurityCode);
-        Assert.Equal((byte)56, await p005.MowerStatus.GetBatteryPercent());
-        model.Battery.BatteryLevel = 44;
-        Assert.Equal((byte)44, await p005.MowerStatus.GetBatteryPercent());
-        Assert.Same(p005.CuttingDiskMotorA, Assert.Single(p005.GetCuttingDiskMotorsForGroup()));
+        var (demoMower, alleZo, mower) = await ConnectAsync(model);
+        using (demoMower)
+        using (alleZo)
+        {
+            Assert.IsType<MowerP005>(mower);
+            Assert.Equal(777702904u, await mower.MowerInfo.GetSerialNumber(false));
+            Assert.Equal((byte)29, await mower.MowerInfo.MainBoardComponentInfo.GetDeviceType());
+            Assert.Equal((byte)4, await mower.MowerInfo.MainBoardComponentInfo.GetDeviceVariant());
+            Assert.Equal("4711", (await mower.Security.GetPinSecurityCode()).SecurityCode);
+            Assert.Equal((byte)56, await mower.MowerStatus.GetBatteryPercent());
+            model.Battery.BatteryLevel = 44;
+            Assert.Equal((byte)44, await mower.MowerStatus.GetBatteryPercent());
+            Assert.True(await mower.MowerStatus.KeepAlive());
+        }
     }
 
     [Fact]
     public async Task ANodeTheMowerLacksGivesNoValues()
     {
-        var mower = new MowerG4(DemoSendHelper(P005(), mainNodeName: "Wifi-BLE"));
-
-        Assert.Null(await mower.MowerInfo.GetSerialNumber(false));
-        Assert.Null(await mower.MowerInfo.MainBoardComponentInfo.GetDeviceType());
-        Assert.Null(await new Security(DemoSendHelper(P005(), "Wifi-BLE"), null, null, new MowerNode(40, "Main")).GetPinSecurityCode());
+        var (demoMower, alleZo, mower) = await ConnectAsync(P005());
+        using (demoMower)
+        using (alleZo)
+        {
+            var bms = new MowerNode(42, "BMS");
+            var sendHelper = new SendHelper((message, node, timeout) => Send(alleZo, message, node, timeout),
+                (_, _, _) => false, (_, _, _) => false, 3000, alleZo);
+            Assert.Null(await new Security(sendHelper, null, null, bms).GetPinSecurityCode());
+            Assert.Null(await new Battery(sendHelper, bms, true, TimeSpan.Zero).GetVoltage());
+            Assert.Empty(await mower.GetMowerBoardCollection(new[] { bms }));
+        }
     }
 }
