@@ -9,6 +9,7 @@ using JalveLor.Interfaces;
 using JalveLor.Robotics;
 using JalveLor.Robotics.MowerInterface;
 using Robotics.ConsumerProgramming.Helpers;
+using Robotics.ConsumerProgramming.Interfaces;
 using Robotics.ConsumerProgramming.Messages;
 using Robotics.ConsumerProgramming.Models;
 using CommunityToolkit.Mvvm.Messaging;
@@ -74,7 +75,7 @@ public class AlleZoService : IDisposable
             // Read inside the task, so a StartDiscover call made before the task starts hands it
             // the newer token instead.
             var token = _discoverTokenSource.Token;
-            var connectionStatus = AlleZoConnectionStatus.Disconnected;
+            var connectionStatus = AlleZoConnectionStatus.NotConnected;
             try
             {
                 // Ends on cancellation or once any port reports Connected; otherwise every port is
@@ -138,7 +139,7 @@ public class AlleZoService : IDisposable
     /// </summary>
     public Task<AlleZoConnectionStatus> OpenAlleZoAsync(
         ISerialIO serialIo,
-        ISerialComPort serialPort,
+        ISerialComPort serialPort = null,
         string? portName = null)
     {
         _alleZo.Init(serialIo, serialPort);
@@ -238,7 +239,7 @@ public class AlleZoService : IDisposable
                 // mower right away.
                 await SetupMowerInterfaceAsync();
                 break;
-            case AlleZoConnectionStatus.Disconnected:
+            case AlleZoConnectionStatus.NotConnected:
                 _alleZo.Close();
                 break;
         }

@@ -21,7 +21,7 @@ public class CheckFirmwareService
     private readonly IRalretraUtils _ralretraUtils;
     private readonly PythonScriptHandler _scriptHandler;
     private readonly CheckFirmwareResult _checkFirmwareResult = new();
-    private readonly ILogger _logger = LogManager.GetCurrentClassLogger();
+    private readonly NLog.ILogger _logger = LogManager.GetCurrentClassLogger();
 
     public CheckFirmwareService(
         AlleZoService alleZoService,

@@ -18,7 +18,7 @@ public class MowerConnectionService : IDisposable
     private readonly DemoMowerService _demoMowerService;
     private readonly NavigationService _navigationService;
 
-    private AlleZoConnectionStatus connectionStatus = AlleZoConnectionStatus.Disconnected;
+    private AlleZoConnectionStatus connectionStatus = AlleZoConnectionStatus.NotConnected;
 
     public MowerConnectionService(AlleZoService alleZoService, DemoMowerService demoMowerService, NavigationService navigationService)
     {

@@ -14,7 +14,7 @@ namespace Robotics.ConsumerProgramming.Models;
     {
         public event EventHandler<BufferElement>? ElementAdded;
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
-        public ObservableCollection<BufferElement> Buffer { get; }
+        public ObservableCollection<BufferElement> Buffer { get; } = new();
         public int Length { get; }
         /// <summary>
         /// The parser is not used; the entry goes to the same log path as the single-argument

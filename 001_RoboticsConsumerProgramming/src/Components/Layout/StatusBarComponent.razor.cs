@@ -81,15 +81,15 @@ namespace Robotics.ConsumerProgramming.Components.Layout
             }
             else
             {
-                // CONNECTION_PENDING and CONNECTED have their own text. Any other status shows
+                // Pending and Connected have their own text. Any other status shows
                 // "Not Connected".
                 switch(message.Status)
                 {
-                    case AlleZoConnectionStatus.CONNECTION_PENDING:
+                    case AlleZoConnectionStatus.Pending:
                         ConnectionStatusText = "Connection Pending";
                         break;
 
-                    case AlleZoConnectionStatus.CONNECTED:
+                    case AlleZoConnectionStatus.Connected:
                         ConnectionStatusText = "Connected";
                         break;
 

@@ -17,7 +17,7 @@ namespace Robotics.ConsumerProgramming.Managers.Mac
         /// <summary>
         /// Resolved once per class so every log entry from this manager carries the class name.
         /// </summary>
-        private readonly ILogger _logger;
+        private readonly NLog.ILogger _logger;
         private readonly string _updateFileUrl;
         private readonly string _installerUrl;
         private readonly string _downloadDirectory;

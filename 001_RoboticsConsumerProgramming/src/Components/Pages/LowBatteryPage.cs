@@ -1,0 +1,55 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Robotics.ConsumerProgramming.Managers;
+
+namespace Robotics.ConsumerProgramming.Components.Pages
+{
+    /// <summary>
+    /// Shown when BatteryWatchService reports a battery below 50%: the mower must be charged
+    /// before its firmware is updated.
+    /// </summary>
+    [Route("/lowbattery")]
+    public class LowBatteryPage : ComponentBase
+    {
+        private readonly NLog.ILogger _logger = NLog.LogManager.GetCurrentClassLogger();
+        private byte? _batteryLevel;
+
+        [Inject]
+        private AlleZoService AlleZoService { get; set; }
+
+        [Inject]
+        private NavigationService NavigationService { get; set; }
+
+        protected override async Task OnInitializedAsync()
+        {
+            try
+            {
+                _batteryLevel = await AlleZoService.GetCurrentBatteryPercentAsync();
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, "Failed to read the battery level");
+            }
+        }
+
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "info-div");
+            builder.AddMarkupContent(2, "<span class=\"icon info-icon\" style=\"color:#f15922; font-size:8rem\">&#xe919;</span>\n<h1>Low battery</h1>\n");
+            if (_batteryLevel != null)
+            {
+                builder.OpenElement(3, "h3");
+                builder.AddContent(4, $"Battery level: {_batteryLevel}%");
+                builder.CloseElement();
+            }
+            builder.AddMarkupContent(5, "<h3>Charge the mower to at least 50% before updating its firmware</h3>\n");
+            builder.OpenElement(6, "button");
+            builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NavigationService.NavigateBack));
+            builder.AddContent(8, "OK");
+            builder.CloseElement();
+            builder.CloseElement();
+        }
+    }
+}
