@@ -34,7 +34,6 @@ namespace Robotics.ConsumerProgramming.Components.Pages
         [Parameter]
         public int Step { get; set; }
 
-        [Parameter]
         [SupplyParameterFromQuery(Name = "modelname")]
         public string? ModelName { get; set; }
 
