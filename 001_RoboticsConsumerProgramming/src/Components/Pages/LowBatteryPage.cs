@@ -1,36 +1,38 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Robotics.ConsumerProgramming.Managers;
+using Robotics.ConsumerProgramming.Messages;
 
 namespace Robotics.ConsumerProgramming.Components.Pages
 {
     /// <summary>
     /// Shown when BatteryWatchService reports a battery below 50%: the mower must be charged
-    /// before its firmware is updated.
+    /// before its firmware is updated. The level shown is the one of the latest report.
     /// </summary>
     [Route("/lowbattery")]
-    public class LowBatteryPage : ComponentBase
+    public class LowBatteryPage : ComponentBase, IDisposable
     {
-        private readonly NLog.ILogger _logger = NLog.LogManager.GetCurrentClassLogger();
         private byte? _batteryLevel;
-
-        [Inject]
-        private AlleZoService AlleZoService { get; set; }
 
         [Inject]
         private NavigationService NavigationService { get; set; }
 
-        protected override async Task OnInitializedAsync()
+        protected override void OnInitialized()
         {
-            try
-            {
-                _batteryLevel = await AlleZoService.GetCurrentBatteryPercentAsync();
-            }
-            catch (Exception e)
-            {
-                _logger.Error(e, "Failed to read the battery level");
-            }
+            WeakReferenceMessenger.Default.Register<LowBatteryPage, LowBatteryMessage>(this, OnLowBattery);
+        }
+
+        private void OnLowBattery(LowBatteryPage recipient, LowBatteryMessage message)
+        {
+            _batteryLevel = message.BatteryLevel;
+            InvokeAsync(StateHasChanged);
+        }
+
+        public void Dispose()
+        {
+            WeakReferenceMessenger.Default.Unregister<LowBatteryMessage>(this);
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
