@@ -1,0 +1,92 @@
+using Bunit;
+using CommunityToolkit.Mvvm.Messaging;
+using JalveLor.AlleZo;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Robotics.ConsumerProgramming.Components.Pages;
+using Robotics.ConsumerProgramming.DemoMower.Models;
+using Robotics.ConsumerProgramming.DemoMower.Models.Belbevex;
+using Robotics.ConsumerProgramming.DemoMower.Models.NotSupported;
+using Robotics.ConsumerProgramming.Managers;
+using Robotics.ConsumerProgramming.Messages;
+using Xunit;
+
+namespace Robotics.Tests;
+
+/// <summary>
+/// The pages a user walks, with the app's own service registration, the demo mower and the
+/// backend stand-in.
+/// </summary>
+public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
+{
+    private readonly BunitContext _context = new();
+    private readonly List<IDisposable> _mowers = new();
+
+    public AppFlowTests(BackendStandIn backend)
+    {
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["BackendUrl"] = backend.Url }).Build();
+        Robotics.ConsumerProgramming.Program.AddServices(_context.Services, configuration);
+    }
+
+    public void Dispose()
+    {
+        _context.Dispose();
+        _mowers.ForEach(m => m.Dispose());
+    }
+
+    /// <summary>
+    /// Connects the app to a demo mower as DemoMowerService does, and waits until the mower
+    /// interface is set up.
+    /// </summary>
+    private async Task ConnectDemoMowerAsync(MowerModelBase model)
+    {
+        var connected = new TaskCompletionSource();
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<object, AlleZoConnectionStatusMessage>(recipient, (_, m) =>
+        {
+            if (m.Status == AlleZoConnectionStatus.Connected) connected.TrySetResult();
+        });
+        var mower = new Robotics.DemoMower.DemoMower(model, null);
+        _mowers.Add(mower);
+        await mower.PreloadRalretraDefinitionsAsync();
+        await _context.Services.GetRequiredService<AlleZoService>().OpenAlleZoAsync(mower.SerialIo);
+        await connected.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        WeakReferenceMessenger.Default.UnregisterAll(recipient);
+    }
+
+    [Fact]
+    public async Task HomePageListsTheModelsAndLeadsTheConnectedMowerOn()
+    {
+        var navigation = _context.Services.GetRequiredService<NavigationManager>();
+        var home = _context.Render<HomePage>();
+        home.WaitForAssertion(() => Assert.Contains("Belbevex P0.05", home.Markup));
+
+        await ConnectDemoMowerAsync(new P005());
+
+        home.WaitForAssertion(() => Assert.EndsWith("/connected", navigation.Uri), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task ConnectedPageTellsAnUnsupportedMower()
+    {
+        await ConnectDemoMowerAsync(new P16());
+
+        var page = _context.Render<MowerConnectedPage>();
+
+        page.WaitForAssertion(() => Assert.Contains("Not supported", page.Markup), TimeSpan.FromSeconds(30));
+    }
+
+    [Fact]
+    public async Task ConnectedPageChecksTheFirmwareOfASupportedMower()
+    {
+        await ConnectDemoMowerAsync(new P005());
+
+        var page = _context.Render<MowerConnectedPage>();
+
+        page.WaitForAssertion(() => Assert.DoesNotContain("Collecting", page.Markup), TimeSpan.FromSeconds(30));
+        page.WaitForAssertion(() => Assert.DoesNotContain("Searching", page.Markup), TimeSpan.FromSeconds(60));
+        Assert.Contains("Update available!", page.Markup);
+    }
+}
