@@ -450,7 +450,7 @@ namespace JalveLor.RalretraServer
                     if (commandString.StartsWith(NativeAttributesSetPrefix) || commandString.StartsWith(NativeAttributesApplyPrefix))
                     {
                         var setMethod = commandString.StartsWith(NativeAttributesApplyPrefix)
-                            ? NativeAttributesSetMethod.Apply
+                            ? NativeAttributesSetMethod.SetApply
                             : NativeAttributesSetMethod.Set;
                         _jsonStringBuilder.Append(commandString.Replace(NativeAttributesSetPrefix, "").Replace(NativeAttributesApplyPrefix, ""));
                         while (stream.DataAvailable)
