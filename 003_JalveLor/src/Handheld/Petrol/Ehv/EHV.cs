@@ -1,9 +1,7 @@
 using System;
 using System.IO.Ports;
 using NLog;
-using JalveLor.Handheld.Battery.Service;
 using JalveLor.Handheld.Petrol.Service;
-using JalveLor.Handheld.Petrol.Ehv.Service;
 using JalveLor.Bundle;
 using System.Linq;
 using JalveLor.FileSystem;

@@ -1,5 +1,3 @@
-using JalveLor.Handheld.Petrol.Ehv.Service;
-using JalveLor.Handheld.Battery.Service;
 
 namespace JalveLor.Handheld.Petrol.Service
 {

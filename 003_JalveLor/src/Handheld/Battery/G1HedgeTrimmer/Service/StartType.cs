@@ -1,5 +1,3 @@
-using JalveLor.Handheld.Battery.MemoryMapping;
-using JalveLor.Handheld.Battery.Service;
 
 namespace JalveLor.Handheld.Battery.G1HedgeTrimmer.Service
 {

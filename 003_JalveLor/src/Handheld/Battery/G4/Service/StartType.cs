@@ -1,6 +1,4 @@
-using JalveLor.Handheld.Battery.Service;
 using JalveLor.Bundle;
-using JalveLor.Handheld.Battery.Service.EP;
 using JalveLor.FileSystem;
 
 namespace JalveLor.Handheld.Battery.G4.Service

@@ -3,7 +3,6 @@ using NLog;
 using JalveLor.Interfaces;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
-using JalveLor.Handheld.Battery.Service;
 using JalveLor.Handheld.Battery.G1HedgeTrimmer.Service;
 using JalveLor.Handheld.Battery.G2.Service;
 using JalveLor.Handheld.Battery.G4.Service;
