@@ -1,0 +1,83 @@
+using JalveLor.Interfaces;
+using JalveLor.Protocols.ProBatteryProtocol;
+using JalveLor.RalretraParser;
+using JalveLor.Wheeled.Protocols.Rider;
+using Xunit;
+
+namespace Robotics.Tests;
+
+// Request frames of the wheeled G4 CAN protocol and the handheld battery protocol, and replies read back through them.
+public class ProtocolFrameTests
+{
+    private const string Definition = """
+        {
+          "methods": [
+            {
+              "family": "Motor", "command": "SetSpeed",
+              "inParams": [ { "name": "rxNodeId", "type": "int8" }, { "name": "speed", "type": "uint16" } ],
+              "outParams": [ { "name": "actual", "type": "uint16" } ],
+              "protocol": [ { "key": "class", "value": "5" }, { "key": "flags", "value": "2" },
+                            { "key": "messageId", "value": "291" }, { "key": "txNodeId", "value": "1" } ]
+            },
+            {
+              "family": "Battery", "command": "GetCharge",
+              "inParams": [ { "name": "cell", "type": "uint8" } ],
+              "outParams": [ { "name": "charge", "type": "uint16" }, { "name": "temperature", "type": "int8" } ],
+              "protocol": [ { "key": "subCmd", "value": "0x21" } ]
+            }
+          ]
+        }
+        """;
+
+    private static RalretraElement Element(string text)
+    {
+        var parser = new Parser();
+        return parser.StringToRalretraElement(text, parser.LoadModelFromJson("frames", Definition), 0);
+    }
+
+    [Fact]
+    public void WheeledCanRequestCarriesItsIdFieldsAndAReplyFillsTheOutputs()
+    {
+        var can = new CANProtocolG4(null, null);
+        var request = Element("Motor.SetSpeed(rxNodeId: 3, speed: 0x0102)");
+
+        var frame = can.RalretraElementToByteArray(request, out _);
+
+        // class 5 << 26 | flags 2 << 24 | id 0x123 << 10 | rx 3 << 5 | tx 1, then the speed big-endian.
+        Assert.Equal(BitConverter.GetBytes(0x16000000u | 0x123u << 10 | 3u << 5 | 1u).Concat(new byte[] { 1, 2 }), frame);
+        RalretraElement? ok = null;
+        string? error = null;
+        can.HandleResponse += (_, e) => ok = e.Element;
+        can.HandleResponseNotOk += (_, e) => error = e.Error;
+        // The answer comes from node 3 (tx field) with flag 1; flag 0 reports an execution error.
+        can.Add(BitConverter.GetBytes(0x15000000u | 0x123u << 10 | 3u).Concat(new byte[] { 0x01, 0xF4 }).ToArray(), request);
+        can.Add(BitConverter.GetBytes(0x14000000u | 0x123u << 10 | 3u), request);
+
+        Assert.Equal(500, ok!.OutParameters["actual"].ValueAsUInt16);
+        Assert.Equal("Request execution error, flag = 0", error);
+    }
+
+    [Fact]
+    public async Task HandheldBatteryRequestIsFramedAndAResponseFrameAndALoneNackAreRead()
+    {
+        var battery = new ProBattery();
+        var request = Element("Battery.GetCharge(cell: 2)");
+
+        var frame = battery.RalretraElementToByteArray(request, out _);
+
+        // STX, 0xEA, data size, sub command, argument, byte-sum checksum, ETX.
+        Assert.Equal(new byte[] { 0x02, 0xEA, 0x02, 0x21, 0x02, 0x0F, 0x03 }, frame);
+        var results = new List<string>();
+        battery.HandleResponse += (_, e) => results.Add($"{e.Element.OutParameters["charge"].ValueAsUInt16}/{e.Element.OutParameters["temperature"].ValueAsInt8}");
+        battery.HandleResponseNotOk += (_, e) => results.Add(e.Error);
+        // A response start byte, then STX, 0xEA, size, sub command, charge 0x0BB8 (LE), temperature -5, checksum, ETX.
+        var payload = new byte[] { 0xEA, 0x04, 0x21, 0xB8, 0x0B, 0xFB };
+        battery.Add([(byte)StartType.Response, 0x02, .. payload, (byte)payload.Sum(b => b), 0x03], request);
+        // Each start byte arms a 10 ms check for a lone byte: the NACK comes after the frame's has passed.
+        await Task.Delay(50);
+        battery.Add([(byte)StartType.NACK], request);
+        await Task.Delay(100);
+
+        Assert.Equal(new[] { "3000/-5", "NACK: Protocol timeout - no ETX - checksum error - not a battery command." }, results);
+    }
+}
