@@ -1,0 +1,69 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using JalveLor.AlleZo;
+using JalveLor.RalretraParser;
+using JalveLor.RalretraServer;
+using JalveLor.Robotics;
+using Robotics.DemoMower.Models;
+using Robotics.DemoMower.Sockets;
+using Xunit;
+
+namespace Robotics.Tests;
+
+// The demo mower served over TCP on loopback, a RalretraServer in front of an AlleZo connected to it.
+public class RalretraServerTests
+{
+    private const string Version = "LinkManager_v5_rc1.json";
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private static async Task<string> AskAsync(RalretraServerMode mode, string request)
+    {
+        using var cancel = new CancellationTokenSource();
+        using var mower = new DemoMower.DemoMower(new MowerModel { Nodes = { new NodeModel(40, "Main", Version) } });
+        var mowerPort = FreePort();
+        using var circuit = new TcpListenerCircuit(mower, mowerPort);
+        _ = circuit.RunAsync(cancel.Token);
+        var serverPort = FreePort();
+        using var alleZo = new AlleZo(null, null, null, null, null, new Parser());
+        using var server = new RalretraServer(serverPort, alleZo, () => null, new RoboticsLoginHandler(), mode, discoverTimeoutMs: 200);
+        await server.InitTcpSocketAsync($"127.0.0.1:{mowerPort}");
+
+        using var client = new TcpClient();
+        await client.ConnectAsync(IPAddress.Loopback, serverPort);
+        var stream = client.GetStream();
+        await stream.WriteAsync(Encoding.UTF8.GetBytes(request));
+        var buffer = new byte[8192];
+        var read = await stream.ReadAsync(buffer).AsTask().WaitAsync(TimeSpan.FromSeconds(10));
+        cancel.Cancel();
+        return Encoding.UTF8.GetString(buffer, 0, read);
+    }
+
+    [Fact]
+    public async Task TextCommandIsAnsweredWithTheMowersReplyAsJson()
+    {
+        var answer = await AskAsync(RalretraServerMode.Normal, "LinkManager.GetVersionString()");
+
+        Assert.Contains("\"ResponseResult\": \"Ok\"", answer);
+        Assert.Contains($"\"versionString\": \"{Version}\"", answer);
+    }
+
+    [Fact]
+    public async Task HttpGetIsAnsweredWithTheMowersReplyAndAnUnknownNodeWithAnError()
+    {
+        var answer = await AskAsync(RalretraServerMode.Http, "GET /LinkManager.GetVersionString() HTTP/1.1\r\nHost: localhost\r\n\r\n");
+        var unknown = await AskAsync(RalretraServerMode.Http, "GET /Nowhere:LinkManager.GetVersionString() HTTP/1.1\r\n\r\n");
+
+        Assert.StartsWith("HTTP/1.1 200 OK\r\nContent-Type: application/json", answer);
+        Assert.Contains(Version, answer);
+        Assert.Contains("Could not find node with name: Nowhere", unknown);
+    }
+}
