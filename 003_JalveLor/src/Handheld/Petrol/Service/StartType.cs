@@ -1,4 +1,3 @@
-
 namespace JalveLor.Handheld.Petrol.Service
 {
     /// <summary>

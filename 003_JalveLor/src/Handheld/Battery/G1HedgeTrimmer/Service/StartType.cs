@@ -1,4 +1,3 @@
-
 namespace JalveLor.Handheld.Battery.G1HedgeTrimmer.Service
 {
     /// <summary>

@@ -1,4 +1,3 @@
-
 namespace JalveLor.Handheld.Battery.G2.Service
 {
     /// <summary>
