@@ -1,0 +1,54 @@
+# Update of the Belbevex P005 main software: every file of the bundle's Install folder is written to
+# the mower's file system under /Install (the installer index last), then the mower extracts the
+# installer and restarts on the new software. Progress goes to ralretraFirmwareUpdate.
+INSTALL_FOLDER = 'Install'
+INSTALLER_INDEX = 'index.json'
+COMMAND_TIMEOUT = 2000
+
+
+def install_files():
+    files = sorted(System.IO.Directory.GetFiles(INSTALL_FOLDER), key=lambda f: System.IO.Path.GetFileName(f) == INSTALLER_INDEX)
+    return [(System.IO.Path.GetFileName(f), File.ReadAllBytes(f)) for f in files]
+
+
+def write_file(name, data, chunk_size, sent, total):
+    opened = ralretraTestRunner.SafeSend('FileSystem.Open(volume:0, read:0, write:1, writeMode:1, create:1, path:/%s/%s)' % (INSTALL_FOLDER, name), COMMAND_TIMEOUT)
+    if opened.ResponseResult != ResponseResult.Ok:
+        return False
+    handle = opened.OutParameters['file'].ValueAsUInt32
+    for offset in range(0, data.Length, chunk_size):
+        chunk = data[offset:offset + chunk_size]
+        written = ralretraTestRunner.SafeSend('FileSystem.Write(file: %d, length: %d, data: %s)' % (handle, chunk.Length, ralretraUtils.ByteArrayToString(chunk)), COMMAND_TIMEOUT)
+        if written.ResponseResult != ResponseResult.Ok:
+            return False
+        sent += chunk.Length
+        ralretraFirmwareUpdate.SoftwareUpdateProgress(sent * 100 // total)
+    return ralretraTestRunner.SafeSend('FileSystem.Close(file: %d)' % handle, COMMAND_TIMEOUT).ResponseResult == ResponseResult.Ok
+
+
+def send_software():
+    files = install_files()
+    total = sum(data.Length for (name, data) in files)
+    ralretraFirmwareUpdate.SoftwareUpdateWillBeginEx('Application', 'Main-App', total)
+    payload = ralretraTestRunner.SafeSend('FileSystem.GetMaxPayloadSize()', COMMAND_TIMEOUT)
+    if payload.ResponseResult != ResponseResult.Ok:
+        ralretraFirmwareUpdate.SoftwareUpdateFailed('The mower has no file system')
+        return
+    chunk_size = payload.OutParameters['maxPayloadSize'].ValueAsUInt32
+    sent = 0
+    for (name, data) in files:
+        if not write_file(name, data, chunk_size, sent, total):
+            ralretraFirmwareUpdate.SoftwareUpdateFailed('Failed to send ' + name)
+            return
+        sent += data.Length
+    ralretraTestRunner.Pass('Sent %d files' % len(files), 'send_software')
+
+
+def install():
+    if ralretraTestRunner.SafeSend('Firmware.ExtractInstaller()', COMMAND_TIMEOUT).ResponseResult != ResponseResult.Ok:
+        ralretraFirmwareUpdate.SoftwareUpdateFailed('The mower did not extract the installer')
+        return
+    # The mower restarts at once and does not answer.
+    alleZo.Send('SystemRestart.NormalRestart()', 500)
+    IFirmwareUpdate.SoftwareUpdateCompleted(ralretraFirmwareUpdate)
+    ralretraTestRunner.Pass('Installed and restarted', 'install')

@@ -1,0 +1,110 @@
+using JalveLor.AlleZo;
+using JalveLor.Interfaces;
+using JalveLor.Protocols.Creators;
+using JalveLor.RalretraParser;
+using JalveLor.RalretraScripting;
+using JalveLor.TestSuite;
+using JalveLor.Zip;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Robotics.ConsumerProgramming.DemoMower.Models.Belbevex;
+using Xunit;
+
+namespace Robotics.Tests;
+
+/// <summary>
+/// The P005 firmware bundle, as the consumer backend stand-in serves it on loopback, checked and
+/// run against the demo mower P005.
+/// </summary>
+public sealed class BackendFlowTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("backendflow").FullName;
+    private readonly WebApplicationFactory<Program> _backend;
+
+    public BackendFlowTests()
+    {
+        _backend = new WebApplicationFactory<Program>();
+        _backend.UseKestrel(0);
+        _backend.StartServer();
+    }
+
+    public void Dispose()
+    {
+        _backend.Dispose();
+        Directory.Delete(_folder, true);
+    }
+
+    private async Task<string> DownloadBundleAsync(int deviceType, int deviceVariant)
+    {
+        using var client = _backend.CreateClient();
+        client.DefaultRequestHeaders.Add("x-client-secret", "YOUR_CLIENT_SECRET");
+        var bytes = await client.GetByteArrayAsync($"/bundles?serialNumber=777702904&deviceType={deviceType}&deviceVariant={deviceVariant}");
+        var path = Path.Combine(_folder, $"{deviceType}.{deviceVariant}.zip");
+        await File.WriteAllBytesAsync(path, bytes);
+        return path;
+    }
+
+    private static async Task<AlleZo> OpenAsync(ISerialIO serialIo)
+    {
+        var alleZo = new AlleZo(null, null);
+        alleZo.Init(serialIo, null);
+        Assert.Equal(AlleZoConnectionStatus.Connected, await alleZo.OpenAsync(new SeltedorCreator()));
+        return alleZo;
+    }
+
+    [Fact]
+    public async Task BundleUpdatesTheDemoMowerToTheVersionItsCheckAsksFor()
+    {
+        var model = new P005();
+        model.FileSystem.Available = true;
+        model.FileSystem.Path = Directory.CreateDirectory(Path.Combine(_folder, "mower")).FullName;
+        using var mower = await DemoMower.DemoMower.CreateAsync(model);
+        var bundle = await DownloadBundleAsync(29, 4);
+
+        using (var alleZo = await OpenAsync(mower.SerialIo))
+        {
+            var before = new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
+            Assert.Equal((false, true, ["Main"]), (before.Failed, before.FirmwareNeedUpdate, before.OutdatedBoards.ToList()));
+
+            var progress = new FirmwareProgress();
+            var suite = new TestSuite(new ZipBundle(), null, alleZo, new TestCaseStatisticsCollector(), null, null, _folder);
+            suite.InitScriptHandler(new PythonScriptHandler(), alleZo, null, null, progress, new DefaultRalretraUtils(), null, null, null, null, alleZo.LinkHost);
+            suite.Load(bundle);
+            await suite.Execute(false, null, CancellationToken.None);
+            suite.Close();
+
+            Assert.True(suite.LatestTestResult.Pass, suite.LatestTestResult.FailMessage);
+            Assert.Equal(("Main-App", 100, true), (progress.Step, progress.Percent, progress.Completed));
+            Assert.Equal("Belbevex_P005_Main-App_74.1", suite.RalretraBundle.Metadata.UniqueDescriptiveName);
+        }
+
+        // The restart ended the connection; the mower answers the new software on the next one.
+        using (var alleZo = await OpenAsync(mower.SerialIo))
+        {
+            var version = await alleZo.SendAsync("System.GetSwPackageVersionString()", CancellationToken.None, 2000);
+            Assert.Equal("40.12_Main-App-P005_74.1", version.OutParameters["swPackageVersion"].ValueAsString);
+            var after = new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
+            Assert.Equal((false, false), (after.Failed, after.FirmwareNeedUpdate));
+        }
+    }
+
+    /// <summary>
+    /// Records the progress the update script reports.
+    /// </summary>
+    private sealed class FirmwareProgress : IFirmwareUpdate
+    {
+        public string? Step { get; private set; }
+        public int Percent { get; private set; }
+        public bool Completed { get; private set; }
+        public string? Failure { get; private set; }
+
+        public bool SoftwareUpdate(string fileName, SoftwareType softwareType) => false;
+        public bool SkipSoftwareUpdate(string reason, SoftwareType softwareType) => false;
+        void IFirmwareUpdate.SoftwareUpdateCompleted() => Completed = true;
+        public void SoftwareUpdateFailed(string message) => Failure = message;
+        public void SoftwareUpdateMessage(string message) { }
+        public void SoftwareUpdateProgress(int progress) => Percent = progress;
+        public void SoftwareUpdateSkipped(SoftwareType softwareType, string message) { }
+        public void SoftwareUpdateWillBegin(SoftwareType softwareType, string fileName, uint size) => Step = fileName;
+        public void SoftwareUpdateWillBeginEx(string softwareType, string fileName, uint size) => Step = fileName;
+    }
+}
