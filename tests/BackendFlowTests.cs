@@ -63,7 +63,8 @@ public sealed class BackendFlowTests : IDisposable
         using (var alleZo = await OpenAsync(mower.SerialIo))
         {
             var before = new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
-            Assert.Equal((false, true, ["Main"]), (before.Failed, before.FirmwareNeedUpdate, before.OutdatedBoards.ToList()));
+            Assert.Equal((false, true), (before.Failed, before.FirmwareNeedUpdate));
+            Assert.Equal(["Main"], before.OutdatedBoards);
 
             var progress = new FirmwareProgress();
             var suite = new TestSuite(new ZipBundle(), null, alleZo, new TestCaseStatisticsCollector(), null, null, _folder);
