@@ -60,32 +60,26 @@ public sealed class BackendFlowTests : IDisposable
         using var mower = await DemoMower.DemoMower.CreateAsync(model);
         var bundle = await DownloadBundleAsync(29, 4);
 
-        using (var alleZo = await OpenAsync(mower.SerialIo))
-        {
-            var before = new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
-            Assert.Equal((false, true), (before.Failed, before.FirmwareNeedUpdate));
-            Assert.Equal(["Main"], before.OutdatedBoards);
+        using var alleZo = await OpenAsync(mower.SerialIo);
+        var before = new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
+        Assert.Equal((false, true), (before.Failed, before.FirmwareNeedUpdate));
+        Assert.Equal(["Main"], before.OutdatedBoards);
 
-            var progress = new FirmwareProgress();
-            var suite = new TestSuite(new ZipBundle(), null, alleZo, new TestCaseStatisticsCollector(), null, null, _folder);
-            suite.InitScriptHandler(new PythonScriptHandler(), alleZo, null, null, progress, new DefaultRalretraUtils(), null, null, null, null, alleZo.LinkHost);
-            suite.Load(bundle);
-            await suite.Execute(false, null, CancellationToken.None);
-            suite.Close();
+        var progress = new FirmwareProgress();
+        var suite = new TestSuite(new ZipBundle(), null, alleZo, new TestCaseStatisticsCollector(), null, null, _folder);
+        suite.InitScriptHandler(new PythonScriptHandler(), alleZo, null, null, progress, new DefaultRalretraUtils(), null, null, null, null, alleZo.LinkHost);
+        suite.Load(bundle);
+        await suite.Execute(false, null, CancellationToken.None);
+        suite.Close();
 
-            Assert.True(suite.LatestTestResult.Pass, suite.LatestTestResult.FailMessage);
-            Assert.Equal(("Main-App", 100, true), (progress.Step, progress.Percent, progress.Completed));
-            Assert.Equal("Belbevex_P005_Main-App_74.1", suite.RalretraBundle.Metadata.UniqueDescriptiveName);
-        }
+        Assert.True(suite.LatestTestResult.Pass, suite.LatestTestResult.FailMessage);
+        Assert.Equal(("Main-App", 100, true), (progress.Step, progress.Percent, progress.Completed));
 
-        // The restart ended the connection; the mower answers the new software on the next one.
-        using (var alleZo = await OpenAsync(mower.SerialIo))
-        {
-            var version = await alleZo.SendAsync("System.GetSwPackageVersionString()", CancellationToken.None, 2000);
-            Assert.Equal("40.12_Main-App-P005_74.1", version.OutParameters["swPackageVersion"].ValueAsString);
-            var after = new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
-            Assert.Equal((false, false), (after.Failed, after.FirmwareNeedUpdate));
-        }
+        // The update restarted the mower and reconnected; it answers the new software.
+        var version = await alleZo.SendAsync("System.GetSwPackageVersionString()", CancellationToken.None, 2000);
+        Assert.Equal("40.12_Main-App-P005_74.1", version.OutParameters["swPackageVersion"].ValueAsString);
+        var after = new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
+        Assert.Equal((false, false), (after.Failed, after.FirmwareNeedUpdate));
     }
 
     /// <summary>

@@ -1,8 +1,11 @@
 # Firmware check of the Belbevex P005 bundle: the mower needs the update when the software package
 # version of its main node differs from the version this bundle installs (Install/index.json).
-# Runs with the bundle folder as working directory; fills ralretraCheckFirmwareResult.
+# Runs with the bundle folder as working directory; fills ralretraCheckFirmwareResult. The update
+# script imports bundle_version from here.
+import clr
 clr.AddReference('Newtonsoft.Json')
 from Newtonsoft.Json.Linq import JObject
+from System.IO import File
 
 MAIN_NODE_TYPE = 40
 

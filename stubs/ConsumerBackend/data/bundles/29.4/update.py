@@ -1,9 +1,13 @@
 # Update of the Belbevex P005 main software: every file of the bundle's Install folder is written to
 # the mower's file system under /Install (the installer index last), then the mower extracts the
-# installer and restarts on the new software. Progress goes to ralretraFirmwareUpdate.
+# installer and restarts on the new software; once reconnected it must answer the bundle's version.
+# Progress goes to ralretraFirmwareUpdate.
+from checkfirmware import bundle_version
+
 INSTALL_FOLDER = 'Install'
 INSTALLER_INDEX = 'index.json'
 COMMAND_TIMEOUT = 2000
+RECONNECT_ATTEMPTS = 10
 
 
 def install_files():
@@ -50,5 +54,18 @@ def install():
         return
     # The mower restarts at once and does not answer.
     alleZo.Send('SystemRestart.NormalRestart()', 500)
-    IFirmwareUpdate.SoftwareUpdateCompleted(ralretraFirmwareUpdate)
     ralretraTestRunner.Pass('Installed and restarted', 'install')
+
+
+def verify():
+    for attempt in range(RECONNECT_ATTEMPTS):
+        alleZo.ReconnectAsync(System.Threading.CancellationToken.None).Wait()
+        if alleZo.ConnectionStatus == AlleZoConnectionStatus.Connected:
+            break
+        ralretraUtils.SleepSeconds(1)
+    version = ralretraTestRunner.SafeSend('System.GetSwPackageVersionString()', COMMAND_TIMEOUT)
+    if version.ResponseResult != ResponseResult.Ok:
+        ralretraFirmwareUpdate.SoftwareUpdateFailed('The mower did not come back after the restart')
+        return
+    ralretraTestRunner.AreEqual(bundle_version(), version.OutParameters['swPackageVersion'].ValueAsString, 'Software package version after the update', 'verify')
+    IFirmwareUpdate.SoftwareUpdateCompleted(ralretraFirmwareUpdate)
