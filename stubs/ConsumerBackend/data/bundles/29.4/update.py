@@ -59,7 +59,7 @@ def install():
 
 def verify():
     for attempt in range(RECONNECT_ATTEMPTS):
-        alleZo.ReconnectAsync(System.Threading.CancellationToken.None).Wait()
+        alleZo.ReconnectAsync(System.Threading.CancellationToken()).Wait()
         if alleZo.ConnectionStatus == AlleZoConnectionStatus.Connected:
             break
         ralretraUtils.SleepSeconds(1)
