@@ -51,35 +51,68 @@ public sealed class BackendFlowTests : IDisposable
         return alleZo;
     }
 
-    [Fact]
-    public async Task BundleUpdatesTheDemoMowerToTheVersionItsCheckAsksFor()
+    private async Task<(DemoMower.DemoMower Mower, AlleZo AlleZo)> ConnectP005Async(bool fileSystem)
     {
         var model = new P005();
-        model.FileSystem.Available = true;
-        model.FileSystem.Path = Directory.CreateDirectory(Path.Combine(_folder, "mower")).FullName;
-        using var mower = await DemoMower.DemoMower.CreateAsync(model);
-        var bundle = await DownloadBundleAsync(29, 4);
+        model.FileSystem.Available = fileSystem;
+        model.FileSystem.Path = fileSystem ? Directory.CreateDirectory(Path.Combine(_folder, "mower")).FullName : null;
+        var mower = await DemoMower.DemoMower.CreateAsync(model);
+        return (mower, await OpenAsync(mower.SerialIo));
+    }
 
-        using var alleZo = await OpenAsync(mower.SerialIo);
-        var before = new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
-        Assert.Equal((false, true), (before.Failed, before.FirmwareNeedUpdate));
-        Assert.Equal(["Main"], before.OutdatedBoards);
+    private CheckFirmwareResult CheckFirmware(AlleZo alleZo, string bundle) =>
+        new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
 
-        var progress = new FirmwareProgress();
+    private async Task<TestCaseResult> UpdateAsync(AlleZo alleZo, string bundle, IFirmwareUpdate progress)
+    {
         var suite = new TestSuite(new ZipBundle(), null, alleZo, new TestCaseStatisticsCollector(), null, null, _folder);
         suite.InitScriptHandler(new PythonScriptHandler(), alleZo, null, null, progress, new DefaultRalretraUtils(), null, null, null, null, alleZo.LinkHost);
         suite.Load(bundle);
         await suite.Execute(false, null, CancellationToken.None);
         suite.Close();
+        return suite.LatestTestResult;
+    }
 
-        Assert.True(suite.LatestTestResult.Pass, suite.LatestTestResult.FailMessage);
-        Assert.Equal(("Main-App", 100, true), (progress.Step, progress.Percent, progress.Completed));
+    private static async Task<string> SoftwareVersionAsync(AlleZo alleZo) =>
+        (await alleZo.SendAsync("System.GetSwPackageVersionString()", CancellationToken.None, 2000)).OutParameters["swPackageVersion"].ValueAsString;
+
+    [Fact]
+    public async Task BundleUpdatesTheDemoMowerToTheVersionItsCheckAsksFor()
+    {
+        var bundle = await DownloadBundleAsync(29, 4);
+        var (mower, alleZo) = await ConnectP005Async(true);
+        using var _ = mower;
+        using var __ = alleZo;
+
+        var before = CheckFirmware(alleZo, bundle);
+        Assert.Equal((false, true), (before.Failed, before.FirmwareNeedUpdate));
+        Assert.Equal(["Main"], before.OutdatedBoards);
+
+        var progress = new FirmwareProgress();
+        var result = await UpdateAsync(alleZo, bundle, progress);
+        Assert.True(result.Pass, result.FailMessage);
+        Assert.Equal(("Main-App", 100, true, null), (progress.Step, progress.Percent, progress.Completed, progress.Failure));
 
         // The update restarted the mower and reconnected; it answers the new software.
-        var version = await alleZo.SendAsync("System.GetSwPackageVersionString()", CancellationToken.None, 2000);
-        Assert.Equal("40.12_Main-App-P005_74.1", version.OutParameters["swPackageVersion"].ValueAsString);
-        var after = new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
+        Assert.Equal("40.12_Main-App-P005_74.1", await SoftwareVersionAsync(alleZo));
+        var after = CheckFirmware(alleZo, bundle);
         Assert.Equal((false, false), (after.Failed, after.FirmwareNeedUpdate));
+    }
+
+    [Fact]
+    public async Task UpdateFailsWithoutTheMowersFileSystemAndLeavesItsSoftware()
+    {
+        var bundle = await DownloadBundleAsync(29, 4);
+        var (mower, alleZo) = await ConnectP005Async(false);
+        using var _ = mower;
+        using var __ = alleZo;
+
+        var progress = new FirmwareProgress();
+        var result = await UpdateAsync(alleZo, bundle, progress);
+
+        Assert.True(result.Failed);
+        Assert.Equal(("The mower has no file system", false), (progress.Failure, progress.Completed));
+        Assert.Equal("40.12_Main-App-P005_73.2", await SoftwareVersionAsync(alleZo));
     }
 
     /// <summary>

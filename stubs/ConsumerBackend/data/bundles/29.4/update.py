@@ -15,41 +15,46 @@ def install_files():
     return [(System.IO.Path.GetFileName(f), File.ReadAllBytes(f)) for f in files]
 
 
+def send(command):
+    # SafeSend fails the running test case on any answer but Ok; None tells the caller to stop.
+    response = ralretraTestRunner.SafeSend(command, COMMAND_TIMEOUT)
+    return response if response is not None and response.ResponseResult == ResponseResult.Ok else None
+
+
 def write_file(name, data, chunk_size, sent, total):
-    opened = ralretraTestRunner.SafeSend('FileSystem.Open(volume:0, read:0, write:1, writeMode:1, create:1, path:/%s/%s)' % (INSTALL_FOLDER, name), COMMAND_TIMEOUT)
-    if opened.ResponseResult != ResponseResult.Ok:
-        return False
+    opened = send('FileSystem.Open(volume:0, read:0, write:1, writeMode:1, create:1, path:/%s/%s)' % (INSTALL_FOLDER, name))
+    if opened is None:
+        return None
     handle = opened.OutParameters['file'].ValueAsUInt32
     for offset in range(0, data.Length, chunk_size):
         chunk = data[offset:offset + chunk_size]
-        written = ralretraTestRunner.SafeSend('FileSystem.Write(file: %d, length: %d, data: %s)' % (handle, chunk.Length, ralretraUtils.ByteArrayToString(chunk)), COMMAND_TIMEOUT)
-        if written.ResponseResult != ResponseResult.Ok:
-            return False
+        if send('FileSystem.Write(file: %d, length: %d, data: %s)' % (handle, chunk.Length, ralretraUtils.ByteArrayToString(chunk))) is None:
+            return None
         sent += chunk.Length
         ralretraFirmwareUpdate.SoftwareUpdateProgress(sent * 100 // total)
-    return ralretraTestRunner.SafeSend('FileSystem.Close(file: %d)' % handle, COMMAND_TIMEOUT).ResponseResult == ResponseResult.Ok
+    return sent if send('FileSystem.Close(file: %d)' % handle) is not None else None
 
 
 def send_software():
     files = install_files()
     total = sum(data.Length for (name, data) in files)
     ralretraFirmwareUpdate.SoftwareUpdateWillBeginEx('Application', 'Main-App', total)
-    payload = ralretraTestRunner.SafeSend('FileSystem.GetMaxPayloadSize()', COMMAND_TIMEOUT)
-    if payload.ResponseResult != ResponseResult.Ok:
+    payload = send('FileSystem.GetMaxPayloadSize()')
+    if payload is None:
         ralretraFirmwareUpdate.SoftwareUpdateFailed('The mower has no file system')
         return
-    chunk_size = payload.OutParameters['maxPayloadSize'].ValueAsUInt32
+    chunk_size = int(payload.OutParameters['maxPayloadSize'].ValueAsUInt32)
     sent = 0
     for (name, data) in files:
-        if not write_file(name, data, chunk_size, sent, total):
+        sent = write_file(name, data, chunk_size, sent, total)
+        if sent is None:
             ralretraFirmwareUpdate.SoftwareUpdateFailed('Failed to send ' + name)
             return
-        sent += data.Length
     ralretraTestRunner.Pass('Sent %d files' % len(files), 'send_software')
 
 
 def install():
-    if ralretraTestRunner.SafeSend('Firmware.ExtractInstaller()', COMMAND_TIMEOUT).ResponseResult != ResponseResult.Ok:
+    if send('Firmware.ExtractInstaller()') is None:
         ralretraFirmwareUpdate.SoftwareUpdateFailed('The mower did not extract the installer')
         return
     # The mower restarts at once and does not answer.
@@ -63,8 +68,8 @@ def verify():
         if alleZo.ConnectionStatus == AlleZoConnectionStatus.Connected:
             break
         ralretraUtils.SleepSeconds(1)
-    version = ralretraTestRunner.SafeSend('System.GetSwPackageVersionString()', COMMAND_TIMEOUT)
-    if version.ResponseResult != ResponseResult.Ok:
+    version = send('System.GetSwPackageVersionString()')
+    if version is None:
         ralretraFirmwareUpdate.SoftwareUpdateFailed('The mower did not come back after the restart')
         return
     ralretraTestRunner.AreEqual(bundle_version(), version.OutParameters['swPackageVersion'].ValueAsString, 'Software package version after the update', 'verify')
