@@ -111,7 +111,7 @@ public sealed class BackendFlowTests : IDisposable
         var result = await UpdateAsync(alleZo, bundle, progress);
 
         Assert.True(result.Failed);
-        Assert.Equal(("The mower has no file system", false), (progress.Failure, progress.Completed));
+        Assert.Equal(("FileSystem.GetMaxPayloadSize: Error", false), (progress.Failure, progress.Completed));
         Assert.Equal("40.12_Main-App-P005_73.2", await SoftwareVersionAsync(alleZo));
     }
 

@@ -15,10 +15,19 @@ def install_files():
     return [(System.IO.Path.GetFileName(f), File.ReadAllBytes(f)) for f in files]
 
 
+def fail(message):
+    # Reported before the test runner fails the mandatory step, which stops the script.
+    ralretraFirmwareUpdate.SoftwareUpdateFailed(message)
+    ralretraTestRunner.Fail(message, 'update')
+
+
 def send(command):
-    # SafeSend fails the running test case on any answer but Ok; None tells the caller to stop.
-    response = ralretraTestRunner.SafeSend(command, COMMAND_TIMEOUT)
-    return response if response is not None and response.ResponseResult == ResponseResult.Ok else None
+    response = alleZo.Send(command, COMMAND_TIMEOUT)
+    result = response.ResponseResult if response is not None else ResponseResult.Timeout
+    if result != ResponseResult.Ok:
+        fail('%s: %s' % (command.split('(')[0], result))
+        return None
+    return response
 
 
 def write_file(name, data, chunk_size, sent, total):
@@ -41,21 +50,18 @@ def send_software():
     ralretraFirmwareUpdate.SoftwareUpdateWillBeginEx('Application', 'Main-App', total)
     payload = send('FileSystem.GetMaxPayloadSize()')
     if payload is None:
-        ralretraFirmwareUpdate.SoftwareUpdateFailed('The mower has no file system')
         return
     chunk_size = int(payload.OutParameters['maxPayloadSize'].ValueAsUInt32)
     sent = 0
     for (name, data) in files:
         sent = write_file(name, data, chunk_size, sent, total)
         if sent is None:
-            ralretraFirmwareUpdate.SoftwareUpdateFailed('Failed to send ' + name)
             return
     ralretraTestRunner.Pass('Sent %d files' % len(files), 'send_software')
 
 
 def install():
     if send('Firmware.ExtractInstaller()') is None:
-        ralretraFirmwareUpdate.SoftwareUpdateFailed('The mower did not extract the installer')
         return
     # The mower restarts at once and does not answer.
     alleZo.Send('SystemRestart.NormalRestart()', 500)
@@ -70,7 +76,6 @@ def verify():
         ralretraUtils.SleepSeconds(1)
     version = send('System.GetSwPackageVersionString()')
     if version is None:
-        ralretraFirmwareUpdate.SoftwareUpdateFailed('The mower did not come back after the restart')
         return
     ralretraTestRunner.AreEqual(bundle_version(), version.OutParameters['swPackageVersion'].ValueAsString, 'Software package version after the update', 'verify')
     IFirmwareUpdate.SoftwareUpdateCompleted(ralretraFirmwareUpdate)
