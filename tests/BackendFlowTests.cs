@@ -19,6 +19,8 @@ public sealed class BackendFlowTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("backendflow").FullName;
     private readonly WebApplicationFactory<Program> _backend;
+    private DemoMower.DemoMower? _mower;
+    private AlleZo? _alleZo;
 
     public BackendFlowTests()
     {
@@ -29,6 +31,8 @@ public sealed class BackendFlowTests : IDisposable
 
     public void Dispose()
     {
+        _alleZo?.Dispose();
+        _mower?.Dispose();
         _backend.Dispose();
         Directory.Delete(_folder, true);
     }
@@ -51,13 +55,13 @@ public sealed class BackendFlowTests : IDisposable
         return alleZo;
     }
 
-    private async Task<(DemoMower.DemoMower Mower, AlleZo AlleZo)> ConnectP005Async(bool fileSystem)
+    private async Task<AlleZo> ConnectP005Async(bool fileSystem)
     {
         var model = new P005();
         model.FileSystem.Available = fileSystem;
         model.FileSystem.Path = fileSystem ? Directory.CreateDirectory(Path.Combine(_folder, "mower")).FullName : null;
-        var mower = await DemoMower.DemoMower.CreateAsync(model);
-        return (mower, await OpenAsync(mower.SerialIo));
+        _mower = await DemoMower.DemoMower.CreateAsync(model);
+        return _alleZo = await OpenAsync(_mower.SerialIo);
     }
 
     private CheckFirmwareResult CheckFirmware(AlleZo alleZo, string bundle) =>
@@ -65,6 +69,7 @@ public sealed class BackendFlowTests : IDisposable
 
     private async Task<TestCaseResult> UpdateAsync(AlleZo alleZo, string bundle, IFirmwareUpdate progress)
     {
+        // The suite runs the bundle's sequence with the working directory in the extracted bundle.
         var suite = new TestSuite(new ZipBundle(), null, alleZo, new TestCaseStatisticsCollector(), null, null, _folder);
         suite.InitScriptHandler(new PythonScriptHandler(), alleZo, null, null, progress, new DefaultRalretraUtils(), null, null, null, null, alleZo.LinkHost);
         suite.Load(bundle);
@@ -80,9 +85,7 @@ public sealed class BackendFlowTests : IDisposable
     public async Task BundleUpdatesTheDemoMowerToTheVersionItsCheckAsksFor()
     {
         var bundle = await DownloadBundleAsync(29, 4);
-        var (mower, alleZo) = await ConnectP005Async(true);
-        using var _ = mower;
-        using var __ = alleZo;
+        var alleZo = await ConnectP005Async(true);
 
         var before = CheckFirmware(alleZo, bundle);
         Assert.Equal((false, true), (before.Failed, before.FirmwareNeedUpdate));
@@ -103,9 +106,7 @@ public sealed class BackendFlowTests : IDisposable
     public async Task UpdateFailsWithoutTheMowersFileSystemAndLeavesItsSoftware()
     {
         var bundle = await DownloadBundleAsync(29, 4);
-        var (mower, alleZo) = await ConnectP005Async(false);
-        using var _ = mower;
-        using var __ = alleZo;
+        var alleZo = await ConnectP005Async(false);
 
         var progress = new FirmwareProgress();
         var result = await UpdateAsync(alleZo, bundle, progress);
