@@ -3,6 +3,7 @@ using JalveLor.Interfaces;
 using JalveLor.Protocols.Creators;
 using JalveLor.RalretraParser;
 using JalveLor.RalretraScripting;
+using JalveLor.RalretraSync;
 using JalveLor.TestSuite;
 using JalveLor.Zip;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -47,9 +48,13 @@ public sealed class BackendFlowTests : IDisposable
         return path;
     }
 
-    private static async Task<AlleZo> OpenAsync(ISerialIO serialIo)
+    // Mower and connection keep their RALRETRA definitions in this test's own cache folder, away
+    // from the shared one other tests write at the same time.
+    private Parser NewParser() => new(new RalretraModelFileCache(Path.Combine(_folder, "definitions")));
+
+    private async Task<AlleZo> OpenAsync(ISerialIO serialIo)
     {
-        var alleZo = new AlleZo(null, null);
+        var alleZo = new AlleZo(null, null, null, null, null, NewParser());
         alleZo.Init(serialIo, null);
         Assert.Equal(AlleZoConnectionStatus.Connected, await alleZo.OpenAsync(new SeltedorCreator()));
         return alleZo;
@@ -60,7 +65,7 @@ public sealed class BackendFlowTests : IDisposable
         var model = new P005();
         model.FileSystem.Available = fileSystem;
         model.FileSystem.Path = fileSystem ? Directory.CreateDirectory(Path.Combine(_folder, "mower")).FullName : null;
-        _mower = await DemoMower.DemoMower.CreateAsync(model);
+        _mower = await DemoMower.DemoMower.CreateAsync(model, NewParser());
         return _alleZo = await OpenAsync(_mower.SerialIo);
     }
 
