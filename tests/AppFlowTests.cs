@@ -22,6 +22,7 @@ public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
 {
     private readonly BunitContext _context = new();
     private readonly List<IDisposable> _mowers = new();
+    private readonly string _folder = Directory.CreateTempSubdirectory("appflow").FullName;
 
     public AppFlowTests(BackendStandIn backend)
     {
@@ -34,6 +35,7 @@ public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
     {
         _context.Dispose();
         _mowers.ForEach(m => m.Dispose());
+        Directory.Delete(_folder, true);
     }
 
     /// <summary>
@@ -79,14 +81,23 @@ public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
     }
 
     [Fact]
-    public async Task ConnectedPageChecksTheFirmwareOfASupportedMower()
+    public async Task SupportedMowerIsOfferedTheUpdateAndUpdated()
     {
-        await ConnectDemoMowerAsync(new P005());
+        // The update writes its files to the mower's file system, a folder of this test.
+        var model = new P005();
+        model.FileSystem.Available = true;
+        model.FileSystem.Path = _folder;
+        await ConnectDemoMowerAsync(model);
 
         var page = _context.Render<MowerConnectedPage>();
 
         page.WaitForAssertion(() => Assert.DoesNotContain("Collecting", page.Markup), TimeSpan.FromSeconds(30));
         page.WaitForAssertion(() => Assert.DoesNotContain("Searching", page.Markup), TimeSpan.FromSeconds(60));
         Assert.Contains("Update available!", page.Markup);
+
+        page.FindAll("button").First(b => b.TextContent == "Update firmware").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Successfully updated firmware", page.Markup), TimeSpan.FromSeconds(120));
+        Assert.Contains("74.1", page.Markup);
     }
 }
