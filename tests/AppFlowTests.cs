@@ -15,9 +15,16 @@ using Xunit;
 namespace Robotics.Tests;
 
 /// <summary>
+/// Runs alone: the firmware check and update set the process's working directory to the bundle.
+/// </summary>
+[CollectionDefinition("App flow", DisableParallelization = true)]
+public class AppFlowCollection;
+
+/// <summary>
 /// The pages a user walks, with the app's own service registration, the demo mower and the
 /// backend stand-in.
 /// </summary>
+[Collection("App flow")]
 public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
 {
     private readonly BunitContext _context = new();
