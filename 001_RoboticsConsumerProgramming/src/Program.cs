@@ -23,6 +23,9 @@ public static class Program
     public static void Main(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
+        // Run from the build output (dotnet run) in any environment: serve src/wwwroot and the
+        // framework's script from there.
+        builder.WebHost.UseStaticWebAssets();
         AddServices(builder.Services, builder.Configuration);
         builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 

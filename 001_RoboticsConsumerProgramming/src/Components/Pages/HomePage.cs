@@ -46,11 +46,21 @@ namespace Robotics.ConsumerProgramming.Components.Pages
                 return;
             }
 
-            _ = Task.Run(SearchForMowerAsync);
-
             if (await CatalogService.LoadCatalogAsync(_cancellationTokenSource.Token))
             {
                 await LoadMediaListAsync(_cancellationTokenSource.Token);
+            }
+        }
+
+        /// <summary>
+        /// The search starts once the window has rendered, so the status bar already listens for
+        /// the connection.
+        /// </summary>
+        protected override void OnAfterRender(bool firstRender)
+        {
+            if (firstRender && AlleZoService.ConnectionStatus != AlleZoConnectionStatus.Connected)
+            {
+                _ = Task.Run(SearchForMowerAsync);
             }
         }
 
