@@ -23,6 +23,8 @@ public static class Program
     public static void Main(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
+        // Serve Blazor's script and wwwroot from the build output in any environment, not only once published.
+        builder.WebHost.UseStaticWebAssets();
         AddServices(builder.Services, builder.Configuration);
         builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 
