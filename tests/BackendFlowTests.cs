@@ -1,144 +1,161 @@
+using CommunityToolkit.Mvvm.Messaging;
 using JalveLor.AlleZo;
-using JalveLor.Interfaces;
-using JalveLor.Protocols.Creators;
-using JalveLor.RalretraParser;
-using JalveLor.RalretraScripting;
-using JalveLor.RalretraSync;
-using JalveLor.TestSuite;
-using JalveLor.Zip;
-using Microsoft.AspNetCore.Mvc.Testing;
+using JalveLor.SerialComWrapper;
 using Robotics.ConsumerProgramming.DemoMower.Models.Belbevex;
+using Robotics.ConsumerProgramming.DemoMower.Models.NotSupported;
+using Robotics.ConsumerProgramming.Enums;
+using Robotics.ConsumerProgramming.Interfaces;
+using Robotics.ConsumerProgramming.Managers;
+using Robotics.ConsumerProgramming.Messages;
+using Robotics.ConsumerProgramming.Models;
+using Robotics.DemoMower.Models;
 using Xunit;
 
 namespace Robotics.Tests;
 
 /// <summary>
-/// The P005 firmware bundle, as the consumer backend stand-in serves it on loopback, checked and
-/// run against the demo mower P005.
+/// Runs alone: the app's connection messages go through the process-wide messenger, and the update's
+/// timed commands should not compete with other tests.
 /// </summary>
-public sealed class BackendFlowTests : IDisposable
-{
-    private readonly string _folder = Directory.CreateTempSubdirectory("backendflow").FullName;
-    private readonly WebApplicationFactory<Program> _backend;
-    private DemoMower.DemoMower? _mower;
-    private AlleZo? _alleZo;
+[CollectionDefinition(nameof(BackendFlowTests), DisableParallelization = true)]
+public class BackendFlowCollection;
 
-    public BackendFlowTests()
+/// <summary>
+/// The app's services against the consumer backend stand-in on loopback and a demo mower: support,
+/// bundle download, firmware check, update and the posted test result.
+/// </summary>
+[Collection(nameof(BackendFlowTests))]
+public sealed class BackendFlowTests : IClassFixture<BackendStandIn>, IDisposable
+{
+    private readonly BackendStandIn _backend;
+    private readonly string _folder = Directory.CreateTempSubdirectory("backendflow").FullName;
+    private readonly HttpClient _client = new();
+    private readonly TestSettings _settings;
+    private readonly AlleZoService _alleZoService;
+    private readonly CatalogService _catalogService;
+    private readonly BundleService _bundleService;
+    private DemoMower.DemoMower? _mower;
+
+    public BackendFlowTests(BackendStandIn backend)
     {
-        _backend = new WebApplicationFactory<Program>();
-        _backend.UseKestrel(0);
-        _backend.StartServer();
+        _backend = backend;
+        _settings = new TestSettings(_folder);
+        _alleZoService = new AlleZoService(new NoComPortEnumerator(), _settings);
+        _catalogService = new CatalogService(_client, backend.Url);
+        _bundleService = new BundleService(_client, _settings, backend.Url);
     }
 
     public void Dispose()
     {
-        _alleZo?.Dispose();
+        _alleZoService.Dispose();
         _mower?.Dispose();
-        _backend.Dispose();
+        _client.Dispose();
         Directory.Delete(_folder, true);
     }
 
-    private async Task<string> DownloadBundleAsync(int deviceType, int deviceVariant)
+    /// <summary>
+    /// Connects the app to the demo mower as DemoMowerService does and reads the mower's info once
+    /// the app has set up its mower interface.
+    /// </summary>
+    private async Task<MowerInfo> ConnectAsync(MowerModel model)
     {
-        using var client = _backend.CreateClient();
-        client.DefaultRequestHeaders.Add("x-client-secret", "YOUR_CLIENT_SECRET");
-        var bytes = await client.GetByteArrayAsync($"/bundles?serialNumber=777702904&deviceType={deviceType}&deviceVariant={deviceVariant}");
-        var path = Path.Combine(_folder, $"{deviceType}.{deviceVariant}.zip");
-        await File.WriteAllBytesAsync(path, bytes);
-        return path;
+        _mower = await DemoMower.DemoMower.CreateAsync(model);
+        var ready = new TaskCompletionSource();
+        WeakReferenceMessenger.Default.Register<AlleZoConnectionStatusMessage>(this, (_, m) =>
+        {
+            if (m.Status == AlleZoConnectionStatus.Connected) ready.TrySetResult();
+        });
+        Assert.Equal(AlleZoConnectionStatus.Connected, await _alleZoService.OpenAlleZoAsync(_mower.SerialIo));
+        await ready.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        WeakReferenceMessenger.Default.Unregister<AlleZoConnectionStatusMessage>(this);
+        return (await _alleZoService.GetMowerInfoAsync())!;
     }
 
-    // Mower and connection keep their RALRETRA definitions in this test's own cache folder, away
-    // from the shared one other tests write at the same time.
-    private Parser NewParser() => new(new RalretraModelFileCache(Path.Combine(_folder, "definitions")));
-
-    private async Task<AlleZo> OpenAsync(ISerialIO serialIo)
+    // The stand-in runs from this folder and stores each posted test result in its results folder.
+    private static string[] PostedTestResults()
     {
-        var alleZo = new AlleZo(null, null, null, null, null, NewParser());
-        alleZo.Init(serialIo, null);
-        Assert.Equal(AlleZoConnectionStatus.Connected, await alleZo.OpenAsync(new SeltedorCreator()));
-        return alleZo;
+        var results = Path.Combine(AppContext.BaseDirectory, "results");
+        return Directory.Exists(results) ? Directory.GetFiles(results) : [];
     }
 
-    private async Task<AlleZo> ConnectP005Async(bool fileSystem)
+    private P005 P005WithFileSystem()
     {
         var model = new P005();
-        model.FileSystem.Available = fileSystem;
-        model.FileSystem.Path = fileSystem ? Directory.CreateDirectory(Path.Combine(_folder, "mower")).FullName : null;
-        _mower = await DemoMower.DemoMower.CreateAsync(model, NewParser());
-        return _alleZo = await OpenAsync(_mower.SerialIo);
+        model.FileSystem.Available = true;
+        model.FileSystem.Path = Directory.CreateDirectory(Path.Combine(_folder, "mower")).FullName;
+        return model;
     }
-
-    private CheckFirmwareResult CheckFirmware(AlleZo alleZo, string bundle) =>
-        new CheckFirmwareByScript(alleZo, alleZo.LinkHost, null, null, null, _folder).RunBundle(bundle);
-
-    private async Task<TestCaseResult> UpdateAsync(AlleZo alleZo, string bundle, IFirmwareUpdate progress)
-    {
-        // The suite runs the bundle's sequence with the working directory in the extracted bundle.
-        var suite = new TestSuite(new ZipBundle(), null, alleZo, new TestCaseStatisticsCollector(), null, null, _folder);
-        suite.InitScriptHandler(new PythonScriptHandler(), alleZo, null, null, progress, new DefaultRalretraUtils(), null, null, null, null, alleZo.LinkHost);
-        suite.Load(bundle);
-        await suite.Execute(false, null, CancellationToken.None);
-        suite.Close();
-        return suite.LatestTestResult;
-    }
-
-    private static async Task<string> SoftwareVersionAsync(AlleZo alleZo) =>
-        (await alleZo.SendAsync("System.GetSwPackageVersionString()", CancellationToken.None, 2000)).OutParameters["swPackageVersion"].ValueAsString;
 
     [Fact]
-    public async Task BundleUpdatesTheDemoMowerToTheVersionItsCheckAsksFor()
+    public async Task P005IsSupportedAndUpdatedToTheBundlesVersionWithItsResultPosted()
     {
-        var bundle = await DownloadBundleAsync(29, 4);
-        var alleZo = await ConnectP005Async(true);
+        var mowerInfo = await ConnectAsync(P005WithFileSystem());
+        Assert.True(await _catalogService.LoadCatalogAsync(CancellationToken.None));
+        Assert.True(_catalogService.IsDeviceSupported(mowerInfo.DeviceType, mowerInfo.DeviceVariant));
 
-        var before = CheckFirmware(alleZo, bundle);
+        var bundle = await _bundleService.DownloadLatestBundleAsync(mowerInfo, CancellationToken.None);
+        Assert.NotNull(bundle);
+        var checkFirmware = new CheckFirmwareService(_alleZoService, _bundleService, _settings);
+        var before = checkFirmware.RunBundle(bundle);
         Assert.Equal((false, true), (before.Failed, before.FirmwareNeedUpdate));
-        Assert.Equal(["Main"], before.OutdatedBoards);
 
-        var progress = new FirmwareProgress();
-        var result = await UpdateAsync(alleZo, bundle, progress);
+        var statistics = new StatisticService(_client, _settings, _settings, _alleZoService, _backend.Url);
+        using var firmwareUpdate = new FirmwareUpdateService(_alleZoService);
+        var progress = new List<double>();
+        firmwareUpdate.UpdateProgress = () => progress.Add(firmwareUpdate.GetProgress().Last().Progress);
+        var postedBefore = PostedTestResults().ToHashSet();
+
+        var result = await new TestSuiteService(_alleZoService, firmwareUpdate, statistics, _settings)
+            .ExecuteAsync(bundle, CancellationToken.None);
+
         Assert.True(result.Pass, result.FailMessage);
-        Assert.Equal(("Main-App", 100, true, null), (progress.Step, progress.Percent, progress.Completed, progress.Failure));
-
-        // The update restarted the mower and reconnected; it answers the new software.
-        Assert.Equal("40.12_Main-App-P005_74.1", await SoftwareVersionAsync(alleZo));
-        var after = CheckFirmware(alleZo, bundle);
+        Assert.Equal(100, progress.Last());
+        Assert.Equal("40.12_Main-App-P005_74.1", await _alleZoService.GetSoftwarePackageVersion());
+        var after = checkFirmware.RunBundle(bundle);
         Assert.Equal((false, false), (after.Failed, after.FirmwareNeedUpdate));
+        var posted = PostedTestResults().Except(postedBefore).Select(File.ReadAllText).ToList();
+        Assert.Contains(posted, r => r.Contains("Belbevex_P005_Main-App_74.1") && r.Contains("777702904"));
     }
 
     [Fact]
     public async Task UpdateFailsWithoutTheMowersFileSystemAndLeavesItsSoftware()
     {
-        var bundle = await DownloadBundleAsync(29, 4);
-        var alleZo = await ConnectP005Async(false);
+        var mowerInfo = await ConnectAsync(new P005());
+        var bundle = await _bundleService.DownloadLatestBundleAsync(mowerInfo, CancellationToken.None);
+        var statistics = new StatisticService(_client, _settings, _settings, _alleZoService, _backend.Url);
+        using var firmwareUpdate = new FirmwareUpdateService(_alleZoService) { UpdateProgress = () => { } };
 
-        var progress = new FirmwareProgress();
-        var result = await UpdateAsync(alleZo, bundle, progress);
+        var result = await new TestSuiteService(_alleZoService, firmwareUpdate, statistics, _settings)
+            .ExecuteAsync(bundle!, CancellationToken.None);
 
         Assert.True(result.Failed);
-        Assert.Equal(("FileSystem.GetMaxPayloadSize: Error", false), (progress.Failure, progress.Completed));
-        Assert.Equal("40.12_Main-App-P005_73.2", await SoftwareVersionAsync(alleZo));
+        Assert.Equal("FileSystem.GetMaxPayloadSize: Error", result.FailMessage);
+        Assert.Equal("40.12_Main-App-P005_73.2", await _alleZoService.GetSoftwarePackageVersion());
+    }
+
+    [Fact]
+    public async Task P16IsNotSupportedAndHasNoBundle()
+    {
+        var mowerInfo = await ConnectAsync(new P16());
+        Assert.True(await _catalogService.LoadCatalogAsync(CancellationToken.None));
+
+        Assert.Equal((28, 1), (mowerInfo.DeviceType, mowerInfo.DeviceVariant));
+        Assert.False(_catalogService.IsDeviceSupported(mowerInfo.DeviceType, mowerInfo.DeviceVariant));
+        Assert.Null(await _bundleService.DownloadLatestBundleAsync(mowerInfo, CancellationToken.None));
     }
 
     /// <summary>
-    /// Records the progress the update script reports.
+    /// Keeps the downloaded bundles in the test's own folder.
     /// </summary>
-    private sealed class FirmwareProgress : IFirmwareUpdate
+    private sealed class TestSettings(string folder) : ISettings, IApplicationUpdateManager
     {
-        public string? Step { get; private set; }
-        public int Percent { get; private set; }
-        public bool Completed { get; private set; }
-        public string? Failure { get; private set; }
-
-        public bool SoftwareUpdate(string fileName, SoftwareType softwareType) => false;
-        public bool SkipSoftwareUpdate(string reason, SoftwareType softwareType) => false;
-        void IFirmwareUpdate.SoftwareUpdateCompleted() => Completed = true;
-        public void SoftwareUpdateFailed(string message) => Failure = message;
-        public void SoftwareUpdateMessage(string message) { }
-        public void SoftwareUpdateProgress(int progress) => Percent = progress;
-        public void SoftwareUpdateSkipped(SoftwareType softwareType, string message) { }
-        public void SoftwareUpdateWillBegin(SoftwareType softwareType, string fileName, uint size) => Step = fileName;
-        public void SoftwareUpdateWillBeginEx(string softwareType, string fileName, uint size) => Step = fileName;
+        public Platform GetPlatform() => Platform.Windows;
+        public string GetFirmwareDirectoryPath() => folder;
+        public string GetPythonLibDirectoryPath() => null!;
+        public string GetDownloadDirectoryPath() => null!;
+        public string GetInstallerUrl() => null!;
+        public string GetUpdateFileUrl() => null!;
+        public string GetApplicationVersion() => "1.0.0";
+        public Task<bool> CheckForUpdate() => Task.FromResult(false);
     }
 }
