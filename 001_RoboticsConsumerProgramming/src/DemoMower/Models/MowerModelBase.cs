@@ -16,6 +16,14 @@ namespace Robotics.ConsumerProgramming.DemoMower.Models
                 Temperature = 20,
                 Voltage = 18200
             };
+
+            // Every demo model gets a file system, a fresh folder on this computer, so bundles can
+            // send it files and install from them.
+            this.FileSystem = new()
+            {
+                Available = true,
+                Path = Directory.CreateTempSubdirectory("DemoMower").FullName
+            };
         }
     }
 }
