@@ -78,18 +78,10 @@ public sealed class BackendFlowTests : IClassFixture<BackendStandIn>, IDisposabl
         return Directory.Exists(results) ? Directory.GetFiles(results) : [];
     }
 
-    private P005 P005WithFileSystem()
-    {
-        var model = new P005();
-        model.FileSystem.Available = true;
-        model.FileSystem.Path = Directory.CreateDirectory(Path.Combine(_folder, "mower")).FullName;
-        return model;
-    }
-
     [Fact]
     public async Task P005IsSupportedAndUpdatedToTheBundlesVersionWithItsResultPosted()
     {
-        var mowerInfo = await ConnectAsync(P005WithFileSystem());
+        var mowerInfo = await ConnectAsync(new P005());
         Assert.True(await _catalogService.LoadCatalogAsync(CancellationToken.None));
         Assert.True(_catalogService.IsDeviceSupported(mowerInfo.DeviceType, mowerInfo.DeviceVariant));
 
@@ -120,7 +112,7 @@ public sealed class BackendFlowTests : IClassFixture<BackendStandIn>, IDisposabl
     [Fact]
     public async Task UpdateFailsWithoutTheMowersFileSystemAndLeavesItsSoftware()
     {
-        var mowerInfo = await ConnectAsync(new P005());
+        var mowerInfo = await ConnectAsync(new P005 { FileSystem = new() });
         var bundle = await _bundleService.DownloadLatestBundleAsync(mowerInfo, CancellationToken.None);
         var statistics = new StatisticService(_client, _settings, _settings, _alleZoService, _backend.Url);
         using var firmwareUpdate = new FirmwareUpdateService(_alleZoService) { UpdateProgress = () => { } };
