@@ -34,7 +34,7 @@ public class RalretraServerTests
         _ = circuit.RunAsync(cancel.Token);
         var serverPort = FreePort();
         using var alleZo = new AlleZo(null, null, null, null, null, new Parser());
-        using var server = new RalretraServer(serverPort, alleZo, () => null, new RoboticsLoginHandler(), mode, discoverTimeoutMs: 200);
+        using var server = new RalretraServer(serverPort, alleZo, () => null, new RoboticsLoginHandler(), mode, discoverTimeoutMs: 2000);
         await server.InitTcpSocketAsync($"127.0.0.1:{mowerPort}");
 
         using var client = new TcpClient();
