@@ -1,4 +1,5 @@
 using JalveLor.Exceptions;
+using JalveLor.Protocols.Seltedor;
 using JalveLor.RalretraParser;
 using Xunit;
 
@@ -46,5 +47,43 @@ public class ParserTests
         Assert.False(response.TryGetParameter<ushort>("challenge", out _));
         Assert.Equal(true, response["registrationSuccessful"]);
         Assert.Equal("challenge: 0A FF\ncreated: 1970-01-02 00:00:00\nregistrationSuccessful: True", response.OutParametersWithValueToString().Replace(Environment.NewLine, "\n"));
+    }
+
+    // The node definition the demo mower ships for its main board, in the format LoadModelFromJson reads.
+    [Fact]
+    public void ShippedMainBoardDefinitionLoadsItsCommandsWithTypedParameters()
+    {
+        var json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "RalretraDefinitions", "Main-App.json"));
+
+        var model = new Parser().LoadModelFromJson("40.12_Main-App-P005_73.2", json);
+
+        Assert.True(model.Elements.TryGetValue("System.GetModel", out var getModel));
+        Assert.True(model.Elements.TryGetValue("System.SetSerialNumber", out var setSerialNumber));
+        Assert.Equal(new[] { "deviceType", "deviceVariant" }, getModel.OutParameters.Keys);
+        Assert.Equal(RalretraSimpleType.UInt8, getModel.OutParameters["deviceType"].Type.SimpleType);
+        Assert.Equal("2", getModel.Protocol["msgType"]);
+        Assert.Equal(RalretraSimpleType.UInt32, setSerialNumber.InParameters["serialNumber"].Type.SimpleType);
+    }
+
+    // A text command becomes an element, LinkManagerEncoder frames it on the link manager channel, and
+    // decoding the frame gives back the command with its parameters.
+    [Fact]
+    public void TextCommandIsFramedAndDecodedBackWithItsParameters()
+    {
+        var parser = new Parser();
+        parser.SetActiveModel(parser.LoadModelFromJson(SeltedorLinked.MinimalLinkModelVersion, MinimalLinkModel.MinimalModel));
+        var encoder = new LinkManagerEncoder { Owner = new SeltedorLinked(parser) };
+        var request = parser.StringToRalretraElement("LinkManager.Connect(linkId: 0x01020304, nodeType: 40, name:Main)", parser.LoadedModel, 0);
+
+        var buffer = new byte[256];
+        var frame = buffer[..encoder.Encode(request, 0, 0, buffer, 0, PayloadType.RoboticsProtocol1, out _)];
+        // The message finder hands on what lies between STX and ETX.
+        var decoded = encoder.Decode(frame[1..^1], 0, frame.Length - 2, out _, out _, out var linkId, out _, out _, out _, parser, out _, new List<RalretraElement>());
+
+        Assert.Equal((0x02, 0x03), (frame[0], frame[^1]));
+        Assert.Equal(("LinkManager.Connect", 0u), (decoded.FamilyAndCommand, linkId));
+        Assert.Equal(0x01020304u, decoded.InParameters["linkId"].ValueAsUInt32);
+        Assert.Equal(40u, decoded.InParameters["nodeType"].ValueAsUInt32);
+        Assert.Equal("Main", decoded.InParameters["name"].ValueAsString);
     }
 }
