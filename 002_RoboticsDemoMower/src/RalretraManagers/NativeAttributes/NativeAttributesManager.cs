@@ -405,9 +405,10 @@ internal class Operation
         }
         else
         {
-            // With no AttributeOrList set, every attribute of the family is taken.
+            // With no AttributeOrList set, every attribute of the family is taken; with no Family
+            // either, every attribute.
             var all = ralretraModel.Attributes
-                .Where(a => a.Protocol.FamilyId == filter.Family.ToString())
+                .Where(a => filter.Family == Filter.FamilyDefaultId || a.Protocol.FamilyId == filter.Family.ToString())
                 .Select(at => at.CloneElement());
             result.AddRange(all);
         }
