@@ -1,9 +1,12 @@
 using System.Text.Json.Nodes;
 using JalveLor.AlleZo;
+using JalveLor.Interfaces;
 using JalveLor.NativeAttributes;
 using JalveLor.NativeAttributes.Commands;
 using JalveLor.NativeAttributes.Helpers;
+using JalveLor.NativeAttributes.Models;
 using JalveLor.Protocols.Creators;
+using JalveLor.Protocols.Seltedor;
 using JalveLor.RalretraParser;
 using Robotics.DemoMower.Models;
 using Xunit;
@@ -60,6 +63,39 @@ public class CborTests
         return json.ToJsonString();
     }
 
+    // The demo mower's serial line; with Corrupt set (once connected), the last data byte of each long frame (a
+    // chunk of native attributes) is flipped and the frame's CRC-8 made to fit again, so only the
+    // CRC32 of the whole transfer can find it.
+    private sealed class CorruptingLine(ISerialIO line) : ISerialIO
+    {
+        public bool Corrupt { get; set; }
+        public event EventHandler<byte[]>? BytesReceived { add => _received += value; remove => _received -= value; }
+        private EventHandler<byte[]>? _received;
+        public event EventHandler<byte[]>? BytesSent { add => line.BytesSent += value; remove => line.BytesSent -= value; }
+        public event EventHandler<string>? Connected { add => line.Connected += value; remove => line.Connected -= value; }
+        public event EventHandler<string>? ConnectionFailed { add => line.ConnectionFailed += value; remove => line.ConnectionFailed -= value; }
+        public event EventHandler<string>? Disconnected { add => line.Disconnected += value; remove => line.Disconnected -= value; }
+        public void Terminate() => line.Terminate();
+        public void Close() => line.Close();
+        public bool Open() => line.Open();
+        public void Init(string portName = "") => line.Init(portName);
+        public Task<bool> OpenAsync(CancellationToken cancel) => line.OpenAsync(cancel);
+        public Task SendAsync(byte[] message, CancellationToken cancel) => line.SendAsync(message, cancel);
+        public void Send(byte[] message) => line.Send(message);
+
+        public void Start() => line.BytesReceived += (sender, frame) =>
+        {
+            if (Corrupt && frame.Length > 100)
+            {
+                frame = frame.ToArray();
+                frame[^4] ^= 0x01;
+                frame[^2] = Checksum.CalcCrc8(frame, 10, frame.Length - 3);
+            }
+
+            _received?.Invoke(sender, frame);
+        };
+    }
+
     // A get of native attributes from the demo mower's NativeAttributesManager: the first command
     // and GetNext until endOfData, the CBOR checked against the device's CRC32 and parsed back.
     [Theory]
@@ -67,23 +103,40 @@ public class CborTests
     [InlineData("*", new[] { "System/SerialNumber=777702904", "System/SwPackageVersion=", "Battery/Level=56" })]
     public async Task NativeAttributesAreReadFromTheDemoMower(string filter, string[] expected)
     {
+        var result = await GetFromDemoMowerAsync(filter, corrupt: false);
+
+        Assert.True(result.Success, result.Error);
+        Assert.Equal(expected.Select(e => e.EndsWith("=") ? e + Version : e),
+            result.Items.Select(a => $"{a.Family}/{a.Name}={a.Parameters.Values.Single().ValueAsObject}"));
+    }
+
+    [Fact]
+    public async Task ACorruptedChunkFailsTheCrc32Check()
+    {
+        var result = await GetFromDemoMowerAsync("System", corrupt: true);
+
+        Assert.False(result.Success);
+        Assert.StartsWith("CRC32 mismatch", result.Error);
+    }
+
+    private static async Task<NativeAttributeGetResult> GetFromDemoMowerAsync(string filter, bool corrupt)
+    {
         var parser = new Parser();
         var model = parser.LoadModelFromJson(Version, Definition());
         using var demoMower = await DemoMower.DemoMower.CreateAsync(new MowerModel
         {
             System = { SerialNumber = 777702904 }, Battery = { BatteryLevel = 56 }, Nodes = { new NodeModel(40, "Main", Version) }
         }, parser);
+        var line = new CorruptingLine(demoMower.SerialIo);
+        line.Start();
         using var alleZo = new AlleZo(null, null, null, null, null, parser);
         alleZo.LinkHost.DiscoverTimeout = 200;
-        alleZo.Init(demoMower.SerialIo, null);
+        alleZo.Init(line, null);
         Assert.Equal(AlleZoConnectionStatus.Connected, await alleZo.OpenAsync(new SeltedorCreator()));
+        line.Corrupt = corrupt;
         var handler = new NativeAttributesHandler(alleZo.LinkHost.Nodes.Single(), parser);
         handler.OverrideRalretraModel(model);
 
-        var result = await handler.GetAsync(filter);
-
-        Assert.True(result.Success, result.Error);
-        Assert.Equal(expected.Select(e => e.EndsWith("=") ? e + Version : e),
-            result.Items.Select(a => $"{a.Family}/{a.Name}={a.Parameters.Values.Single().ValueAsObject}"));
+        return await handler.GetAsync(filter);
     }
 }
