@@ -1,10 +1,12 @@
 using Bunit;
 using CommunityToolkit.Mvvm.Messaging;
 using JalveLor.AlleZo;
+using JalveLor.RalretraParser;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Robotics.ConsumerProgramming.Components.Pages;
+using Robotics.ConsumerProgramming.Components.ViewComponents;
 using Robotics.ConsumerProgramming.DemoMower.Models;
 using Robotics.ConsumerProgramming.DemoMower.Models.Belbevex;
 using Robotics.ConsumerProgramming.DemoMower.Models.NotSupported;
@@ -106,5 +108,36 @@ public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
 
         page.WaitForAssertion(() => Assert.Contains("Successfully updated firmware", page.Markup), TimeSpan.FromSeconds(120));
         Assert.Contains("74.1", page.Markup);
+    }
+
+    [Fact]
+    public async Task PinCodePageShowsThePinReadFromTheMower()
+    {
+        await ConnectDemoMowerAsync(new P005 { Pin = 4321 });
+        var closed = false;
+
+        var page = _context.Render<RetrievePinCodePage>(p => p
+            .Add(x => x.SerialNumber, 777702904u).Add(x => x.NavigateBackFromPageAction, () => closed = true));
+
+        page.WaitForAssertion(() => Assert.Equal("4321", page.Find("h1.pin-code").TextContent), TimeSpan.FromSeconds(10));
+        Assert.Contains("Serial number: 777702904", page.Markup);
+        page.Find("button").Click();
+        Assert.True(closed);
+    }
+
+    [Fact]
+    public async Task KeepAliveReachesTheConnectedMower()
+    {
+        await ConnectDemoMowerAsync(new P005());
+        var answered = new TaskCompletionSource<ResponseResult>();
+        var alleZo = (AlleZo)_context.Services.GetRequiredService<AlleZoService>().GetAlleZo();
+        alleZo.AnyResponseReceived += (_, r) =>
+        {
+            if (r.Element.RequestAsText() == "SystemPower.KeepAlive()") answered.TrySetResult(r.Element.ResponseResult);
+        };
+
+        _context.Services.GetRequiredService<KeepAliveService>().Start();
+
+        Assert.Equal(ResponseResult.Ok, await answered.Task.WaitAsync(TimeSpan.FromSeconds(10)));
     }
 }

@@ -128,6 +128,7 @@ public class AlleZoService : IDisposable
     public void Dispose()
     {
         _alleZo.ConnectionStatusChanged -= AlleZoOnConnectionStatusChanged;
+        _discoverTokenSource?.Cancel();
         _alleZo.Dispose();
         WeakReferenceMessenger.Default.Unregister<FirmwareUpdateStartedMessage>(this);
         WeakReferenceMessenger.Default.Unregister<FirmwareUpdateEndedMessage>(this);
