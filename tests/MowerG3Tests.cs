@@ -30,7 +30,9 @@ public class MowerG3Tests
         return Task.FromResult<IResponse>(_replies.TryGetValue(message, out var reply) ? reply : new Response { Failed = true });
     }
 
-    private MowerG3 Mower() => new(new SendHelper(Send, (_, _, _) => true, (_, _, _) => true, 1000, null));
+    // A device that can't be linked gets the G3 model, as the app's connection builds it.
+    private MowerG3 Mower() => Assert.IsType<MowerG3>(MowerInitializer.InitializeMower(
+        new SendHelper(Send, (_, _, _) => true, (_, _, _) => true, 1000, null), (0, 0), [], isLinkable: false));
 
     private void AnswerMainBoard()
     {
