@@ -40,10 +40,6 @@ namespace JalveLor.AlleZo
         /// Failed to discover any device implementing either of the protocol types this version of
         /// Protocols library supports. This is mostly used for fixed statical ports, such as SerialPort.
         /// </summary>
-        FailedDiscoverAndConnect,
-        // Names the app uses for the members above.
-        Disconnected = NotConnected,
-        CONNECTED = Connected,
-        CONNECTION_PENDING = Pending
+        FailedDiscoverAndConnect
     }
 }
