@@ -111,7 +111,7 @@ public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
     }
 
     [Fact]
-    public async Task PinCodePageShowsThePinReadFromTheMower()
+    public async Task PinCodePageShowsTheSecurityCodeReadFromTheMower()
     {
         await ConnectDemoMowerAsync(new P005 { Pin = 4321 });
         var closed = false;
@@ -119,7 +119,7 @@ public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
         var page = _context.Render<RetrievePinCodePage>(p => p
             .Add(x => x.SerialNumber, 777702904u).Add(x => x.NavigateBackFromPageAction, () => closed = true));
 
-        page.WaitForAssertion(() => Assert.Equal("4321", page.Find("h1.pin-code").TextContent), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Equal("K7Q2M9X4B8T3", page.Find("h1.pin-code").TextContent), TimeSpan.FromSeconds(10));
         Assert.Contains("Serial number: 777702904", page.Markup);
         page.Find("button").Click();
         Assert.True(closed);

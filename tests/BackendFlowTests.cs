@@ -82,6 +82,7 @@ public sealed class BackendFlowTests : IClassFixture<BackendStandIn>, IDisposabl
     public async Task P005IsSupportedAndUpdatedToTheBundlesVersionWithItsResultPosted()
     {
         var mowerInfo = await ConnectAsync(new P005());
+        Assert.Equal(["20.17", "20.21"], mowerInfo.BoardTypes);
         Assert.True(await _catalogService.LoadCatalogAsync(CancellationToken.None));
         Assert.True(_catalogService.IsDeviceSupported(mowerInfo.DeviceType, mowerInfo.DeviceVariant));
 

@@ -15,6 +15,7 @@ public class MowerG4Tests
     {
         System = { SerialNumber = 777702904, DeviceType = 29, DeviceVariant = 4 },
         Pin = 4711,
+        SecurityCode = "K7Q2M9X4B8T3",
         Battery = { BatteryLevel = 56 },
         Nodes =
         {
@@ -49,7 +50,7 @@ public class MowerG4Tests
     }
 
     [Fact]
-    public async Task DemoP005GivesTheG4ModelReadingInfoPinAndBatteryFromTheModel()
+    public async Task DemoP005GivesTheG4ModelReadingInfoSecurityCodeAndBatteryFromTheModel()
     {
         var model = P005();
         var (demoMower, alleZo, mower) = await ConnectAsync(model);
@@ -60,7 +61,7 @@ public class MowerG4Tests
             Assert.Equal(777702904u, await mower.MowerInfo.GetSerialNumber(false));
             Assert.Equal((byte)29, await mower.MowerInfo.MainBoardComponentInfo.GetDeviceType());
             Assert.Equal((byte)4, await mower.MowerInfo.MainBoardComponentInfo.GetDeviceVariant());
-            Assert.Equal("4711", (await mower.Security.GetPinSecurityCode()).SecurityCode);
+            Assert.Equal("K7Q2M9X4B8T3", (await mower.Security.GetPinSecurityCode()).SecurityCode);
             Assert.Equal((byte)56, await mower.MowerStatus.GetBatteryPercent());
             model.Battery.BatteryLevel = 44;
             Assert.Equal((byte)44, await mower.MowerStatus.GetBatteryPercent());

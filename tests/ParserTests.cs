@@ -1,6 +1,7 @@
 using JalveLor.Exceptions;
 using JalveLor.Protocols.Seltedor;
 using JalveLor.RalretraParser;
+using JalveLor.RalretraSync;
 using Xunit;
 
 namespace Robotics.Tests;
@@ -85,5 +86,16 @@ public class ParserTests
         Assert.Equal(0x01020304u, decoded.InParameters["linkId"].ValueAsUInt32);
         Assert.Equal(40u, decoded.InParameters["nodeType"].ValueAsUInt32);
         Assert.Equal("Main", decoded.InParameters["name"].ValueAsString);
+    }
+
+    // The app builds its parser before the demo mower installs its definitions into the same cache folder.
+    [Fact]
+    public async Task AParserBuiltBeforeTheDemoMowerFindsTheDefinitionsTheMowerInstalls()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var parser = new Parser(new RalretraModelFileCache(folder));
+        using var mower = new DemoMower.DemoMower(null, new Parser(new RalretraModelFileCache(folder)));
+
+        Assert.NotNull(await parser.LoadModelAsync("40.12_Main-App-P005_73.2", CancellationToken.None));
     }
 }

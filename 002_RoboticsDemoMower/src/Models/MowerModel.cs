@@ -28,8 +28,16 @@ public class MowerModel
 
     public SystemModel System { get; set; } = new();
 
-    [MowerCommand("Security", "GetPinCode", "pinCode")]
+    /// <summary>
+    /// The operator PIN that Authentication.EnterOperatorPin is checked against; no command returns it.
+    /// </summary>
     public ushort Pin { get; set; }
+
+    /// <summary>
+    /// The security code the mower keeps in memory (12 characters), given out in place of the PIN.
+    /// </summary>
+    [MowerCommand("SecurityCodes", "GetCodeInMemory", "securityCode")]
+    public string SecurityCode { get; set; } = string.Empty;
 
     public Dictionary<NodeName, CollisionSensorModel> CollisionSensors { get; set; } = new();
 
@@ -109,6 +117,7 @@ public class FirmwareModel
 public class SystemModel
 {
     [MowerCommand("System", "GetSerialNumber", "serialNumber")]
+    [MowerCommand("HwInfo", "GetSerialNumber", "serialNumber")]
     public uint SerialNumber { get; set; }
 
     [MowerCommand("System", "GetModel", "deviceType")]

@@ -4,9 +4,9 @@ namespace Robotics.DemoMower.Reflection
 {
     /// <summary>
     /// Binds a model property to a parameter of a protocol command, on the Main node unless another
-    /// node is given.
+    /// node is given. A property may answer several commands.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
     internal class MowerCommandAttribute : Attribute
     {
         public MowerCommandAttribute(string family, string command, string parameterName, NodeName nodeName = NodeName.Main)

@@ -35,12 +35,16 @@ namespace Robotics.DemoMower.Reflection
 
             // Stack enumeration starts at the top, so this is the property just pushed.
             var property = propertyPath.FirstOrDefault();
-            var codeAttribute = property?.GetCustomAttribute<T>();
-            if (codeAttribute != null)
+            var codeAttributes = property?.GetCustomAttributes<T>().ToArray() ?? [];
+            if (codeAttributes.Length > 0)
             {
                 // The stack is reversed so the path runs root first; a marked property is not
-                // searched any deeper.
-                yield return new FlatAttributeMapping<T>(codeAttribute, propertyPath.Reverse().ToArray());
+                // searched any deeper. A property marked more than once gives a mapping each.
+                foreach (var codeAttribute in codeAttributes)
+                {
+                    yield return new FlatAttributeMapping<T>(codeAttribute, propertyPath.Reverse().ToArray());
+                }
+
                 yield break;
             }
 

@@ -251,6 +251,13 @@ public class RalretraModelFileCache : IRalretraModelFileCache, IDisposable
     internal Stream GetModelStream(string versionString)
     {
         string cacheFile = null;
+        // Another cache on the same folder (such as the demo mower's) may have saved the version
+        // since this one read the index.
+        if (!_cachedFiles.ContainsKey(versionString))
+        {
+            Initialize();
+        }
+
         if (_cachedFiles.TryGetValue(versionString, out var modelFile))
         {
             cacheFile = Path.Combine(WorkingDirectory, $"{modelFile}.json");

@@ -20,6 +20,7 @@ public sealed class P005 : MowerModelBase
         this.System.SerialNumber = 777702904;
         this.System.DeviceType = 29;
         this.System.DeviceVariant = 4;
+        this.SecurityCode = "K7Q2M9X4B8T3";
 
         // Main and Wifi-BLE are the only nodes, so node lookups by any other name fail.
         this.Nodes = new List<NodeModel>

@@ -22,7 +22,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
         private const string EnterOperatorPinMessage = "Authentication.EnterOperatorPin(pin:{0})";
         private const string SetOperatorPinMessage = "Authentication.SetOperatorPin(currentPin:{0}, newPin:{1})";
         private const string BlockedTimeMessage = "Authentication.GetBlockedTime()";
-        private const string SecurityCodeMessage = "Security.GetPinCode()";
+        private const string SecurityCodeMessage = "SecurityCodes.GetCodeInMemory()";
         private const string SerialNumberMessage = "System.GetSerialNumber()";
         private const string TheftProtectionEnabledMessage = "TheftProtection.GetEnabled()";
         private const string DisableTheftProtectionMessage = "TheftProtection.SetEnabled(enabled:false)";
@@ -31,7 +31,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
         private const string AuthenticationSuccessfulValue = "authenticationSuccessful";
         private const string LoginLevelValue = "loginLevel";
         private const string BlockedTimeValue = "blockedTime";
-        private const string SecurityCodeValue = "pinCode";
+        private const string SecurityCodeValue = "securityCode";
         private const string SerialNumberValue = "serialNumber";
         private const string EnabledValue = "enabled";
 
