@@ -86,4 +86,16 @@ public class ParserTests
         Assert.Equal(40u, decoded.InParameters["nodeType"].ValueAsUInt32);
         Assert.Equal("Main", decoded.InParameters["name"].ValueAsString);
     }
+
+    // A byte array with no length parameter takes the rest of the payload, up to the frame's checksum.
+    [Fact]
+    public void VariableLengthByteArrayDecodesToTheEndOfThePayload()
+    {
+        var parameters = new Dictionary<string, RalretraArgument> { ["signature"] = Argument("signature", RalretraSimpleType.ByteArray) };
+        var frame = new MessageReceiveBuffer { Data = new byte[] { 0xFD, 0x06, 0x00, 0x0A, 0x0B, 0x0C, 0x5A }, PayloadOffset = 2, PayloadLength = 5 };
+
+        LinkManagerEncoder.DecodeParameters(frame, 3, parameters);
+
+        Assert.Equal(new byte[] { 0x0A, 0x0B, 0x0C }, parameters["signature"].ValueAsByteArray);
+    }
 }

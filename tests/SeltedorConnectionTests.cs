@@ -164,4 +164,19 @@ public class SeltedorConnectionTests
 
         Assert.Equal(expected, response.ResponseResult);
     }
+
+    // Once open, the parser holds the Main node's model, which lacks the link manager's Discover and
+    // Connect; their answers on the root link are still read.
+    [Fact]
+    public async Task DiscoverAndConnectWorkAfterTheConnectionIsOpen()
+    {
+        using var mower = await DemoMower.DemoMower.CreateAsync(new MowerModel { Nodes = { new(40, "Main", "40.12_Main-App-P005_73.2"), new(51, "Wifi-BLE", "51.1_Wifi-BLE-App_73.2") } });
+        using var alleZo = new AlleZo(null, null, null);
+        alleZo.Init(mower.SerialIo, null);
+        Assert.Equal(AlleZoConnectionStatus.Connected, await alleZo.OpenAsync(new SeltedorCreator()));
+
+        Assert.Equal(new[] { "Main", "Wifi-BLE" }, alleZo.LinkHost.Discover(500).Select(d => d.Name));
+        var node = await alleZo.LinkHost.ConnectAsync("Wifi-BLE", 51, 2000, CancellationToken.None);
+        Assert.Equal("51.1_Wifi-BLE-App_73.2", node.ModelVersion);
+    }
 }

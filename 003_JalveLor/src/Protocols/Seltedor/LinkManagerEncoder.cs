@@ -120,7 +120,7 @@ namespace JalveLor.Protocols.Seltedor
                             else
                             {
                                 int includeChecksum = buffer.MissingChecksum ? 0 : 1;
-                                length = data.Length - offset - position - includeChecksum;
+                                length = data.Length - position - includeChecksum;
                             }
                         }
                         if (length < 0 || length > data.Length - position)
@@ -320,7 +320,8 @@ namespace JalveLor.Protocols.Seltedor
                     }
                 }
                 subProtocol = LinkedSubProtocol.LinkManager;
-                return DecodeLmPayload(ref buffer, out ralretraElementId, model);
+                // A node's model may lack the link manager's own commands (Discover, Connect): those are read with the link model.
+                return DecodeLmPayload(ref buffer, out ralretraElementId, model) ?? DecodeLmPayload(ref buffer, out ralretraElementId, Owner?.Root.Model ?? model);
             }
             subProtocol = LinkedSubProtocol.Data;
             var senderInfo = Owner!.GetNode(buffer);

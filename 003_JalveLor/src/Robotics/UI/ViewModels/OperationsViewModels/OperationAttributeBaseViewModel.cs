@@ -197,6 +197,11 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
         private bool? _executionSuccess;
         private string _executionMessage;
 
+        /// <summary>
+        /// The argument a parameter view model starts with and edits.
+        /// </summary>
+        protected abstract RalretraArgument GetRalretraArgumentForParameter(CompiledAttributeCommand.Parameter parameter);
+
         protected virtual string GetParameterName(CompiledAttributeCommand.Parameter parameter)
         {
             return parameter.Name;
