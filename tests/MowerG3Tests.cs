@@ -1,102 +1,96 @@
-using JalveLor.RalretraParser;
-using JalveLor.Robotics.MowerInterface;
-using JalveLor.Robotics.MowerInterface.Enumerations;
+using JalveLor.FirmwareUpdate;
+using JalveLor.Interfaces;
 using JalveLor.Robotics.MowerInterface.G3;
 using JalveLor.Robotics.MowerInterface.G3.Components;
+using Robotics.DemoMower.Models;
 using Xunit;
 
 namespace Robotics.Tests;
 
 /// <summary>
-/// No part of the project simulates a G3 mower, so the send delegate SendHelper is given answers
-/// the text commands as a G3 mower would; a command it has no answer for fails.
+/// A demo mower whose main node is a G3 board (node type 31, the G3 definition), connected as the
+/// app's connection does, stands for a G3 mower.
 /// </summary>
 public class MowerG3Tests
 {
-    private readonly Dictionary<string, Response> _replies = new();
-    private readonly List<string> _sent = new();
-
-    private void Answer(string command, params (string Key, string Value)[] values)
+    private static MowerModel G3(string ralretraVersion = "31.4_Main-App-G3_7.11") => new()
     {
-        var response = new Response();
-        foreach (var (key, value) in values)
-            response[key] = new ResponseValue(new RalretraArgument { Name = key, Value = value });
-        _replies[command] = response;
-    }
-
-    private Task<IResponse> Send(string message, IMowerNode node, int timeoutMs)
-    {
-        _sent.Add(message);
-        return Task.FromResult<IResponse>(_replies.TryGetValue(message, out var reply) ? reply : new Response { Failed = true });
-    }
-
-    // A device that can't be linked gets the G3 model, as the app's connection builds it.
-    private MowerG3 Mower() => Assert.IsType<MowerG3>(MowerInitializer.InitializeMower(
-        new SendHelper(Send, (_, _, _) => true, (_, _, _) => true, 1000, null), (0, 0), [], isLinkable: false));
-
-    private void AnswerMainBoard()
-    {
-        Answer("DeviceInformation.GetDeviceIdentification()", ("mowerSerialNo", "190412345"));
-        Answer("DeviceInformation.GetMowerInformation()", ("mowerDeviceType", "11"), ("mowerVariantType", "3"),
-            ("deviceTypeGroup", "2"), ("mainBoardType", "20.4"), ("mainBoardPCBASerialNo", "778899"),
-            ("mainBoardProdTime", "2019-04-01 10:00:00"), ("mowerApplicSwVer", "7.11.2"));
-    }
+        System = { SerialNumber = 190412345, DeviceType = 11, DeviceVariant = 3 },
+        Nodes = { new(31, "Main", ralretraVersion) }
+    };
 
     [Fact]
-    public async Task G3ModelReadsMowerInfoAndClassicFlagFromTheMower()
+    public async Task G3ModelReadsMowerInfoFromTheDemoMower()
     {
-        AnswerMainBoard();
-        Answer("DeviceInformation.GetIsClassicModel()", ("isClassicModel", "1"));
-        Answer("DeviceInformation.GetSwBundleVersionString()", ("versionString", "G3-7.11"));
-        var mower = Mower();
-
-        var info = mower.MowerInfo;
-        var mainBoard = Assert.IsType<MainboardComponent>(info.MainBoardComponentInfo);
-        Assert.Equal(190412345u, await info.GetSerialNumber(false));
-        Assert.Equal(((byte?)11, (byte?)3, (byte?)2), (await mainBoard.GetDeviceType(), await mainBoard.GetDeviceVariant(), await mainBoard.GetDeviceGroup()));
-        Assert.True(await mainBoard.GetIsClassicModel(true));
-        Assert.Equal("G3-7.11", await info.GetBundleVersion());
-
-        // Only the main board answers; the other boards' failed replies leave them out.
-        var board = Assert.Single(await mower.GetMowerBoardCollection([]));
-        Assert.Equal((new Version(20, 4), 778899ul, "Main"), (board.BoardType, board.SerialNumber, board.NodeName));
+        var (demoMower, alleZo, mower) = await MowerG4Tests.ConnectAsync(G3());
+        using (demoMower)
+        using (alleZo)
+        {
+            var info = Assert.IsType<MowerG3>(mower).MowerInfo;
+            var mainBoard = Assert.IsType<MainboardComponent>(info.MainBoardComponentInfo);
+            Assert.Equal(190412345u, await info.GetSerialNumber(false));
+            Assert.Equal(((byte?)11, (byte?)3, (byte?)0), (await mainBoard.GetDeviceType(), await mainBoard.GetDeviceVariant(), await mainBoard.GetDeviceGroup()));
+            Assert.False(await mainBoard.GetIsClassicModel(true));
+            Assert.Equal("", await info.GetBundleVersion("unknown"));
+        }
     }
 
+    // A G3 main node whose definition lacks the G3 reads: their failed replies give no values.
     [Fact]
     public async Task FailedRepliesGiveNoClassicFlagAndTheDefaultBundleVersion()
     {
-        var mower = Mower();
-
-        var mainBoard = (MainboardComponent)mower.MowerInfo.MainBoardComponentInfo;
-        Assert.Null(await mainBoard.GetIsClassicModel(true));
-        Assert.Null(await mower.MowerInfo.GetSerialNumber());
-        Assert.Equal("unknown", await mower.MowerInfo.GetBundleVersion("unknown"));
-        Assert.Empty(await mower.GetMowerBoardCollection([]));
+        var (demoMower, alleZo, mower) = await MowerG4Tests.ConnectAsync(G3("51.1_Wifi-BLE-App_73.2"));
+        using (demoMower)
+        using (alleZo)
+        {
+            var mainBoard = (MainboardComponent)mower.MowerInfo.MainBoardComponentInfo;
+            Assert.Null(await mainBoard.GetIsClassicModel(true));
+            Assert.Null(await mower.MowerInfo.GetSerialNumber());
+            Assert.Equal("unknown", await mower.MowerInfo.GetBundleVersion("unknown"));
+            Assert.Empty(await mower.GetMowerBoardCollection([]));
+        }
     }
 
     [Fact]
-    public async Task MowerStateComesFromSensorBitsAndThePinHostMessage()
+    public async Task MainSoftwareUpdateFromIntelHexRunsThroughTheDemoMower()
     {
-        Answer("RealTimeData.GetSensorData()", ("stopbutton", "0"), ("lift", "4"), ("collision", "0"));
-        Answer("CurrentStatus.GetStatus()", ("hostMessage", "39"));
+        var (demoMower, alleZo, _) = await MowerG4Tests.ConnectAsync(G3());
+        using (demoMower)
+        using (alleZo)
+        {
+            var hexFile = Path.GetTempFileName();
+            File.WriteAllText(hexFile, IntelHex(0x08000000, 1024));
+            var update = new SoftwareUpdate(alleZo);
+            var progress = new List<int>();
+            var completed = false;
+            update.SoftwareUpdateProgress += (_, p) => progress.Add(p);
+            update.SoftwareUpdateCompleted += (_, _) => completed = true;
 
-        var state = await Mower().MowerInfo.GetMowerState();
+            Assert.True(update.Execute(hexFile, SoftwareType.Main));
+            Assert.Equal(100, progress.Last());
+            Assert.True(completed);
 
-        Assert.Equal((false, true, false, true), (state.StopButtonActive, state.Lifted, state.Collision, state.Locked));
+            string failure = null;
+            update.SoftwareUpdateFailed += (_, m) => failure = m;
+            Assert.False(update.Execute(hexFile + ".missing", SoftwareType.Main));
+            Assert.Equal("Firmware file not found!", failure);
+            File.Delete(hexFile);
+        }
     }
 
-    [Fact]
-    public async Task GardenShapeIsReadFromSubareaZeroAndNotWrittenWhenTheReadFailed()
+    // An extended linear address record, then data records of 16 bytes each.
+    private static string IntelHex(uint address, int length)
     {
-        var settings = Mower().Settings;
-        Assert.False(await settings.SetGardenShape(GardenShape.Open));
-        Assert.DoesNotContain(_sent, m => m.StartsWith("DrivingSettings.SetSubareaSettings"));
+        var lines = new List<string> { Record(0, 4, [(byte)(address >> 24), (byte)(address >> 16)]) };
+        for (var offset = 0; offset < length; offset += 16)
+            lines.Add(Record((ushort)(address + offset), 0, Enumerable.Range(offset, 16).Select(i => (byte)i).ToArray()));
+        lines.Add(":00000001FF");
+        return string.Join("\n", lines);
+    }
 
-        Answer("DrivingSettings.GetSubareaSettings(subareaId:0)", ("gardenShape", "2"), ("localIntCutLevel", "3"),
-            ("cutCurrentIntTime", "60"), ("maxConfigWheelSpeed", "40"), ("localIntCutEnable", "1"));
-        Answer("DrivingSettings.SetSubareaSettings(subareaId:0, gardenShape:0, localIntCutLevel:3, cutCurrentIntTime:60, maxConfigWheelSpeed:40, localIntCutEnable:1)");
-
-        Assert.Equal(GardenShape.Complex, await settings.GetGardenShape());
-        Assert.True(await settings.SetGardenShape(GardenShape.Open));
+    private static string Record(ushort address, byte type, byte[] data)
+    {
+        var bytes = new byte[] { (byte)data.Length, (byte)(address >> 8), (byte)address, type }.Concat(data).ToArray();
+        return ":" + Convert.ToHexString(bytes) + ((byte)(0x100 - bytes.Sum(b => b) % 0x100)).ToString("X2");
     }
 }

@@ -38,7 +38,7 @@ public class MowerG4Tests
         return response;
     }
 
-    private static async Task<(DemoMower.DemoMower DemoMower, AlleZo AlleZo, IMower Mower)> ConnectAsync(MowerModel model)
+    internal static async Task<(DemoMower.DemoMower DemoMower, AlleZo AlleZo, IMower Mower)> ConnectAsync(MowerModel model)
     {
         var demoMower = await DemoMower.DemoMower.CreateAsync(model);
         var alleZo = new AlleZo(null, null, null);

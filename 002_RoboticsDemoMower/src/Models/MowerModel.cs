@@ -118,12 +118,15 @@ public class SystemModel
 {
     [MowerCommand("System", "GetSerialNumber", "serialNumber")]
     [MowerCommand("HwInfo", "GetSerialNumber", "serialNumber")]
+    [MowerCommand("DeviceInformation", "GetDeviceIdentification", "mowerSerialNo")]
     public uint SerialNumber { get; set; }
 
     [MowerCommand("System", "GetModel", "deviceType")]
+    [MowerCommand("DeviceInformation", "GetMowerInformation", "mowerDeviceType")]
     public byte DeviceType { get; set; }
 
     [MowerCommand("System", "GetModel", "deviceVariant")]
+    [MowerCommand("DeviceInformation", "GetMowerInformation", "mowerVariantType")]
     public byte DeviceVariant { get; set; }
 }
 
