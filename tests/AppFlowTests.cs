@@ -5,6 +5,7 @@ using JalveLor.RalretraParser;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Robotics.ConsumerProgramming.Components;
 using Robotics.ConsumerProgramming.Components.Pages;
 using Robotics.ConsumerProgramming.Components.ViewComponents;
 using Robotics.ConsumerProgramming.DemoMower.Models;
@@ -123,6 +124,25 @@ public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
         Assert.Contains("Serial number: 777702904", page.Markup);
         page.Find("button").Click();
         Assert.True(closed);
+    }
+
+    [Fact]
+    public async Task LowBatteryOpensItsPageShowingTheLevel()
+    {
+        var model = new P005();
+        model.Battery.BatteryLevel = 48;
+        await ConnectDemoMowerAsync(model);
+        var navigation = _context.Services.GetRequiredService<NavigationManager>();
+        navigation.NavigateTo("/no-internet");
+        var window = _context.Render<Routes>();
+
+        _context.Services.GetRequiredService<BatteryWatchService>().Start();
+
+        window.WaitForAssertion(() => Assert.Contains("Low battery", window.Markup), TimeSpan.FromSeconds(10));
+        Assert.EndsWith("/lowbattery", navigation.Uri);
+        Assert.Contains("Battery level: 48%", window.Markup);
+        WeakReferenceMessenger.Default.Send(new LowBatteryMessage(46));
+        window.WaitForAssertion(() => Assert.Contains("Battery level: 46%", window.Markup));
     }
 
     [Fact]

@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using JalveLor.AlleZo;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
-using Robotics.ConsumerProgramming.Components;
 using Robotics.ConsumerProgramming.Components.Layout;
 using Robotics.ConsumerProgramming.Components.Pages;
 using Robotics.ConsumerProgramming.Interfaces;
@@ -138,19 +137,5 @@ public class AppTests : IClassFixture<BackendStandIn>, IDisposable
         layout.WaitForAssertion(() => Assert.Contains("Connection Pending", layout.Markup));
         WeakReferenceMessenger.Default.Send(new AlleZoConnectionStatusMessage(AlleZoConnectionStatus.Connected));
         layout.WaitForAssertion(() => Assert.Contains(">Connected", layout.Markup));
-    }
-
-    [Fact]
-    public void LowBatteryReportLeadsToItsPage()
-    {
-        var navigation = _context.Services.GetRequiredService<NavigationManager>();
-        navigation.NavigateTo("/no-internet");
-        var window = _context.Render<Routes>();
-
-        WeakReferenceMessenger.Default.Send(new LowBatteryMessage(47));
-        window.WaitForAssertion(() => Assert.Contains("Low battery", window.Markup));
-        Assert.EndsWith("/lowbattery", navigation.Uri);
-        WeakReferenceMessenger.Default.Send(new LowBatteryMessage(46));
-        window.WaitForAssertion(() => Assert.Contains("Battery level: 46%", window.Markup));
     }
 }

@@ -23,6 +23,11 @@ namespace Robotics.ConsumerProgramming.Managers
             WeakReferenceMessenger.Default.Register<BatteryWatchService, FirmwareUpdateStartedMessage>(this, OnFirmwareUpdateStarted);
         }
 
+        /// <summary>
+        /// The level of the latest low battery report, for a page opened by it.
+        /// </summary>
+        public byte? LowBatteryLevel { get; private set; }
+
         public void Start()
         {
             if (_isRunning)
@@ -44,6 +49,7 @@ namespace Robotics.ConsumerProgramming.Managers
                         _logger.Debug($"{nameof(BatteryWatchService)} - Current battery percent: {batteryLevel}");
                         if (batteryLevel < 50)
                         {
+                            LowBatteryLevel = (byte)batteryLevel;
                             WeakReferenceMessenger.Default.Send(new LowBatteryMessage((byte)batteryLevel));
                         }
 

@@ -9,7 +9,8 @@ namespace Robotics.ConsumerProgramming.Components.Pages
 {
     /// <summary>
     /// Shown when BatteryWatchService reports a battery below 50%: the mower must be charged
-    /// before its firmware is updated. The level shown is the one of the latest report.
+    /// before its firmware is updated. The level shown is the one of the latest report: at first
+    /// the one that opened the page.
     /// </summary>
     [Route("/lowbattery")]
     public class LowBatteryPage : ComponentBase, IDisposable
@@ -19,8 +20,12 @@ namespace Robotics.ConsumerProgramming.Components.Pages
         [Inject]
         private NavigationService NavigationService { get; set; }
 
+        [Inject]
+        private BatteryWatchService BatteryWatchService { get; set; }
+
         protected override void OnInitialized()
         {
+            _batteryLevel = BatteryWatchService.LowBatteryLevel;
             WeakReferenceMessenger.Default.Register<LowBatteryPage, LowBatteryMessage>(this, OnLowBattery);
         }
 

@@ -119,7 +119,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
         {
             var mediaIndex = CatalogService.GetMediaIndex(_mowerInfo.DeviceType, _mowerInfo.DeviceVariant);
             var modelName = CatalogService.GetModelName(_mowerInfo.DeviceType, _mowerInfo.DeviceVariant);
-            NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={modelName}");
+            NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={Uri.EscapeDataString(modelName)}");
         }
 
         public void Dispose()

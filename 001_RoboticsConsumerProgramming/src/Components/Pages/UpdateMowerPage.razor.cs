@@ -145,7 +145,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
 
             var mediaIndex = CatalogService.GetMediaIndex(MowerInfo.DeviceType, MowerInfo.DeviceVariant);
             var modelName = CatalogService.GetModelName(MowerInfo.DeviceType, MowerInfo.DeviceVariant);
-            NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={modelName}");
+            NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={Uri.EscapeDataString(modelName)}");
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
