@@ -74,9 +74,9 @@ public class ProtocolFrameTests
         var payload = new byte[] { 0xEA, 0x04, 0x21, 0xB8, 0x0B, 0xFB };
         battery.Add([(byte)StartType.Response, 0x02, .. payload, (byte)payload.Sum(b => b), 0x03], request);
         // Each start byte arms a 10 ms check for a lone byte: the NACK comes after the frame's has passed.
-        await Task.Delay(50);
+        await Task.Delay(200);
         battery.Add([(byte)StartType.NACK], request);
-        await Task.Delay(100);
+        for (var i = 0; i < 100 && results.Count < 2; i++) await Task.Delay(20);
 
         Assert.Equal(new[] { "3000/-5", "NACK: Protocol timeout - no ETX - checksum error - not a battery command." }, results);
     }

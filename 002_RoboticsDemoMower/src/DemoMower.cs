@@ -26,7 +26,7 @@ public class DemoMower : IDisposable, IMowerModelSupplier
     private readonly bool _parserOwnedByDemoMower;
     private readonly IReadOnlyCollection<IBehavior> _behaviors;
     private readonly ConcurrentDictionary<string, RalretraModel> _ralretraModels = new();
-    private readonly Dictionary<string, DemoMowerClient> _clients = new();
+    private readonly ConcurrentDictionary<string, DemoMowerClient> _clients = new();
     private readonly Logger _logger = LogManager.GetCurrentClassLogger();
     private CancellationTokenSource? _behaviorCancellationTokenSource;
 
@@ -59,7 +59,7 @@ public class DemoMower : IDisposable, IMowerModelSupplier
         RalretraManager = new RalretraManagerChain(this);
         // The default client always exists under a fixed id, so SerialIo can index it without a
         // check.
-        _clients.Add(DefaultClientId, new DemoMowerClient(this, DefaultClientId));
+        _clients.TryAdd(DefaultClientId, new DemoMowerClient(this, DefaultClientId));
         _behaviors = behaviors ?? [];
 
         // Behaviours start at once from the constructor and run in the background, so they may see
@@ -184,7 +184,11 @@ public class DemoMower : IDisposable, IMowerModelSupplier
     public DemoMowerClient CreateNewClient(string? overrideClientId = null)
     {
         var client = new DemoMowerClient(this, overrideClientId);
-        _clients.Add(client.Id, client);
+        if (!_clients.TryAdd(client.Id, client))
+        {
+            throw new ArgumentException($"A client with id {client.Id} already exists", nameof(overrideClientId));
+        }
+
         _logger.Info("Added client: {clientId}", client.Id);
         return client;
     }
@@ -305,7 +309,7 @@ public class DemoMower : IDisposable, IMowerModelSupplier
         _logger.Info("Removing client: {clientId}", clientId);
         // After the ContainsKey check this fails only if another thread removed the client in the
         // meantime.
-        if (!_clients.Remove(clientId, out var client))
+        if (!_clients.TryRemove(clientId, out var client))
         {
             _logger.Error("Client {clientId} could not be removed", clientId);
             return;

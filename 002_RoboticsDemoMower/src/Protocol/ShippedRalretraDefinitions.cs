@@ -34,6 +34,14 @@ namespace Robotics.DemoMower.Protocol
             {
                 var versions = definition.ToArray();
                 var body = JsonNode.Parse(File.ReadAllText(Path.Combine(Folder, definition.Key + ".json")))!.AsObject();
+                // An installed definition that is unchanged is not written again, as parsers may be
+                // reading it.
+                var installed = Path.Combine(fileCache.WorkingDirectory, definition.Key + ".json");
+                if (versions.All(fileCache.FileIsInCache) && File.Exists(installed) && File.ReadAllText(installed) == body.ToString())
+                {
+                    continue;
+                }
+
                 var metadata = new RalretraModelMetaData
                 {
                     Checksum = new ModelChecksum { Content = definition.Key },
