@@ -141,12 +141,12 @@ namespace Robotics.ConsumerProgramming.Helpers
 
             List<string> parameterNames = null;
             // A remaining part of ")" means the command was written with empty parentheses, so
-            // in-parameters are not checked. Otherwise the closing ")" stays attached to the last
-            // parameter name.
+            // in-parameters are not checked. Otherwise the closing ")" is removed before the
+            // parameter names are split.
             if (inParameter != ")")
             {
                 parameterNames = new List<string>();
-                var inParameterStrings = inParameter.Split(',');
+                var inParameterStrings = inParameter.TrimEnd(')').Split(',');
                 foreach (var inParameters in inParameterStrings)
                 {
                     // Only the name before ":" is kept, and it is lower-cased so it can be
@@ -198,9 +198,9 @@ namespace Robotics.ConsumerProgramming.Helpers
             if (outParameters != null)
             {
                 var existingOutParameters = element.OutParameters.Keys.Select(x => x.ToLower()).ToList();
-                // Out-parameters only need to be a subset of the definition. They are compared as
-                // given, without lower-casing, against lower-cased keys.
-                var outParametersAreEqual = outParameters.All(x => existingOutParameters.Contains(x));
+                // Out-parameters only need to be a subset of the definition. They are lower-cased
+                // and compared against lower-cased keys.
+                var outParametersAreEqual = outParameters.All(x => existingOutParameters.Contains(x?.ToLower()));
 
                 if (!outParametersAreEqual)
                 {
