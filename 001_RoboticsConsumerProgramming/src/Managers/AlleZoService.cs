@@ -228,7 +228,8 @@ public class AlleZoService : IDisposable
     }
 
     /// <summary>
-    /// async void event handler: exceptions from setup are not observed by the raiser.
+    /// async void event handler: the raiser does not observe exceptions, so setup errors are
+    /// caught and logged here.
     /// </summary>
     private async void AlleZoOnConnectionStatusChanged(object? sender, AlleZoConnectionStatus status)
     {
@@ -238,7 +239,14 @@ public class AlleZoService : IDisposable
             case AlleZoConnectionStatus.Connected:
                 // The status message is sent only after setup finishes, so listeners can query the
                 // mower right away.
-                await SetupMowerInterfaceAsync();
+                try
+                {
+                    await SetupMowerInterfaceAsync();
+                }
+                catch (Exception e)
+                {
+                    _logger.Error(e, "Error setting up mower interface");
+                }
                 break;
             case AlleZoConnectionStatus.NotConnected:
                 _alleZo.Close();
