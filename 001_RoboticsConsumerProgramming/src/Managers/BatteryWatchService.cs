@@ -56,6 +56,10 @@ namespace Robotics.ConsumerProgramming.Managers
                     }
                     catch (TaskCanceledException)
                     {}
+                    catch (Exception ex)
+                    {
+                        _logger.Error(ex, $"{nameof(BatteryWatchService)} - Failed to read battery percent");
+                    }
                     finally
                     {
                         try
