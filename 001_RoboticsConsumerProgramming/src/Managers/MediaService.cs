@@ -83,7 +83,7 @@ public class MediaService
             if (_successfullMediaPacketRetrievals.TryGetValue(mediaIndex, out var existingMediaPacket))
             {
                 // An empty cached packet counts as missing and is fetched again.
-                if (existingMediaPacket.Count > 0)
+                if (existingMediaPacket?.Count > 0)
                 {
                     return existingMediaPacket;
                 }
