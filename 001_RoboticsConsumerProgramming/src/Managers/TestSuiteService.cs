@@ -79,8 +79,15 @@ public class TestSuiteService
         {
             // Runs even when Load threw, so it reads the bundle metadata and latest result of
             // whatever the suite currently holds.
-            await _statisticService.SummarizeTestResult(_testSuite.RalretraBundle.Metadata.UniqueDescriptiveName,
-                _testSuite.LatestTestResult.Pass);
+            try
+            {
+                await _statisticService.SummarizeTestResult(_testSuite.RalretraBundle.Metadata.UniqueDescriptiveName,
+                    _testSuite.LatestTestResult.Pass);
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, "Error when summarizing test result");
+            }
             _alleZoService.EnableAutoDetectConnected();
             // Close runs before the ended message, so listeners that resume connection handling
             // see the suite already closed.
