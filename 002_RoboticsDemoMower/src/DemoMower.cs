@@ -111,6 +111,9 @@ public class DemoMower : IDisposable, IMowerModelSupplier
 
     public void Dispose()
     {
+        _behaviorCancellationTokenSource?.Cancel();
+        _behaviorCancellationTokenSource?.Dispose();
+
         if (_parserOwnedByDemoMower)
         {
             _parser.Dispose();
