@@ -493,6 +493,7 @@ public class FileSystemManager : RalretraManagerBase, IDisposable
     private FileSystemItem[] GetMowerFileSystemItems(MowerPath filter)
     {
         var items = new List<FileSystemItem>();
+        var addedDirectories = new HashSet<string>();
 
         var ralretraPaths = GetMowerFilePaths();
 
@@ -508,7 +509,10 @@ public class FileSystemManager : RalretraManagerBase, IDisposable
                     break;
                 }
 
-                items.Add(new FileSystemItem(mowerPath, FileSystemItemType.Directory));
+                if (addedDirectories.Add(mowerPath.Path))
+                {
+                    items.Add(new FileSystemItem(mowerPath, FileSystemItemType.Directory));
+                }
             }
 
             if (rootDir || ralretraPath.StartsWith(filter))
