@@ -112,32 +112,27 @@ public class ReflectionAttributeManager : RalretraManagerBase
     private bool TryHandleListCountCommand(RalretraModel ralretraModel, RalretraElement request,
         [NotNullWhen(true)] out RalretraElement? response)
     {
-        // Matches by family prefix only, so the first list whose key starts with the request
-        // family wins; a family with several lists resolves to just one of them.
-        var mappingListName = _listMappings.Keys.FirstOrDefault(listName => listName.StartsWith(request.Family));
-        if (mappingListName == null)
+        // Matches by family prefix, so every list whose key starts with the request family is
+        // checked in turn.
+        foreach (var mappingListName in _listMappings.Keys.Where(listName => listName.StartsWith(request.Family)))
         {
-            response = null;
-            return false;
-        }
-
-        var ralretraAttributeList = ralretraModel.AttributeLists.FirstOrDefault(al => $"{al.Family}/{al.Name}" == mappingListName);
-        // This really shouldn't happen, but just in case we didn't find it..
-        if (ralretraAttributeList == null)
-        {
-            response = null;
-            return false;
-        }
-
-        // We call GetListCount on demand (instead of caching it), since it might change
-        // throughout the life of the DemoMower..
-
-        if (ralretraAttributeList.IndexParam.Type.Range is { } range)
-        {
-            // Special command for calculating list size..
-            if (range.Type == "sizeQuery" && request.FamilyAndCommand == range.Get)
+            var ralretraAttributeList = ralretraModel.AttributeLists.FirstOrDefault(al => $"{al.Family}/{al.Name}" == mappingListName);
+            // This really shouldn't happen, but just in case we didn't find it..
+            if (ralretraAttributeList == null)
             {
-                return TryHandleListSizeQuery(mappingListName, request, out response);
+                continue;
+            }
+
+            // We call GetListCount on demand (instead of caching it), since it might change
+            // throughout the life of the DemoMower..
+
+            if (ralretraAttributeList.IndexParam.Type.Range is { } range)
+            {
+                // Special command for calculating list size..
+                if (range.Type == "sizeQuery" && request.FamilyAndCommand == range.Get)
+                {
+                    return TryHandleListSizeQuery(mappingListName, request, out response);
+                }
             }
         }
 
