@@ -75,7 +75,7 @@ internal class SyncReadSerialIO : ISerialIO, IDisposable
         try
         {
             var buffer = new byte[1024];
-            var read = await _stream.ReadAsync(buffer, 0, buffer.Length);
+            var read = _stream.Read(buffer, 0, buffer.Length);
             if (read > 0)
             {
                 var response = new byte[read];
