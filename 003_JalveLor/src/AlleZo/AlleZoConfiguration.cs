@@ -66,7 +66,12 @@ namespace JalveLor.AlleZo
                         }
 
                         //read-back the configuration
-                        var getResponse = await ((IAlleZo)node).SendAsync(attribute.Get, cancel, 300, false, model, node.Id);
+                        string getParameters = string.Empty;
+                        if (!string.IsNullOrEmpty(attribute.ParamIndex))
+                        {
+                            getParameters = attribute.ParamIndex + ":" + (configItem.Values.TryGetValue(attribute.ParamIndex, out string? indexValue) ? indexValue : configItem.Index);
+                        }
+                        var getResponse = await ((IAlleZo)node).SendAsync(attribute.Get + "(" + getParameters + ")", cancel, 300, false, model, node.Id);
 
                         // Only the success of the read-back is checked; its returned values are
                         // not compared with what was set.
