@@ -351,9 +351,9 @@ namespace JalveLor.AlleZo.EmbeddedConfig
                         else
                         {
                             _logger.Error($"Failed to parse \"{stringResponse}\", which is neither a hexadecimal value nor any of these strings: \"*\", \"-\"");
-                            // A field that fails to parse is skipped without advancing i. The next
-                            // attribute is then paired with the same field and element, which
-                            // shifts every pairing after it.
+                            // A field that fails to parse is skipped, and i still advances so the
+                            // next attribute is paired with its own field and element.
+                            i++;
                             continue;
                         }
 
