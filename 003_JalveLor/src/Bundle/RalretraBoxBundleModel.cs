@@ -43,7 +43,7 @@ namespace JalveLor.Bundle {
 				if (string.IsNullOrEmpty(Metadata?.UniqueDescriptiveName) || Name == null) return string.Empty;
 
 				// Remove article number and revision and any potential underscores afterwards.
-				var formattedName = Metadata.UniqueDescriptiveName.Replace(Name, "");
+				var formattedName = Name.Length == 0 ? Metadata.UniqueDescriptiveName : Metadata.UniqueDescriptiveName.Replace(Name, "");
 				// This split result replaces the Replace result whenever there are two or more
 				// parts.
 				var splittedName = new List<string>(Metadata.UniqueDescriptiveName.Split('_'));
