@@ -259,7 +259,7 @@ public class RalretraBundle
                 DirectoryInfo dirInfo = new DirectoryInfo(temporaryArchiveFolder);
                 foreach (var dir in dirInfo.GetDirectories())
                 {
-                    if (dir.CreationTime<DateTime.Now.AddMinutes(-1))
+                    if (dir.CreationTime<DateTime.Now.AddDays(-daysToKeepFiles))
                     {
                         dir.Delete(true);
                     }
@@ -280,10 +280,8 @@ public class RalretraBundle
 
     public IEnumerable<BundleFile> ExtractAndOpen(string fileName, bool replaceFileName = false)
     {
-        // The first load records its path. Later calls keep it unless replaceFileName is true,
-        // which is how Reload re-extracts the same zip.
-        if (string.IsNullOrEmpty(_bundleFileLoaded) || replaceFileName)
-            _bundleFileLoaded = fileName;
+        // Each load records its path, so Reload re-extracts the zip opened last.
+        _bundleFileLoaded = fileName;
 
 
         // This is set before extraction, so a zip that fails part-way still reloads as a zip.
@@ -373,8 +371,8 @@ public class RalretraBundle
         {
             Clear();
             // The folder is deleted recursively. For folder loads, ArchiveFolder is the loaded
-            // folder itself.
-            if (ArchiveFolder != null && Directory.Exists(ArchiveFolder))
+            // folder itself, so it is only deleted for zip extractions.
+            if (_bundleLoadedIsZip && ArchiveFolder != null && Directory.Exists(ArchiveFolder))
                 Directory.Delete(ArchiveFolder, true);
         }
         catch (Exception ex)
