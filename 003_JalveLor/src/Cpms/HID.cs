@@ -144,10 +144,10 @@ namespace JalveLor.Cpms
         /// <returns>The result of the operator.</returns>
         public static bool operator ==(HID lhs, HID rhs)
         {
-            // A null left side compares unequal even to a null right side. A check like `hid ==
-            // null` is therefore always false, so test for null with `is null`.
+            // A null left side compares equal only to a null right side, so a check like
+            // `hid == null` works as expected.
             if (lhs is null)
-                return false;
+                return rhs is null;
 
             return lhs.Equals(rhs);
         }
@@ -161,7 +161,7 @@ namespace JalveLor.Cpms
         public static bool operator !=(HID lhs, HID rhs)
         {
             if (lhs is null)
-                return true;
+                return !(rhs is null);
 
             return !lhs.Equals(rhs);
         }
@@ -209,7 +209,14 @@ namespace JalveLor.Cpms
             if (!match.Success)
                 return false;
 
-            hid = Parse(match);
+            try
+            {
+                hid = Parse(match);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return false;
+            }
 
             // The HID is built even when the CRC fails, so on a false result the out parameter may
             // still be non-null.
