@@ -61,7 +61,7 @@ namespace JalveLor.Cpms
 
             // Allows names made of colon-separated word segments, for example "a", "a:b" or
             // "a:b:c".
-            if (!Regex.IsMatch(property, @"^\w+(\:?\w*)*$"))
+            if (!Regex.IsMatch(property, @"^\w[\w:]*$"))
                 throw new InvalidCastException(property + " is not a valid property name. Allowed format(s): property, property:group, property:group:subsgroup");
             if (_certificates.Count == 0)
                 throw new NullReferenceException("No public key loaded,call LoadPublicKey first.");
