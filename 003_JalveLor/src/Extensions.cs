@@ -101,9 +101,8 @@ public static class Extensions
         {
             return false;
         }
-        // Comparing with a two-part Version means 1.2.0 is not equal to (1, 2), because its unset
-        // build value counts as lower.
-        return version.CompareTo(new Version(major, minor)) == 0;
+        // Only major and minor are compared, so 1.2.0 is equal to (1, 2).
+        return version.Major == major && version.Minor == minor;
     }
 
     /// <summary>
