@@ -122,7 +122,17 @@ namespace JalveLor.Format
         public static List<RalretraAttribute> DeserializeAttributes(string jsonString, RalretraModel ralretraModel,
             ExceptionBehavior exceptionBehavior)
         {
-            return DeserializeAttributes(JObject.Parse(jsonString), ralretraModel, exceptionBehavior);
+            JObject jsonObject;
+            try
+            {
+                jsonObject = JObject.Parse(jsonString);
+            }
+            catch (Exception e) when (exceptionBehavior != ExceptionBehavior.Throw)
+            {
+                _logger.Error(e, "Failed to deserialize attributes");
+                return null;
+            }
+            return DeserializeAttributes(jsonObject, ralretraModel, exceptionBehavior);
         }
 
         /// <returns>Can not contain null-elements</returns>
@@ -388,10 +398,10 @@ namespace JalveLor.Format
                 {
                     attributeName = $"{attribute.Family}/{attribute.Name}"; //Normal attributes
                 }
-                // This is a plain string prefix match without a segment boundary. Filter "Fam/Att"
-                // also matches "Fam/Attr2". List items match on "Family/List/Index/Name", e.g.
+                // This matches the whole name or a prefix ending at a segment boundary. Filter
+                // "Fam/Att" does not match "Fam/Attr2". List items match on "Family/List/Index/Name", e.g.
                 // "Net/Ports/0/Speed".
-                if (filters.Any(f => attributeName.StartsWith(f)))
+                if (filters.Any(f => attributeName == f || attributeName.StartsWith(f + "/")))
                 {
                     outputAttributes.Add(attribute);
                 }
