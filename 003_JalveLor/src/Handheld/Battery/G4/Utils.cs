@@ -104,11 +104,11 @@ namespace JalveLor.Handheld.Battery.G4
                             int len = arg.Length;
                             if (len > 0)
                             {
-                                // Fixed-length text is zero-padded to its length; text longer than
-                                // the length gives a negative padding and throws.
-                                int padding = len - str.Length;
-                                parameters.AddRange(Encoding.UTF8.GetBytes(str));
-                                parameters.AddRange(new byte[padding]);
+                                // Fixed-length text is zero-padded to its length in UTF-8 bytes;
+                                // text longer than the length is cut to that length.
+                                byte[] strBytes = Encoding.UTF8.GetBytes(str);
+                                parameters.AddRange(strBytes.Take(len));
+                                parameters.AddRange(new byte[Math.Max(len - strBytes.Length, 0)]);
                             }
                             else
                             {
@@ -198,9 +198,9 @@ namespace JalveLor.Handheld.Battery.G4
                         int len = arg.Length;
                         if (len > 0)
                         {
-                            int padding = len - str.Length;
-                            dest.AddRange(Encoding.UTF8.GetBytes(str));
-                            dest.AddRange(new byte[padding]);
+                            byte[] strBytes = Encoding.UTF8.GetBytes(str);
+                            dest.AddRange(strBytes.Take(len));
+                            dest.AddRange(new byte[Math.Max(len - strBytes.Length, 0)]);
                         }
                         else
                         {
@@ -297,11 +297,16 @@ namespace JalveLor.Handheld.Battery.G4
         {
             if (dest.Tags != null)
             {
-                // A bigEndian tag reverses the whole source, so offset then counts from the other
-                // end of the original data.
+                // A bigEndian tag reverses only this parameter's bytes in a copy of the source, so
+                // offset still counts from the start of the original data.
                 if (!string.IsNullOrWhiteSpace(dest.Tags.FirstOrDefault(x => x == "bigEndian")))
                 {
-                    source = source.Reverse().ToArray();
+                    int size = GetByteSize(dest);
+                    source = (byte[])source.Clone();
+                    if (size > 0)
+                    {
+                        Array.Reverse(source, offset, size);
+                    }
                 }
             }
 
@@ -323,7 +328,7 @@ namespace JalveLor.Handheld.Battery.G4
 
                     int textLength = dest.Length;
                     // Length 0 reads up to the first zero byte or the end of the data; the
-                    // terminator itself is not counted.
+                    // terminator is not part of the text but is counted as consumed.
                     if (textLength == 0) // 0 first, because its the most common.
                     {
                         textLength = offset;
@@ -341,7 +346,7 @@ namespace JalveLor.Handheld.Battery.G4
                     }
 
                     dest.Value = Encoding.UTF8.GetString(source, offset, textLength);
-                    return textLength;
+                    return dest.Length == 0 && offset + textLength < source.Length ? textLength + 1 : textLength;
                 case RalretraSimpleType.Bool:
                 case RalretraSimpleType.Bit:
                     dest.Value = BitConverter.ToBoolean(source, offset);
