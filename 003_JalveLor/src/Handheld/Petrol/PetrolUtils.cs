@@ -82,13 +82,12 @@ namespace JalveLor.Handheld.Petrol
                         // gives 'a','b','c',0,0.
                         if (strLength > 0)
                         {
-                            // The gap is counted in characters while the text is written as UTF-8
-                            // bytes, so characters outside ASCII make the field longer than the
-                            // set length. A value longer than the length makes the gap negative,
-                            // and the byte array constructor throws.
-                            var diff = strLength - valueString.Length;
-                            dest.AddRange(Encoding.UTF8.GetBytes(valueString));
-                            dest.AddRange(new byte[diff]);
+                            // The gap is counted in UTF-8 bytes; a value longer than the set
+                            // length is cut to that length.
+                            var valueBytes = Encoding.UTF8.GetBytes(valueString);
+                            var diff = strLength - valueBytes.Length;
+                            dest.AddRange(valueBytes.Take(strLength));
+                            dest.AddRange(new byte[Math.Max(diff, 0)]);
                         }
                         else
                         {
@@ -227,8 +226,8 @@ namespace JalveLor.Handheld.Petrol
                 case RalretraSimpleType.ByteArray:
                     {
                         var length = dest.Length;
-                        // The "bigEndian" tag here reverses the whole reply before the offset is
-                        // applied, so the offset counts from the far end of the buffer.
+                        // The "bigEndian" tag here reverses the whole reply, so the field is taken
+                        // from its mirrored position and comes out in reverse byte order.
                         if (bigEndian)
                             source = source.Reverse().ToArray();
 
@@ -239,19 +238,24 @@ namespace JalveLor.Handheld.Petrol
                         }
 
                         var bytes = new byte[length];
-                        Array.Copy(source, offset, bytes, 0, length);
+                        Array.Copy(source, bigEndian ? source.Length - offset - length : offset, bytes, 0, length);
                         dest.Value = bytes;
                         return length;
                     }
                 case RalretraSimpleType.Ascii:
                     {
                         var length = dest.Length;
-                        if (bigEndian)
-                            source = source.Reverse().ToArray();
+                        // Only a fixed-length field is reversed, in a copy, so the offset still
+                        // counts from the start of the reply.
+                        if (bigEndian && length > 0)
+                        {
+                            source = (byte[])source.Clone();
+                            Array.Reverse(source, offset, length);
+                        }
 
                         // A length of 0 reads up to the first zero byte or the end of the buffer;
-                        // the returned length leaves out that zero byte. With 'h','i',0 at offset
-                        // 0 the result is "hi" and the length is 2.
+                        // the returned length also counts that zero byte. With 'h','i',0 at offset
+                        // 0 the result is "hi" and the length is 3.
                         if (length == 0)
                         {
                             length = offset;
@@ -266,20 +270,26 @@ namespace JalveLor.Handheld.Petrol
                             length = source.Length - offset;
                         }
                         dest.Value = Encoding.UTF8.GetString(source, offset, length);
-                        return length;
+                        return dest.Length == 0 && offset + length < source.Length ? length + 1 : length;
                     }
                 case RalretraSimpleType.Bool:
                 case RalretraSimpleType.Bit:
                     {
                         if (bigEndian)
+                        {
                             source = source.Reverse().ToArray();
+                            offset = source.Length - 1 - offset;
+                        }
                         dest.Value = BitConverter.ToBoolean(source, offset);
                         break;
                     }
                 case RalretraSimpleType.Int8:
                     {
                         if (bigEndian)
+                        {
                             source = source.Reverse().ToArray();
+                            offset = source.Length - 1 - offset;
+                        }
 
                         dest.Value = (sbyte)source[offset];
                         break;
@@ -287,7 +297,10 @@ namespace JalveLor.Handheld.Petrol
                 case RalretraSimpleType.UInt8:
                     {
                         if (bigEndian)
+                        {
                             source = source.Reverse().ToArray();
+                            offset = source.Length - 1 - offset;
+                        }
 
                         dest.Value = source[offset];
                         break;
