@@ -62,6 +62,15 @@ namespace JalveLor.NativeAttributes.Filters
             if (parts.Length == 2)
             {
                 Cmd = GetCmdWithoutParams(parts[1]);
+                var bracket = Cmd.IndexOf('[');
+                if (bracket >= 0)
+                {
+                    if (uint.TryParse(Cmd.Substring(bracket + 1).TrimEnd(']'), out var index))
+                    {
+                        Index = index;
+                    }
+                    Cmd = Cmd.Substring(0, bracket);
+                }
                 Arguments = GetArguments(filter);
             }
         }
