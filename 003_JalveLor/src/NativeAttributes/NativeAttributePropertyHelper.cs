@@ -274,7 +274,10 @@ internal static class NativeAttributePropertyHelper
                         throw new JalveLorInvalidOperationException(missingError);
                     }
                     // IF the property is an enum we cant just set the default enum value without conversion
-                    attributeObj = Convert.ChangeType(defaultValue, Type.GetTypeCode(property.PropertyType));
+                    var defaultPropertyType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                    attributeObj = defaultValue is not null && defaultPropertyType.IsEnum
+                        ? Enum.ToObject(defaultPropertyType, defaultValue)
+                        : Convert.ChangeType(defaultValue, Type.GetTypeCode(property.PropertyType));
                 }
 
                 var nullableUnderlyingPropertyType = Nullable.GetUnderlyingType(property.PropertyType);
@@ -298,9 +301,9 @@ internal static class NativeAttributePropertyHelper
         {
             var nullableUnderlyingListKeyPropType = Nullable.GetUnderlyingType(listKeyProperty.PropertyType);
             var listKeyPropType = nullableUnderlyingListKeyPropType ?? listKeyProperty.PropertyType;
-            // The string key is converted to the key property's type. For enum keys this
-            // conversion throws, because ChangeType does not parse enum names.
-            var keyValue = keyValueAsString is null ? null : Convert.ChangeType(keyValueAsString, listKeyPropType);
+            // The string key is converted to the key property's type. For enum keys the
+            // key name is parsed, because ChangeType does not parse enum names.
+            var keyValue = keyValueAsString is null ? null : listKeyPropType.IsEnum ? Enum.Parse(listKeyPropType, keyValueAsString) : Convert.ChangeType(keyValueAsString, listKeyPropType);
 
             listKeyProperty.SetValue(listItem, keyValue);
         }
