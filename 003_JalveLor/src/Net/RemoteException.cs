@@ -25,8 +25,8 @@ namespace JalveLor.Net
                 return null;
             }
 
-            // An exact type check, so a JSON token, such as the one SocketResponse passes, is
-            // reported as a parse failure.
+            // An exact type check, so a JSON token is reported as a parse failure; SocketResponse
+            // passes the token's JSON text.
             if (arg.GetType() != typeof(string))
             {
                 return new RemoteException(HttpStatusCode.InternalServerError, $"Failed to parse remote exception, expected string but got {arg.GetType()}");

@@ -66,9 +66,9 @@ namespace JalveLor.Net
             }
             if (json["error"] != null && json["error"].Type != JTokenType.Null)
             {
-                // The error token is passed as a JToken, not a string, so RemoteException.Parse
-                // returns its "expected string" error.
-                error = RemoteException.Parse(json["error"]);
+                // The error token is passed as its JSON text, since RemoteException.Parse
+                // expects a string.
+                error = RemoteException.Parse(json["error"].ToString());
             }
             if (json["arg"] != null && json["arg"].Type != JTokenType.Null)
             {
