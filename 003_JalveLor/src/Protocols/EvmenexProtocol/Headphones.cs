@@ -124,7 +124,7 @@ namespace JalveLor.Protocols.EvmenexProtocol
                         break;
                     
                     case RalretraSimpleType.UnixTime:
-                        result = result + " " + arg.ValueAsUInt16.ToString();
+                        result = result + " " + arg.ValueAsUInt32.ToString();
                         break;
 
                     case RalretraSimpleType.RoboticsVersion:
@@ -171,17 +171,23 @@ namespace JalveLor.Protocols.EvmenexProtocol
                     case RalretraSimpleType.UInt8:
                     case RalretraSimpleType.UInt16:
                     case RalretraSimpleType.UInt32:
-                    case RalretraSimpleType.UInt64:
                     case RalretraSimpleType.UnixTime:
                     case RalretraSimpleType.RoboticsVersion:
                         outParameter.Value = uint.Parse(resultList[index++]);
                         break;
 
+                    case RalretraSimpleType.UInt64:
+                        outParameter.Value = ulong.Parse(resultList[index++]);
+                        break;
+
                     case RalretraSimpleType.Int8:
                     case RalretraSimpleType.Int16:
                     case RalretraSimpleType.Int32:
-                    case RalretraSimpleType.Int64:
                         outParameter.Value = int.Parse(resultList[index++]);
+                        break;
+
+                    case RalretraSimpleType.Int64:
+                        outParameter.Value = long.Parse(resultList[index++]);
                         break;
                     
 
