@@ -150,6 +150,12 @@ namespace JalveLor.Protocols.JsonProtocol
         {
             var jsonResponse = JsonConvert.DeserializeObject<ResponseJsonModel>(_encoding.GetString(data));
 
+            if (pendingRequest == null)
+            {
+                _logger.Warn($"Received a reply with no pending request: {_encoding.GetString(data)}");
+                return;
+            }
+
             pendingRequest.ResponseResult = jsonResponse.ResponseResult;
 
             if (pendingRequest.ResponseResult == ResponseResult.Ok)
