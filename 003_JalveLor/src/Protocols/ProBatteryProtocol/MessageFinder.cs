@@ -38,19 +38,22 @@ public class MessageFinder
     }
 
     /// <summary>
-    /// Runs on a thread-pool thread without _bufferLock, so it can race with a concurrent Add. A
+    /// Runs on a thread-pool thread and takes _bufferLock, so it does not overlap a concurrent Add. A
     /// lone start byte with nothing following within 10 ms is reported as a single-byte message of
     /// that type.
     /// </summary>
     private void CheckIfSingleAck()
     {
-        if (_ackReceived && _currentState is FindStx findStx)
+        lock (_bufferLock)
         {
-            var save = findStx.StartType;
-            _currentState = new SearchState();
-            FireMessageFoundWithHeader(_messageBuffer);
-            FireMessageFound(new List<byte>(), save);
-            _messageBuffer.Clear();
+            if (_ackReceived && _currentState is FindStx findStx)
+            {
+                var save = findStx.StartType;
+                _currentState = new SearchState();
+                FireMessageFoundWithHeader(_messageBuffer);
+                FireMessageFound(new List<byte>(), save);
+                _messageBuffer.Clear();
+            }
         }
     }
 
@@ -96,6 +99,10 @@ public class MessageFinder
                 if (_currentState is not SearchState)
                 {
                     _messageBuffer.Add(bte);
+                }
+                else
+                {
+                    _messageBuffer.Clear();
                 }
 
                 if(_currentState is FindStx)
