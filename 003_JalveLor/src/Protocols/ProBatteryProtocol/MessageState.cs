@@ -71,8 +71,12 @@ internal class FindLength : MessageState
 {
     public override MessageState CheckByte(byte value)
     {
-        // A length of 0 still consumes one byte, because ReadState moves on only after at least
-        // one read.
+        // A length of 0 goes straight to the checksum, because ReadState moves on only after at
+        // least one read.
+        if (value == 0)
+        {
+            return new FindChSum();
+        }
         return new ReadState(value);
     }
 }
