@@ -125,7 +125,7 @@ namespace JalveLor.Protocols.ProBatteryProtocol
                     {
                         string tmp = GetNullTerminatedStringFromBuffer(payload, payloadIndex, outParameter.Length);
                         outParameter.Value = tmp;
-                        payloadIndex += tmp.Length;
+                        payloadIndex += outParameter.Length > 0 ? outParameter.Length : tmp.Length + 1;
                         break;
                     }
 
@@ -508,7 +508,7 @@ namespace JalveLor.Protocols.ProBatteryProtocol
                     break;
 
                 case RalretraSimpleType.UnixTime:
-                    data.AddRange(BitConverter.GetBytes(arg.ValueAsUInt16));
+                    data.AddRange(BitConverter.GetBytes(arg.ValueAsUInt32));
                     break;
 
                 case RalretraSimpleType.RoboticsVersion:
@@ -530,7 +530,7 @@ namespace JalveLor.Protocols.ProBatteryProtocol
                 {
                     if (buffer[i] == 0)
                     {
-                        size = i;
+                        size = i - index;
                         break;
                     }
                 }
@@ -541,7 +541,7 @@ namespace JalveLor.Protocols.ProBatteryProtocol
                 size = buffer.Length - index;
             }
 
-            for (int i = index; i < size; i++)
+            for (int i = index; i < index + size; i++)
             {
                 if (i >= buffer.Length)
                     return result;
@@ -560,7 +560,7 @@ namespace JalveLor.Protocols.ProBatteryProtocol
         {
             var result = new List<byte>();
 
-            for (int i = index; i < size; i++)
+            for (int i = index; i < index + size; i++)
             {
                 if (i >= buffer.Length)
                     return result.ToArray();
