@@ -39,7 +39,7 @@ namespace JalveLor.Protocols.Seltedor
             // after the length byte.
             if (Length == 0)
             {
-                getOffset1 = 2;
+                getOffset1--;
                 Result = ResultCodes.Empty;
             }
             else
