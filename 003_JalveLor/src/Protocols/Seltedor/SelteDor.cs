@@ -156,14 +156,14 @@ namespace JalveLor.Protocols.Seltedor
                     var stringValue = GetNullTerminatedStringFromBuffer(payload, dataIndex, ralretraParameter.Length);
                     ralretraParameter.Value = stringValue;
                     // Fixed-length ASCII fields advance by the full field length. Variable ones
-                    // advance by the decoded string length only.
-                    if (ralretraParameter.Length >= 0)
+                    // advance by the decoded string length and its 0 terminator.
+                    if (ralretraParameter.Length > 0)
                     {
                         dataIndex += ralretraParameter.Length;
                     }
                     else
                     {
-                        dataIndex += stringValue.Length;
+                        dataIndex += stringValue.Length + 1;
                     }
 
                     break;
@@ -766,9 +766,10 @@ namespace JalveLor.Protocols.Seltedor
                     // ASCII gets a single 0 terminator.
                     if (arg.Length > 0)
                     {
-                        var padSize = length - stringValue.Length;
-                        data.AddRange(System.Text.Encoding.UTF8.GetBytes(stringValue));
-                        data.AddRange(new byte[padSize]);
+                        var stringBytes = System.Text.Encoding.UTF8.GetBytes(stringValue);
+                        var padSize = length - stringBytes.Length;
+                        data.AddRange(stringBytes.Take(length));
+                        data.AddRange(new byte[Math.Max(padSize, 0)]);
                     }
                     else
                     {
