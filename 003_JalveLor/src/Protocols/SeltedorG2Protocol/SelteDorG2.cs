@@ -83,6 +83,7 @@ namespace JalveLor.Protocols.SeltedorG2Protocol
                     {
                         if (ralretraElement.OutParameters.Values.Count <= 0)
                         {
+                            FireHandleResponse(new ResponseOkArgs() { Element = _activeRalretraElement, RawMessage = payload });
                             break;
                         }
 
@@ -91,9 +92,8 @@ namespace JalveLor.Protocols.SeltedorG2Protocol
                         {
 
                             case RalretraSimpleType.UInt16:
-                                // BitConverter uses machine byte order, which is not the
-                                // big-endian order AddPayload writes.
-                                argValue.Value = BitConverter.ToUInt16(payload.ToArray(), 3);
+                                // The value is read in the big-endian order AddPayload writes.
+                                argValue.Value = (ushort)((payload[3] << 8) | payload[4]);
                                 break;
 
                             default:
