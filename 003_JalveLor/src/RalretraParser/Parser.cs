@@ -304,7 +304,10 @@ namespace JalveLor.RalretraParser
 
                 using (var stream = File.OpenRead(fileName))
                 {
-                    LoadRalretraDefinition(versionString, stream);
+                    if (LoadRalretraDefinition(versionString, stream) == null)
+                    {
+                        return false;
+                    }
                     FireRalretraDefinitionFileLoaded($"RALRETRA defintion file loaded: {fileName}");
                 }
             }
@@ -312,6 +315,7 @@ namespace JalveLor.RalretraParser
             {
                 FireParseFailed(e.Message);
                 _logger?.Error(e);
+                return false;
             }
 
             return true;
@@ -338,7 +342,10 @@ namespace JalveLor.RalretraParser
                 
                 using (var stream = File.OpenRead(fileName))
                 {
-                    LoadRalretraDefinition(fileName, stream);
+                    if (LoadRalretraDefinition(fileName, stream) == null)
+                    {
+                        return false;
+                    }
                     FireRalretraDefinitionFileLoaded($"RALRETRA definition file loaded: {fileName}");
                 }
             }
@@ -1170,32 +1177,32 @@ namespace JalveLor.RalretraParser
         /// <returns></returns>
         private List<string> SplitArguments(string argText)
         {
-            // Doubled separators are swapped for runs of slashes before splitting, so they survive
+            // Doubled separators are swapped for placeholder characters before splitting, so they survive
             // Split and are turned back into single characters afterwards. For example
             // "(msg:a,,b)" gives one argument "msg:a,b".
             var hasDoubleComma = false;
             if (argText.IndexOf(",,", StringComparison.Ordinal) >= 0)
             {
-                argText = argText.Replace(",,", "///");
+                argText = argText.Replace(",,", "\u0001");
                 hasDoubleComma = true;
             }
 
             var hasDoubleLeftParenthesis = false;
             if (argText.IndexOf("((", StringComparison.Ordinal) >= 0)
             {
-                argText = argText.Replace("((", "////");
+                argText = argText.Replace("((", "\u0002");
                 hasDoubleLeftParenthesis = true;
             }
 
             var hasDoubleRightParenthesis = false;
             if (argText.IndexOf("))", StringComparison.Ordinal) >= 0)
             {
-                argText = argText.Replace("((", "/////");
+                argText = argText.Replace("))", "\u0003");
                 hasDoubleRightParenthesis = true;
             }
 
-            argText = argText.Replace("((", "////");
-            argText = argText.Replace("))", "/////");
+            argText = argText.Replace("((", "\u0002");
+            argText = argText.Replace("))", "\u0003");
 
             // elements on the format system.reset(reset:2)
             char[] seps = { '(', ')', ',' };
@@ -1205,17 +1212,17 @@ namespace JalveLor.RalretraParser
             {
                 if (hasDoubleComma)
                 {
-                    args[i] = args[i].Replace("///", ",");
+                    args[i] = args[i].Replace("\u0001", ",");
                 }
 
                 if (hasDoubleLeftParenthesis)
                 {
-                    args[i] = args[i].Replace("////", "(");
+                    args[i] = args[i].Replace("\u0002", "(");
                 }
 
                 if (hasDoubleRightParenthesis)
                 {
-                    args[i] = args[i].Replace("/////", ")");
+                    args[i] = args[i].Replace("\u0003", ")");
                 }
             }
 
@@ -1422,7 +1429,9 @@ namespace JalveLor.RalretraParser
 
             try
             {
-                ParseText(model, definitionJson);
+                var ralretraJsonModel = JsonSerializer.Deserialize<RalretraModelJson>(definitionJson, _serializerOptions);
+                ParseToExistingModel(model, ralretraJsonModel);
+                FireParseCompleted(definitionJson);
             }
             catch (Exception e)
             {
