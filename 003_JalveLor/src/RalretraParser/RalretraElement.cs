@@ -417,18 +417,17 @@ namespace JalveLor.RalretraParser
     }
 
     /// <summary>
-    /// Uses OutParameters and ResponseResult too, so it gives the same result as ToJSONAsResponse.
+    /// Uses InParameters and carries no response result.
     /// </summary>
     public JObject ToJSONAsRequest()
     {
-      JObject parameters = ToJSON(this.OutParameters);
+      JObject parameters = ToJSON(this.InParameters);
 
       return new JObject
       {
         { "family", Family },
         { "command", Command },
-        { "parameters", parameters },
-        { "responseResult", this.ResponseResult.ToString() }
+        { "parameters", parameters }
       };
     }
 
