@@ -307,7 +307,7 @@ public class RalretraIntelliSense
 
     private void UpdateTokenValueSuggestions(Tokens tokens, string family, string command)
     {
-        var currentElement = _model.Elements.FirstOrDefault(e => string.Equals(e.FamilyAndCommand, family + "." + command, StringComparison.CurrentCultureIgnoreCase));
+        var currentElement = _model?.Elements.FirstOrDefault(e => string.Equals(e.FamilyAndCommand, family + "." + command, StringComparison.CurrentCultureIgnoreCase));
 
         // One list per input parameter, in parameter order. A parameter that is not an enum gets
         // an empty list, so the positions still line up with Arguments.
