@@ -418,8 +418,8 @@ namespace JalveLor.RalretraParser
                 }
             }
 
-            // The element, attribute and attribute list caches are not reset here; a lookup cache
-            // built before the merge can miss the newly added items.
+            // The element, attribute and attribute list caches are reset below when content
+            // changed, so later lookups see the newly added items.
             foreach (var element in model.ElementsDictionary)
             {
                 if (!HasElement(element.Family, element.Command))
@@ -468,6 +468,9 @@ namespace JalveLor.RalretraParser
 
             if (contentChanged)
             {
+                _elementsCache = null;
+                _attributeCache = null;
+                _attributeListCache = null;
                 FireContentChanged();
             }
         }
@@ -498,8 +501,13 @@ namespace JalveLor.RalretraParser
 
         public override int GetHashCode()
         {
-            // This throws when Metadata is null, and it hashes only the checksum content, even
-            // when Equals compared versions.
+            // Mirrors Equals: the version is hashed when there is no checksum content, otherwise
+            // the checksum content.
+            if (string.IsNullOrWhiteSpace(Metadata?.Checksum?.Content))
+            {
+                return Version?.GetHashCode() ?? 0;
+            }
+
             return Metadata!.Checksum.Content.GetHashCode();
         }
 
@@ -741,7 +749,9 @@ namespace JalveLor.RalretraParser
         internal IEnumerable<RalretraElement> GetMultipleElementsByProtocol(string protocolNode1, int expectedValue1, string protocolNode2, int expectedValue2)
         {
             var hashedValue = RalretraModelHasher.HashProtocolNode(protocolNode1, expectedValue1, protocolNode2, expectedValue2);
-            ICollection<RalretraElement> elements = _hashElementsMap.TryGetValue(hashedValue, out var candidates) ? candidates : Elements;
+            IEnumerable<RalretraElement> elements = _hashElementsMap.TryGetValue(hashedValue, out var candidates)
+                ? candidates.Concat(Elements.Where(el => !candidates.Any(c => ReferenceEquals(c, el))))
+                : Elements;
             return elements.Where(el =>
                     el.Protocol.TryGetIntValue(protocolNode1, out var value1) && value1 == expectedValue1 &&
                     el.Protocol.TryGetIntValue(protocolNode2, out var value2) && value2 == expectedValue2)
