@@ -65,9 +65,9 @@ namespace JalveLor.RalretraParser
                 Family = Family, Name = Name, Description = Description, Transitions = copyTransitions, Type = Type
             };
 
-            // The Family of the state machine attribute is not copied, so it is null in the clone.
+            // The state machine attribute is copied, including its Family.
             statemachine.Attribute = new RalretraStateMachineAttribute
-                { Name = Attribute.Name, Param = Attribute.Param };
+                { Family = Attribute.Family, Name = Attribute.Name, Param = Attribute.Param };
 
             return statemachine;
         }
