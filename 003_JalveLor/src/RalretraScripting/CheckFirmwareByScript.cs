@@ -31,6 +31,7 @@ public class CheckFirmwareByScript
     private readonly string _overrideBundleBaseArchiveFolder;
 
     private PythonScriptHandler _scriptHandler;
+    private string _bundleWorkingDirectory;
 
     public CheckFirmwareByScript(
         IAlleZo alleZo,
@@ -46,8 +47,8 @@ public class CheckFirmwareByScript
         _consoleBuffer = consoleBuffer;
         _ralretraUtils = ralretraUtils ?? new DefaultRalretraUtils();
         _testRunner = testRunner ?? new TestRunner(_alleZo, new TestCaseStatisticsCollector(), null);
-        // Subscribes to the error event of this first handler only; InitializeScriptHandler
-        // replaces it, and the later handlers get no subscription.
+        // Subscribes to the error event of this first handler; InitializeScriptHandler
+        // replaces it and subscribes each later handler itself.
         _scriptHandler = new PythonScriptHandler(null, null);
         _scriptHandler.ScriptError += ScriptHandlerOnScriptError;
 
@@ -69,7 +70,7 @@ public class CheckFirmwareByScript
 
         bundle.ExtractAndOpen(bundleFile, false);
 
-        _scriptHandler.WorkingDirectory = bundle.ArchiveFolder;
+        _bundleWorkingDirectory = bundle.ArchiveFolder;
 
         // Captured before the change so that the finally block can restore it even when the script
         // throws.
@@ -86,6 +87,7 @@ public class CheckFirmwareByScript
             // Restored before CleanUp, so the process no longer sits inside the folder that is
             // about to be removed.
             _ralretraUtils.SetWorkingDirectory(originalDirectory);
+            _bundleWorkingDirectory = null;
 
             bundle.CleanUp();
         }
@@ -185,6 +187,7 @@ public class CheckFirmwareByScript
         // The previous handler is disposed before it is replaced.
         _scriptHandler?.Dispose();
         _scriptHandler = new PythonScriptHandler(null, null);
+        _scriptHandler.ScriptError += ScriptHandlerOnScriptError;
 
         // Exposes the result object to the script as a global so the script can set its flags and
         // add boards.
@@ -216,6 +219,12 @@ public class CheckFirmwareByScript
             false,
             null
         );
+
+        // Set after Init, because the setter needs the engine that Init loads.
+        if (_bundleWorkingDirectory != null)
+        {
+            _scriptHandler.WorkingDirectory = _bundleWorkingDirectory;
+        }
     }
 
     private void TestRunnerOnNewTestResultItem(object sender, TestResultItem e)
