@@ -26,6 +26,8 @@ public class Interval
     private readonly string _identifier;
     private readonly INode _node;
 
+    private readonly AsyncLocal<bool> _onLoop = new AsyncLocal<bool>();
+
     private Task _task;
 
     public Interval(
@@ -72,6 +74,7 @@ public class Interval
             {
                 // Set inside the task, so IsRunning stays false briefly after Start returns.
                 IsRunning = true;
+                _onLoop.Value = true;
                 while (!_cancelGlobal.IsCancellationRequested)
                 {
                     try
@@ -130,8 +133,11 @@ public class Interval
             try
             {
                 // Blocks until the loop exits. Called from inside a ResponseError or Exception
-                // handler on the loop's own task, this would wait on itself.
-                _task.GetAwaiter().GetResult();
+                // handler on the loop's own task, it does not wait, since the loop ends on its own.
+                if (!_onLoop.Value)
+                {
+                    _task.GetAwaiter().GetResult();
+                }
             }
             catch (TaskCanceledException)
             {
