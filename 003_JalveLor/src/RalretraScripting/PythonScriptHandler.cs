@@ -59,6 +59,7 @@ public class PythonScriptHandler : IRalretraScriptHandler, IDisposable
     private string _workingDirectory;
     private bool _isDisposed;
     private bool _debugEnabled;
+    private bool _sharesState;
 
 #pragma warning disable 67
 
@@ -502,6 +503,7 @@ public class PythonScriptHandler : IRalretraScriptHandler, IDisposable
                    _scriptDiagnostics,
                    _languageSelector);
 
+        clone._sharesState = true;
         return clone;
     }
 
@@ -529,7 +531,10 @@ public class PythonScriptHandler : IRalretraScriptHandler, IDisposable
             _testFactory = null;
             SerialIo = null;
             _defaultReferences?.Clear();
-            _variables?.Clear();
+            if (!_sharesState)
+            {
+                _variables?.Clear();
+            }
 
             if (_options != null)
             {
@@ -537,7 +542,10 @@ public class PythonScriptHandler : IRalretraScriptHandler, IDisposable
                 _options = null;
             }
 
-            _intervals?.Clear();
+            if (!_sharesState)
+            {
+                _intervals?.Clear();
+            }
             _intervals = null;
 
             if (_scope != null)
