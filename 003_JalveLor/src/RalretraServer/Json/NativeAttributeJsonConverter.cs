@@ -38,6 +38,16 @@ public class NativeAttributeJsonConverter : JsonConverter<NativeAttributesJsonMo
         var jObject = JObject.Load(reader);
         foreach (var (family, familyObject) in jObject)
         {
+            if (family == "Message")
+            {
+                attributes.Message = (string?)familyObject;
+                continue;
+            }
+            if (family == "ResponseResult")
+            {
+                attributes.ResponseResult = ParseEnum(attributes.ResponseResult, familyObject!);
+                continue;
+            }
             JObject familyJObject = familyObject.CastOrThrow<JObject>(family);
             var familyModel = new FamilyJsonModel();
             attributes.Families.Add(family, familyModel);
@@ -61,5 +71,10 @@ public class NativeAttributeJsonConverter : JsonConverter<NativeAttributesJsonMo
         }
 
         return attributes;
+    }
+
+    private static T ParseEnum<T>(T _, JToken token) where T : struct, Enum
+    {
+        return Enum.Parse<T>((string)token!);
     }
 }
