@@ -90,13 +90,13 @@ namespace JalveLor.RalretraServer.Json
         /// <returns>A cloned RalretraServerArgumentModel</returns>
         public RalretraServerArgumentModel Clone()
         {
-            // Node and LatestExecutionTime are not copied, and a null Type throws here.
+            // Node and LatestExecutionTime are not copied, and a null Type stays null.
             return new RalretraServerArgumentModel
             {
                 DescriptiveValue = DescriptiveValue,
                 Name = Name,
                 ValueAsDynamic = ValueAsDynamic,
-                Type = Type.Clone()
+                Type = Type?.Clone()
             };
         }
     }
