@@ -105,9 +105,12 @@ public class RalretraModelDictionary
                 _cache.SaveToDisk(model);
             }
         }
+        else
+        {
+            // A model taken straight from the cache is read from the cache's own file.
+            filePath = Path.Combine(_cache.WorkingDirectory, $"{model.Metadata.Checksum.Content}.json");
+        }
 
-        // A model taken straight from the cache leaves filePath empty, so a cache hit also returns
-        // an empty string.
         if (model == null)
         {
             return string.Empty;
