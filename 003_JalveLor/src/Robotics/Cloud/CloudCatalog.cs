@@ -324,16 +324,15 @@ namespace JalveLor.Robotics.Cloud
                 foreach (var dir in Directory.GetDirectories(_workingDirectory))
                 {
                     string sharedCatalogFile = $"{dir}{Path.DirectorySeparatorChar}_catalog.json";
-                    if (!File.Exists(sharedCatalogFile))
+                    if (Path.GetFileName(dir) != Name || !File.Exists(sharedCatalogFile))
                     {
                         continue;
                     }
 
                     try
                     {
-                        // Each subfolder holding a _catalog.json is read in turn, and each one
-                        // replaces the version, languages and entries, so the last folder read
-                        // wins.
+                        // Only this catalog's own folder is read; its _catalog.json replaces the
+                        // version, languages and entries.
                         LocalCatalog localCatalog = JsonConvert.DeserializeObject<LocalCatalog>(File.ReadAllText(sharedCatalogFile));
 
                         // Update version and language support  information.
@@ -416,7 +415,7 @@ namespace JalveLor.Robotics.Cloud
                     }
 
                     // Load resources in the specified languages.
-                    if (_languages.IndexOf(resource.Language.ToLower()) > -1)
+                    if (resource.Language != null && _languages.IndexOf(resource.Language.ToLower()) > -1)
                     {
                         LoadResource(resource, onLoad, onError, cancel);
                     }
