@@ -78,7 +78,7 @@ namespace JalveLor.Robotics.Cloud.Devices
         {
             try
             {
-                var response = await _client.GetWithUserCredentialsAsync(_url + "/ping", user, cancel);
+                var response = await _client.GetWithUserCredentialsAsync(_url + "ping", user, cancel);
 
                 if (response == null)
                 {
@@ -182,7 +182,7 @@ namespace JalveLor.Robotics.Cloud.Devices
         /// </summary>
         public async Task<IReadOnlyCollection<DeviceIdentification>> FindDevicesIdentificationBySerialNumbersAsync(List<int> serialNumbers, IUserCredentials user, CancellationToken cancellationToken)
         {
-            var url = _url + "/finddevices";
+            var url = _url + "finddevices";
 
             try
             {
