@@ -129,7 +129,8 @@ namespace JalveLor.Robotics.Cloud.Devices
 				return;
 			}
 
-			this._cancelMonitoring = new CancellationTokenSource();
+			var cancelMonitoring = new CancellationTokenSource();
+			this._cancelMonitoring = cancelMonitoring;
 
 			try
 			{
@@ -141,18 +142,18 @@ namespace JalveLor.Robotics.Cloud.Devices
 					{
 						// Every scan depends on this container; if it cannot be obtained,
 						// monitoring is cancelled and no scan loop starts.
-						this._blobContainer = await this._blobs.GetContainerAsync("resources", this._cancelMonitoring.Token);
+						this._blobContainer = await this._blobs.GetContainerAsync("resources", cancelMonitoring.Token);
 					}
 					catch (Exception ex)
 					{
 						this._logger.Error("Failed to create resource container " + ex.Message + ".");
-						this._cancelMonitoring.Cancel();
+						cancelMonitoring.Cancel();
 						return;
 					}
 
 					try
 					{
-						while (!this._cancelMonitoring.IsCancellationRequested)
+						while (!cancelMonitoring.IsCancellationRequested)
 						{
 							var user = await this._userProvider.GetUserCredentialsAsync();
 							// Without credentials the pass is skipped but the loop keeps polling,
@@ -170,7 +171,7 @@ namespace JalveLor.Robotics.Cloud.Devices
 
 							// Cancelling the token ends this delay with TaskCanceledException,
 							// which is the normal way the loop stops.
-							await Task.Delay(CheckInterval, this._cancelMonitoring.Token);
+							await Task.Delay(CheckInterval, cancelMonitoring.Token);
 						}
 					}
 					catch (TaskCanceledException)
@@ -182,7 +183,7 @@ namespace JalveLor.Robotics.Cloud.Devices
 					}
 
 					_logger.Trace("DeviceSync stopped.");
-				}, this._cancelMonitoring.Token);
+				}, cancelMonitoring.Token);
 
 			}
 			catch (TaskCanceledException)
@@ -563,8 +564,15 @@ namespace JalveLor.Robotics.Cloud.Devices
 							// Example: record "abc", group "logs", key "main", file "run.txt"
 							// gives blob "abc.logs.main.txt".
 							var blobName = $"{container.GetFilenameWithoutExtension()}.{group.Key}.{resource.Key}{Path.GetExtension(fileName)}";
-							var uri = await this._blobContainer.UploadAsync(blobName, content);
-							content.Close();
+							Uri uri;
+							try
+							{
+								uri = await this._blobContainer.UploadAsync(blobName, content);
+							}
+							finally
+							{
+								content.Close();
+							}
 							uploadedResources[group.Key].Add(resource.Key, uri);
 							FireBeforeFileDeleted(fileName);
 							// Each local resource file is deleted right after its upload, even
