@@ -786,7 +786,7 @@ namespace JalveLor.Robotics.Cloud.Devices
             {
                 // Blank strings are left out of string lists, while values of other types are
                 // always kept.
-                if (typeof(T) != typeof(string) || !string.IsNullOrWhiteSpace(item.ToString()))
+                if (typeof(T) != typeof(string) || !string.IsNullOrWhiteSpace(item?.ToString()))
                     array.Add(item);
             }
 
