@@ -79,12 +79,12 @@ namespace JalveLor.Robotics.Cloud
                 return false;
             }
 
+            bool moved = false;
             try
             {
                 int totalBytesRead = 0;
-                // OpenWrite does not truncate, so a leftover longer .download file would keep its
-                // trailing bytes.
-                await using (FileStream fileStream = File.OpenWrite(tempDestFile))
+                // Create truncates any leftover .download file from an earlier attempt.
+                await using (FileStream fileStream = File.Create(tempDestFile))
                 {
                     var buffer = new byte[1024];
                     int bytesRead;
@@ -99,9 +99,9 @@ namespace JalveLor.Robotics.Cloud
                     }
                 }
 
-                // Move throws if destFile already exists, which sends an existing file down the
-                // cleanup path.
-                File.Move(tempDestFile, destFile);
+                // Move replaces destFile if it already exists.
+                File.Move(tempDestFile, destFile, true);
+                moved = true;
                 safeOnProgress(destFile, totalBytesRead, true);
             }
             catch (Exception e)
@@ -113,9 +113,8 @@ namespace JalveLor.Robotics.Cloud
                 {
                     File.Delete(tempDestFile);
                 }
-                // The cleanup also deletes an existing destFile, including one that was already
-                // there before this download.
-                if (File.Exists(destFile))
+                // The cleanup deletes destFile only when this download produced it.
+                if (moved && File.Exists(destFile))
                 {
                     File.Delete(destFile);
                 }
