@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -101,9 +102,9 @@ namespace JalveLor.Robotics.Cloud.LogWeb
         public static async Task<IEnumerable<LogFileInformation>> GetPinnedFilesForUserAsync(
             string userId, UserProfile userProfile, CancellationToken cancellationToken)
         {
-            // End uses local DateTime.Now while timestamps are compared as UTC elsewhere; the full
+            // End uses DateTime.UtcNow to match the UTC timestamps; the full
             // range is requested and pinned files are filtered client side.
-            var allFilesInRange = await GetAllFilesForUser(userId, userProfile, DateTime.MinValue, DateTime.Now, cancellationToken);
+            var allFilesInRange = await GetAllFilesForUser(userId, userProfile, DateTime.MinValue, DateTime.UtcNow, cancellationToken);
             // Throws if the list request failed, because GetAllFilesForUser returns null on
             // failure.
             return allFilesInRange.Where(x => x.Pinned).OrderByDescending(x=>x.CreateTimestampUtc).ToList();
@@ -244,9 +245,9 @@ namespace JalveLor.Robotics.Cloud.LogWeb
         private static async Task<IEnumerable<LogFileInformation>> GetAllFilesForUser(string userId, UserProfile userProfile, DateTime start, DateTime end, CancellationToken cancellationToken)
         {
             userId = userId.ToLower();
-            // The dates are formatted with the current culture and not URL-encoded, so the query
-            // text depends on the machine locale.
-            var url = $"{_logWebApiUrl}LogManagement/{userId}/list?start={start}&end={end}";
+            // The dates are formatted with the invariant culture and URL-encoded, so the query
+            // text does not depend on the machine locale.
+            var url = $"{_logWebApiUrl}LogManagement/{userId}/list?start={Uri.EscapeDataString(start.ToString(CultureInfo.InvariantCulture))}&end={Uri.EscapeDataString(end.ToString(CultureInfo.InvariantCulture))}";
             var response = await _httpClient.GetWithUserCredentialsAsync(url, userProfile, cancellationToken);
 
             if (response.IsSuccessStatusCode)
