@@ -245,7 +245,7 @@ namespace JalveLor.Robotics.Cloud.Lona
                 //This will allow for searching of specific file names rather than direct wildcards
                 if (!Directory.Exists(fullPath))
                 {
-                    wildCard = fullPath.Split('\\').LastOrDefault();
+                    wildCard = fullPath.Split('\\', '/').LastOrDefault();
                     fullPath = Path.GetDirectoryName(fullPath);
 
                     if (!Directory.Exists(fullPath))
