@@ -118,8 +118,7 @@ namespace JalveLor.Robotics.Cloud.Media
 
             foreach (var fileName in mediaModel.Data.Select(i => i.FileName).Distinct())
             {
-                if (cancellationToken != CancellationToken.None &&
-                    !cancellationToken.IsCancellationRequested &&
+                if (!cancellationToken.IsCancellationRequested &&
                     !string.IsNullOrEmpty(fileName) &&
                     downloadFileCheck(fileName))
                 {
