@@ -26,9 +26,9 @@ namespace JalveLor.Robotics.Cloud
                 return null;
             }
 
-            // The cast needs an integer token; a fractional number such as 1.5 throws. For example
+            // Integer and fractional number tokens are both accepted, such as 1.5. For example
             // 1000 reads as one second past the epoch.
-            return _epoch.AddMilliseconds((long)reader.Value);
+            return _epoch.AddMilliseconds(Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture));
         }
     }
 }
