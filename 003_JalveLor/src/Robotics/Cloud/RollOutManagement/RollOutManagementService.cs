@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -255,9 +256,9 @@ public class RollOutManagementService
     {
         try
         {
-            // startDate is formatted with the current culture here, unlike the yyyy-MM-dd format
+            // startDate is formatted with the invariant culture and escaped here, unlike the yyyy-MM-dd format
             // used for base branch change logs.
-            var response = await _client.GetWithUserCredentialsAsync($"{_baseUrl}environmentChangelog/{environment}?startDate={startDate}", credentials, cancellationToken);
+            var response = await _client.GetWithUserCredentialsAsync($"{_baseUrl}environmentChangelog/{environment}?startDate={Uri.EscapeDataString(startDate.ToString(CultureInfo.InvariantCulture))}", credentials, cancellationToken);
 
             var responseString = await response.Content.ReadAsStringAsync();
 
