@@ -204,9 +204,11 @@ namespace JalveLor.Robotics.Commands
                             {
                                 //Read without a type
                                 int idx = cmds.IndexOf(')');
+                                int open = cmds.IndexOf('(');
+                                int sp = cmds.IndexOf(' ');
                                 // An untyped "(…)" value also has its spaces removed so that a
                                 // list stays one argument.
-                                if (idx > 0)
+                                if (idx > 0 && open >= 0 && open < idx && (sp < 0 || open < sp))
                                 {
                                     string strValue = cmds.Substring(0, idx + 1);
 
