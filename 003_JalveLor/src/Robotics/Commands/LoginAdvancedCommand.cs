@@ -43,14 +43,14 @@ namespace JalveLor.Robotics.Commands
             bool useInternalPrint = _console != null;
             IMower mower = this._getMowerInterface();
             
-            // Handled false lets the interpreter swap this failure for its generic success result.
+            // Handled true keeps the interpreter from swapping this failure for its generic success result.
             if ((_alleZo == null) || (mower == null))
             {
                 _errorMessage = "No mower connected";
                 return new CommandExecutionResult()
                 {
                     Success = false,
-                    Handled = false,
+                    Handled = true,
                     Text = this._errorMessage,
                 };
             }
