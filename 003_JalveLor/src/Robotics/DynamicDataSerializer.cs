@@ -64,15 +64,15 @@ namespace JalveLor.Robotics
         }
         public void AddData(CborObject data)
         {
-            // Drops the first and last character of the text form and appends a comma. For example
-            // {"a":1} becomes "a":1, .
-            string json = data.ToString().Remove(0,1);
-            json = json.Remove(json.Length-1,1);
-            json = json.Insert(json.Length, ",");
+            // Writes each entry of the text form as a property of the root object. For example
+            // {"a":1} adds "a":1 .
+            var reader = new JsonTextReader(new StringReader(data.ToString())) { DateParseHandling = DateParseHandling.None };
 
-            // Raw output bypasses the writer's separator handling, which is why the comma is added
-            // by hand.
-            _jsonWriter.WriteRaw(json);
+            // Writing through the writer lets it place the separators between properties.
+            foreach (var property in JObject.Load(reader).Properties())
+            {
+                property.WriteTo(_jsonWriter);
+            }
         }
 
         public void EndRecordings()
