@@ -518,8 +518,8 @@ public class MowerMap
     
     /// <summary>
     /// The region is 96 bytes, read as 48 ushort slots, so _maxBlocks becomes 48. That matches
-    /// 12288 / 256 in the Blocks region. A slot value of 0 is treated as unused and is dropped from
-    /// the result.
+    /// 12288 / 256 in the Blocks region. Every slot is returned in order, so slot k stays at index
+    /// k; a slot value of 0 may be unused or the top-left block.
     /// </summary>
     private List<int> GetBlockPositions(byte[]byteArray)
     {
@@ -540,7 +540,7 @@ public class MowerMap
         // GrassLayerToByteArray relies on it, so it stays 0 until a map has been loaded.
         _maxBlocks = mapList.Count();
 
-        return mapList.Where(i => i!=0).ToList();
+        return mapList;
     }
     
     /// <summary>
@@ -682,6 +682,13 @@ public class MowerMap
             var mapXposition = (blockPosition % widthAndHeightOfMapInBlocks) * (int)Math.Sqrt(_blockSize) ;
             var mapYposition = (blockPosition / widthAndHeightOfMapInBlocks) * (int)Math.Sqrt(_blockSize);
             var blockData = GetRangeOfByteArray(grassByteArray, positionCounter, _blockSize);
+
+            // A slot holding position 0 with no data is an unused slot.
+            if (blockPosition == 0 && blockData.All(v => v == 0))
+            {
+                positionCounter += _blockSize;
+                continue;
+            }
 
             for (var i = 0; i < blockData.Length; i++)
             {
