@@ -103,7 +103,7 @@ public abstract class ComponentBoardBase(
         (string)await GetPropertyValue(nameof(BootSoftwareVersion), ComponentBoardInfoMessage, BootSoftwareVersionValue, null, cached, true);
 
     public async Task<string> GetBootSoftwareType(bool cached = true) =>
-        (string)await GetPropertyValue(nameof(BootSoftwareType), ComponentBoardInfoMessage, BootSoftwareTypeValue, null, cached, true);
+        ((Version)await GetPropertyValue(nameof(BootSoftwareType), ComponentBoardInfoMessage, BootSoftwareTypeValue, null, cached, true))?.ToString();
 
     /// <summary>
     /// An unparseable or null version gives false, never null, though the return type allows null.
