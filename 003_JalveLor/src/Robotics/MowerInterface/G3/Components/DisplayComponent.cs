@@ -68,12 +68,12 @@ public class DisplayComponent : ComponentBoardBase
         {
             // Both reads bypass the cache so the correction is based on fresh values from the
             // boards.
-            var mainSoftwareType = await GetSoftwareType(false);
+            var mainSoftwareType = await ((MainboardComponent)_mowerInfo.MainBoardComponentInfo).GetSoftwareType(false);
             var mainBoardType = await _mowerInfo.MainBoardComponentInfo.GetBoardId(false);
             if (mainSoftwareType == null || mainBoardType == null)
                 return value;
 
-            // A display software type of 31.4 with main board 20.4 is mapped to 21.1; any other
+            // A main board software type of 31.4 with main board 20.4 is mapped to 21.1; any other
             // pair keeps 0.0.
             if (mainSoftwareType.CompareTo(new Version(31, 4)) == 0 && mainBoardType.CompareTo(new Version(20, 4)) == 0)
                 return new Version(21, 1);
