@@ -23,9 +23,8 @@ public class FrostSensor : ComponentBase, IFrostSensor {
         var temperatureCelsiusTimes10 = await GetPropertyValue<short?>(nameof(TemperatureCelsiusTimes10), RealTimeDataMessage, MowerTempValue, null, cached);
         // Temperature value of zero means not available.
         if (temperatureCelsiusTimes10 == 0) {
-            // Zero is returned as 0.0 rather than null, so callers cannot tell it apart from a
-            // real reading of 0 °C.
-            return 0.0f;
+            // Zero is returned as null, so callers do not mistake it for a real reading of 0 °C.
+            return null;
         }
         // Divides the tenths value, for example 123 becomes 12.3; a missing value stays null.
         return temperatureCelsiusTimes10 is null ? null : (float)temperatureCelsiusTimes10.Value / 10;
