@@ -324,9 +324,8 @@ public class Gps : ComponentBase, IGPS, IComponentReady, ISmartComponent
         }
 
         var dm = degreeMinute.ToString();
-        // With exactly two digits the degree part is empty and uint.Parse throws; the shortest
-        // value that parses is three digits.
-        var degree = uint.Parse(dm!.Substring(0, dm.Length - 2));
+        // With exactly two digits there are no degree digits, so the degree is 0.
+        var degree = dm!.Length > 2 ? uint.Parse(dm.Substring(0, dm.Length - 2)) : 0;
         // The decimal part is joined as text, so leading zeros are lost: 5 and 05 both give .5
         // rather than .05.
         var minute = double.Parse($"{degreeMinute.ToString()!.Substring(dm.Length - 2)}.{minuteDecimal}", NumberStyles.Any, CultureInfo.InvariantCulture);
