@@ -68,7 +68,7 @@ public abstract class ComponentBoardBase(IMowerNode mowerNode, SendHelper sendHe
     /// contain "boot" in any case.
     /// </summary>
     public virtual async Task<bool?> IsBootValid(bool cached = true)
-        => (await SendHelper.GetString(SoftwareVersionMessage, SoftwareVersionValue, MowerNode, null, false))?.ToLower().Contains("boot") == false;
+        => !(await SendHelper.GetString(SoftwareVersionMessage, SoftwareVersionValue, MowerNode, null, false))?.ToLower().Contains("boot");
 
     /// <summary>
     /// Returns null unless both parts are known. Example: serial 123 with production time
