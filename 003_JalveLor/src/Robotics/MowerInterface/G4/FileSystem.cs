@@ -425,18 +425,21 @@ public class FileSystem : NoCacheComponentBase, IFileSystem
             try
             {
                 var written = 0;
+                var length = stream.Length - stream.Position;
                 do
                 {
                     // Each part is the remaining length capped at the payload size, so 300 bytes
                     // at 128 go as parts of 128, 128 and 44.
-                    var bytesToWrite = GetPacketSize(stream.Length, written, _maxPayloadSize);
+                    var bytesToWrite = GetPacketSize(length, written, _maxPayloadSize);
                     var data = new byte[bytesToWrite];
-                    // The count comes from the ReadAsync result, but the full part size and the
-                    // whole buffer are sent, so a short read sends trailing zero bytes.
-                    written += await stream.ReadAsync(data, 0, bytesToWrite, cancel);
+                    // The count comes from the ReadAsync result, and only the bytes actually read
+                    // are sent.
+                    var read = await stream.ReadAsync(data, 0, bytesToWrite, cancel);
+                    written += read;
+                    bytesToWrite = read;
                     // Hex without separators, two characters per byte, so 128 bytes become a
                     // 256-character data argument.
-                    var dataString = BitConverter.ToString(data).Replace("-", string.Empty);
+                    var dataString = BitConverter.ToString(data, 0, read).Replace("-", string.Empty);
 
                     // The first failed write returns at once; the finally block still closes the
                     // handle.
@@ -450,7 +453,7 @@ public class FileSystem : NoCacheComponentBase, IFileSystem
                         };
                     }
 
-                } while (written < stream.Length && !cancel.IsCancellationRequested);
+                } while (written < length && !cancel.IsCancellationRequested);
                     
                 if (cancel.IsCancellationRequested)
                 {
