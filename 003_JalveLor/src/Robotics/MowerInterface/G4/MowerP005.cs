@@ -66,14 +66,14 @@ public class MowerP005 : MowerG4
 
     /// <summary>
     /// Only Wifi events are routed. On board 20.15 WifiBle is never assigned, so a Wifi event there
-    /// reaches a null component.
+    /// is ignored.
     /// </summary>
     public override void HandleEvent(string family, string command, IResponse e = null)
     {
         switch (family)
         {
             case "Wifi":
-                ((IEventComponent)WifiBle).HandleEvent(family, command, e);
+                ((IEventComponent)WifiBle)?.HandleEvent(family, command, e);
                 break;
         }
     }
