@@ -328,9 +328,8 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         public async Task<bool?> SetObjectSensorEnabled(bool isEnabled)
         {
-            // isEnabled is formatted with bool.ToString, giving "True" or "False", unlike
-            // SetNoObstacleSimulation, which uses ToMessageValue.
-            var message = string.Format(SetObjectSensorEnabledMessage, isEnabled);
+            // isEnabled is formatted with ToMessageValue, as in SetNoObstacleSimulation.
+            var message = string.Format(SetObjectSensorEnabledMessage, isEnabled.ToMessageValue());
             var response = await SendHelper.ExecFunction(message, _mainNode, 2000);
 
             return !response.Failed;
