@@ -384,13 +384,14 @@ namespace JalveLor.Robotics.MowerInterface.G4
             {
                 currentPower = (sbyte) PowerPercentageLeft;
             }
-            else if (PowerPercentageRight != null)
+            else if (!isLeftWheel && PowerPercentageRight != null)
             {
                 currentPower = (sbyte) PowerPercentageRight;
             }
 
-            // A zero target is sent directly first, stopping at once; the loop below then still
-            // ramps down from the previous value.
+            // A zero target is sent directly first, stopping at once; the loop below only ramps
+            // down from the previous value if that command fails.
+            bool allAccepted = true;
             if (targetPowerPercentage == 0)
             {
                 string command = string.Format(SetPowerMessage, wheelIndex, targetPowerPercentage);
@@ -398,6 +399,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
                 if (!response.Failed)
                 {
                     SetPowerPercentage(targetPowerPercentage, isLeftWheel);
+                    currentPower = targetPowerPercentage;
                 }
                 else
                 {
@@ -436,6 +438,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
                 else
                 {
                     SetPowerPercentage(null, isLeftWheel);
+                    allAccepted = false;
                 }
 
                 if (currentPower != targetPowerPercentage)
@@ -444,7 +447,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
                 }
             }
 
-            return currentPower == targetPowerPercentage;
+            return allAccepted && currentPower == targetPowerPercentage;
         }
 
         private void SetPowerPercentage(sbyte? powerPercentage, bool isLeftWheel)
