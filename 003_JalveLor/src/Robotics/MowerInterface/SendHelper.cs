@@ -1,6 +1,7 @@
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -424,10 +425,9 @@ namespace JalveLor.Robotics.MowerInterface
             }
 
             var val = ResolveResponseValue(value, descriptiveValue);
-            // Double.Parse follows the current culture and allows group separators. Under a
-            // culture with comma decimals, "1.5" is read as 15, so the mower text and the culture
-            // must agree.
-            return val == null ? null : (double?)Double.Parse(val);
+            // Double.Parse uses the invariant culture and allows group separators, so "1.5" is
+            // read as 1.5 whatever the current culture is.
+            return val == null ? null : (double?)Double.Parse(val, CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// Sends a message and returns a the response with the specified value retrieved as a float?
@@ -449,7 +449,7 @@ namespace JalveLor.Robotics.MowerInterface
             }
 
             var val = ResolveResponseValue(value, descriptiveValue);
-            return val == null ? null : (float?)Single.Parse(val);
+            return val == null ? null : (float?)Single.Parse(val, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -472,9 +472,9 @@ namespace JalveLor.Robotics.MowerInterface
             }
 
             var val = ResolveResponseValue(value, descriptiveValue);
-            // Decimal.Parse uses the current culture in the same way as the double and float
+            // Decimal.Parse uses the invariant culture in the same way as the double and float
             // getters.
-            return val == null ? null : (decimal?)Decimal.Parse(val);
+            return val == null ? null : (decimal?)Decimal.Parse(val, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
