@@ -55,7 +55,7 @@ namespace JalveLor.Robotics.RollOutManagement
 
             try
             {
-                using (var fileStream = new FileStream(_whitelistFilePath, FileMode.Open))
+                using (var fileStream = new FileStream(_whitelistFilePath, FileMode.Open, FileAccess.Read))
                 {
                     using (var reader = new BsonDataReader(fileStream))
                     {
