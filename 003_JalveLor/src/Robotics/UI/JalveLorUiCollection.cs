@@ -56,14 +56,15 @@ namespace JalveLor.Robotics.UI
             // The items are snapshotted before adding, so a lazy sequence is enumerated only once
             // for storage.
             var capturedItems = newItems.ToArray();
+            var startIndex = Count;
             AddRangeInternal(capturedItems);
             // A single Add notification covers the whole range instead of one per item, and it is
             // raised on the UI context.
             JalveLorSynchronizationContext.Send(_ =>
             {
-                // This passes the original sequence rather than the snapshot, so a lazy source is
-                // enumerated again by listeners.
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newItems));
+                // This passes the snapshot as a list of items with its starting index, so listeners
+                // see exactly the stored items.
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (System.Collections.IList)capturedItems, startIndex));
             });
         }
 
