@@ -141,6 +141,7 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
                 }
             }
 
+            IsHidden = Groups.All(x => x.IsHidden);
             OnPropertyChanged(nameof(Groups));
         }
 
