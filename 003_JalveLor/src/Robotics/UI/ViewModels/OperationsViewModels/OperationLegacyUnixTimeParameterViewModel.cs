@@ -67,12 +67,12 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
             set
             {
                 if (!value.HasValue) return;
-                if (IsMilitaryTime && (value >= 0 || value <= 12))
+                if (IsMilitaryTime && value >= 0)
                 {
                     // Both 0 and 12 are shown as 12. The designator tells them apart.
                     _hours = value == 0 || value == 12 ? 12 : value % 12; ;
                 }
-                else if (value >= 0 || value <= 23)
+                else if (value >= 0 && value <= 23)
                 {
                     _hours = value;
                 }
@@ -176,10 +176,15 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
                     // GetAmPmOffset checks it. For 15:00 on a 12-hour clock the designator is PM,
                     // so 15 + 12 = 27, and the Hours setter stores 27 % 12 = 3.
                     var amPmOffset = GetAmPmOffset(ValueAsDateTime?.TimeOfDay.Hours ?? 0);
+                    _hours = null;
                     Hours = hour + amPmOffset;
 
-                    Minutes = ValueAsDateTime?.TimeOfDay.Minutes;
-                    Seconds = ValueAsDateTime?.TimeOfDay.Seconds;
+                    _minutes = ValueAsDateTime?.TimeOfDay.Minutes;
+                    _seconds = ValueAsDateTime?.TimeOfDay.Seconds;
+                    OnPropertyChanged(nameof(Hours));
+                    OnPropertyChanged(nameof(Minutes));
+                    OnPropertyChanged(nameof(Seconds));
+                    OnPropertyChanged(nameof(DescriptiveString));
                 }
                 catch (Exception)
                 {
@@ -187,9 +192,13 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
                     // than left showing a stale time.
                     ValueAsDateTime = null;
                     SelectedDesignator = null;
-                    Hours = null;
-                    Minutes = null;
-                    Seconds = null;
+                    _hours = null;
+                    _minutes = null;
+                    _seconds = null;
+                    OnPropertyChanged(nameof(Hours));
+                    OnPropertyChanged(nameof(Minutes));
+                    OnPropertyChanged(nameof(Seconds));
+                    OnPropertyChanged(nameof(DescriptiveString));
                 }
             }
             finally
