@@ -438,7 +438,7 @@ namespace JalveLor.SerialComWrapper
                     // if CTS is low.
                     for (; !_serialPort.CtsHolding && timeout > 0; timeout -= 10) Thread.Sleep(10);
 
-                    if (timeout <= 0)
+                    if (!_serialPort.CtsHolding)
                         throw new TimeoutException(
                             "Timed out while waiting for CTS (clear to send) to be raised.");
                 }
@@ -746,10 +746,10 @@ namespace JalveLor.SerialComWrapper
         {
             foreach (var sp in portList)
             {
-                // On cancellation, the remaining ports are not closed.
+                // On cancellation, the remaining ports are still closed.
                 if (_openCancellationToken.IsCancellationRequested)
                 {
-                    break;
+                    _logger.Trace("Closing probe port after cancellation: " + sp.PortName);
                 }
                 try
                 {
