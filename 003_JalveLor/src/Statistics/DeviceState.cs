@@ -84,7 +84,7 @@ namespace JalveLor.Statistics
                 Task.Run(() =>
                 {
                     // Reports false if cancelled, even when the read itself completed.
-                    if (_waitHandle.WaitOne() && !cancel.IsCancellationRequested)
+                    if (WaitHandle.WaitAny(new WaitHandle[] { _waitHandle, cancel.WaitHandle }) == 0 && !cancel.IsCancellationRequested)
                     {
                         done?.Invoke(true);
                     }
@@ -93,7 +93,7 @@ namespace JalveLor.Statistics
                         done?.Invoke(false);
                     }
                 }
-                , cancel);
+                );
             }
             catch(Exception)
             {
