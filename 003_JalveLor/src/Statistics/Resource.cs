@@ -63,6 +63,7 @@ namespace JalveLor.Statistics
                 BeginWrite();
             }
 
+            _waitForWriteComplete.Reset();
             _pendingWrites.Enqueue(value);
             _waitForWrite.Set();
         }
@@ -92,6 +93,7 @@ namespace JalveLor.Statistics
 
             // Setting this stops the writer loop before the stream is closed underneath it.
             _isClosing = true;
+            _waitForWrite.Set();
             try
             {
                 _destStream.Flush();
