@@ -111,11 +111,12 @@ namespace JalveLor.Statistics
                 }
             }
 
-            // Path is folder + separator + "{Id}.{name}.{extension}", for example id "r1", name
+            // Path is folder + separator + "{Id}.{name}.{extension}" for the default group and
+            // "{Id}.{group}.{name}.{extension}" for other groups, for example id "r1", name
             // "log" and the default extension give ".../r1.log.bin".
             var basePath = string.IsNullOrWhiteSpace(_outputFolder) ? DirectoryHelper.GetApplicationDataFolder() : _outputFolder;
             basePath += !basePath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? Path.DirectorySeparatorChar.ToString() : "";
-            basePath += $"{Id}.{name}.{extension}";
+            basePath += group == _defaultResourceGroup ? $"{Id}.{name}.{extension}" : $"{Id}.{group}.{name}.{extension}";
 
             var resource = new Resource(name, basePath, deleteOnSuccess);
             if(!ResourceGroups.ContainsKey(group))
