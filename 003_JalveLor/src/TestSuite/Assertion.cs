@@ -107,14 +107,15 @@ namespace JalveLor.TestSuite
                         if (isBoolean)
                         {
                            bool checkValue1 = (bool)checkValue;
-                           // A bool check value turns Value into an int before retrying, and that
-                           // change to Value persists after the call.
+                           // A bool check value turns Value into an int before retrying with 1 or
+                           // 0, and that change to Value persists after the call.
                            Value = (int)Value;
-                           Check(checkValue1);
+                           Check(checkValue1 ? 1 : 0);
+                           return;
                         }
 
-                        // Execution continues after the bool retry, so the type check below can
-                        // still rethrow.
+                        // Execution stops after the bool retry, so only other check values reach
+                        // the type check below.
                         if (checkValue.GetType() != Value.GetType())
                         {
                             if (checkValue is string && Value.GetType() != typeof(string))
