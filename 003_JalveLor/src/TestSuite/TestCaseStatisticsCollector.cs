@@ -91,7 +91,7 @@ public class TestCaseStatisticsCollector : Interfaces.ITestCaseStatisticsCollect
 
     public void LogSkipped(string description, int duration, string uniqueName, string testCaseName)
     {
-        if (Statistics == null)
+        if (Statistics == null || string.IsNullOrEmpty(uniqueName))
         {
             return;
         }
