@@ -78,7 +78,7 @@ namespace JalveLor.UnitTesting
                 {
                     // The DateTime is taken as UTC whatever its Kind, e.g. 1970-01-02 00:00 gives
                     // 86400.
-                    argument.Value = new DateTimeOffset(dateTimeValue, TimeSpan.Zero).ToUnixTimeSeconds();
+                    argument.Value = new DateTimeOffset(DateTime.SpecifyKind(dateTimeValue, DateTimeKind.Unspecified), TimeSpan.Zero).ToUnixTimeSeconds();
                 }
                 else
                 {
