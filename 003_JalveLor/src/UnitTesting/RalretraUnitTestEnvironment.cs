@@ -155,10 +155,10 @@ namespace JalveLor.UnitTesting
             if (inParameters != ")")
             {
                 inParametersLowerCase = new List<string>();
-                foreach (var parameter in inParameters.Split(','))
+                foreach (var parameter in inParameters.TrimEnd(')').Split(','))
                 {
-                    // Only the name before ':' is kept, e.g. "Speed: uint8" gives "speed". For "a,
-                    // b)" the last name keeps ")", so lists with parameters never match.
+                    // Only the name before ':' is kept, e.g. "Speed: uint8" gives "speed". The
+                    // closing ")" is dropped before the list is split.
                     var parameterName = parameter.Trim().Split(':')[0];
                     inParametersLowerCase.Add(parameterName.ToLower());
                 }
@@ -195,9 +195,9 @@ namespace JalveLor.UnitTesting
             if (outParameters != null)
             {
                 var existingOutParameters = command1.OutParameters.Keys.Select(x => x.ToLower()).ToList();
-                // Requested out-parameters are compared as given against lower-cased model names,
-                // so they must be passed in lower case.
-                if (!outParameters.All(x => existingOutParameters.Contains(x)))
+                // Requested out-parameters are lower-cased and compared against lower-cased model
+                // names.
+                if (!outParameters.All(x => existingOutParameters.Contains(x?.ToLower())))
                 {
                     return false;
                 }
