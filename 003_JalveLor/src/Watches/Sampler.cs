@@ -31,13 +31,13 @@ namespace JalveLor.Watches
             _watch.Start(_interval);
             _cancelToken = new CancellationTokenSource();
 
-            // Stop cancels this token, which only stops the task if it has not started yet; once
-            // the delay is running, the watch still ends on schedule.
+            // Stop cancels this token, which cuts the delay short and ends the watch at once.
             Task.Run(async () =>
             {
-                await Task.Delay(duration);
+                try { await Task.Delay(duration, _cancelToken.Token); }
+                catch (OperationCanceledException) { }
                 _watch.End();
-            }, _cancelToken.Token);
+            });
         }
 
         public bool IsDone => _watch.IsEnded;
@@ -50,7 +50,7 @@ namespace JalveLor.Watches
             {
                 // With no matches, DefaultIfEmpty gives one null element; the selector then
                 // throws, and the exception message is returned in place of a number.
-                return _responses
+                return Snapshot()
                     .Where(x => x.OutParameters.ContainsKey(parameter))
                     .DefaultIfEmpty()
                     .Average(x => (long)x.OutParameters[parameter].ValueAsUInt32);
@@ -62,7 +62,7 @@ namespace JalveLor.Watches
         {
             try
             {
-                return _responses
+                return Snapshot()
                     .Where(x => x.OutParameters.ContainsKey(parameter))
                     .DefaultIfEmpty()
                     .Min(x => x.OutParameters[parameter].ValueAsUInt32);
@@ -74,7 +74,7 @@ namespace JalveLor.Watches
         {
             try
             {
-                return _responses
+                return Snapshot()
                     .Where(x => x.OutParameters.ContainsKey(parameter))
                     .DefaultIfEmpty()
                     .Max(x => x.OutParameters[parameter].ValueAsUInt32);
@@ -88,7 +88,7 @@ namespace JalveLor.Watches
             {
                 // Throws if there are no responses or the key is missing; the message string is
                 // returned instead.
-                return _responses.Last().OutParameters[parameter];
+                return Snapshot().Last().OutParameters[parameter];
             }
             catch (Exception e) { return e.Message; }
         }
@@ -97,7 +97,7 @@ namespace JalveLor.Watches
         {
             try
             {
-                return _responses
+                return Snapshot()
                     .Select(c => c.OutParameters[parameter])
                     .DefaultIfEmpty()
                     .ToArray();
@@ -124,8 +124,13 @@ namespace JalveLor.Watches
 
         private void WatchWatchResponseTriggered(object sender, RalretraElement e)
         {
-            // List.Add is not synchronized; the events come from the watch's background loop.
-            _responses.Add(e);
+            // The events come from the watch's background loop, so access to the list is locked.
+            lock (_responses) _responses.Add(e);
+        }
+
+        private List<RalretraElement> Snapshot()
+        {
+            lock (_responses) return _responses.ToList();
         }
     }
 }
