@@ -101,9 +101,10 @@ namespace JalveLor.Watches
         /// </summary>
         private void Execute()
         {
+            var token = _cancelToken.Token;
             Task.Run(async () =>
             {
-                while (!_cancelToken.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     var observedDevice = Device;
 
@@ -118,20 +119,30 @@ namespace JalveLor.Watches
 
                     if (observedDevice != null)
                     {
-                        // An exception from SendAsync ends the loop silently, because the task is
-                        // not observed.
-                        RalretraElement ralretraElement = await observedDevice.SendAsync(RalretraCommand, _cancelToken.Token, observedDevice.ResponseTimeout).ConfigureAwait(false);
-                        Response = ralretraElement;
-                        LatestExecutionTime = DateTime.Now;
-                        WatchState.Text = string.Empty;
-                        WatchState.Enabled = true;
-                        FireWatchResponseTriggered(Response);
+                        // An exception from SendAsync disables the watch state for that pass and the
+                        // loop carries on.
+                        try
+                        {
+                            RalretraElement ralretraElement = await observedDevice.SendAsync(RalretraCommand, token, observedDevice.ResponseTimeout).ConfigureAwait(false);
+                            Response = ralretraElement;
+                            LatestExecutionTime = DateTime.Now;
+                            WatchState.Text = string.Empty;
+                            WatchState.Enabled = true;
+                            FireWatchResponseTriggered(Response);
+                        }
+                        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
+                        catch (Exception e)
+                        {
+                            _log.Error(e);
+                            WatchState.Text = e.Message;
+                            WatchState.Enabled = false;
+                        }
                     }
 
                     // Links the end of the watch with a timer of Interval ms, so End cuts the wait
                     // short.
                     var intervalCancelToken = CancellationTokenSource.CreateLinkedTokenSource(
-                        _cancelToken.Token, new CancellationTokenSource(Interval).Token);
+                        token, new CancellationTokenSource(Interval).Token);
 
                     // Intervals of 10 ms or less skip the delay, so the loop sends back to back.
                     if (!intervalCancelToken.IsCancellationRequested && Interval > 10)
