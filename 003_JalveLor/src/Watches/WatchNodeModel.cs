@@ -100,10 +100,11 @@ namespace JalveLor.Watches
             var type = this.Type;
             var name = this.Name;
             // A null type matches any type. The name test is a substring match, so "Arm" matches
-            // "Arm2"; the first hit in enumeration order wins.
+            // "Arm2"; an exact name is preferred, otherwise the first hit in enumeration order wins.
             var node = (from v in nodes
                         where type == null || type.Equals(v.Type)
                         where (v.Name.Contains(name))
+                        orderby (v.Name == name ? 0 : 1)
                         select v).FirstOrDefault();
             return node;
         } 
