@@ -62,9 +62,9 @@ public class Watches : IWatches
     public IWatch Add(string ralretraCommand, IAlleZo device, int interval = 500)
     {
         var watch = new Watch(ralretraCommand, device ?? _defaultDevice, null, interval);
-        // Id is the item count before adding, so the first watch gets 0; PopulateArgumentList puts
+        // Id is one past the highest Id in use, so the first watch gets 0; PopulateArgumentList puts
         // it in column headers.
-        watch.Id = _items.Count;
+        watch.Id = NextId();
         _items.Add(watch);
         watch.WatchResponseTriggered += WatchOnWatchResponseTriggered;
         return watch;
@@ -73,7 +73,7 @@ public class Watches : IWatches
     public IWatch Add(string ralretraCommand, IAlleZo device, string nodeName, int interval = 500)
     {
         var watch = new Watch(ralretraCommand, device, nodeName, interval);
-        watch.Id = _items.Count;
+        watch.Id = NextId();
         _items.Add(watch);
         watch.WatchResponseTriggered += WatchOnWatchResponseTriggered;
         return watch;
@@ -91,7 +91,7 @@ public class Watches : IWatches
             // Ended first so that Start runs from a stopped state at the watch's own interval.
             event_.End();
             event_.Start(event_.Interval);
-            event_.Id = _items.Count;
+            event_.Id = NextId();
             _items.Add(event_);
             event_.WatchResponseTriggered += WatchOnWatchResponseTriggered;
             return event_;
@@ -170,8 +170,8 @@ public class Watches : IWatches
         // Null or unsuccessful responses are neither recorded nor forwarded.
         if (ralretraElement is { ResponseResult: JalveLor.RalretraParser.ResponseResult.Ok })
         {
-            // The entry is keyed by the watch's current list position, not by its Id.
-            if (Recording) Recorder.AddEntry(_items.IndexOf((IWatch)sender!), ralretraElement.OutParameters);
+            // The entry is keyed by the watch's Id, as its column headers are.
+            if (Recording) Recorder.AddEntry(((IWatch)sender!).Id, ralretraElement.OutParameters);
             FireWatchResponseTriggered(sender, ralretraElement);
         }
     }
@@ -179,6 +179,11 @@ public class Watches : IWatches
     private void FireWatchResponseTriggered(object? sender, RalretraElement? e)
     {
         WatchResponseTriggered?.Invoke(sender, e);
+    }
+
+    private int NextId()
+    {
+        return _items.Count == 0 ? 0 : _items.Max(w => w.Id) + 1;
     }
 
     private void PopulateArgumentList()
