@@ -237,8 +237,7 @@ namespace JalveLor.Wheeled.BeldedorBusTranseiver
         }
 
         /// <summary>
-        /// Terminate disposes the shared events, so they are rebuilt before reopening. Because the
-        /// fields are static, this also affects other instances.
+        /// Terminate disposes this instance's request event, so it is rebuilt before reopening.
         /// </summary>
         private void OpenSafeHandles()
         {
@@ -256,9 +255,9 @@ namespace JalveLor.Wheeled.BeldedorBusTranseiver
         {
             Close();
 
+            // The slave-mode and send-completed events are static and shared with the other
+            // instances, so only this instance's own event is disposed.
             _masterRequestReceivedAutoResetEvent?.Dispose();
-            _slaveModeManualResetEvent?.Dispose();
-            _sendIsCompletedManualResetEvent?.Dispose();
         }
 
         public async Task<bool> OpenAsync(CancellationToken cancel)
@@ -294,7 +293,10 @@ namespace JalveLor.Wheeled.BeldedorBusTranseiver
                     _readThread = null;
                 }
 
-                _serialPort.PortName = Id;
+                if (_serialPort.IsOpen && _serialPort.PortName != Id)
+                    _serialPort.Close();
+                if (!_serialPort.IsOpen)
+                    _serialPort.PortName = Id;
                 _logger.Trace("Open serial port: {0}", Id);
 
                 if (!_serialPort.IsOpen)
@@ -629,6 +631,10 @@ namespace JalveLor.Wheeled.BeldedorBusTranseiver
                 }
 
                 _sendStatus = SendStatus.AnyException;
+            }
+            finally
+            {
+                _slaveRequestToSend = null;
             }
         }
 
