@@ -174,7 +174,7 @@ namespace JalveLor.Wheeled.BeldedorBusTranseiver
 
         /// <summary>
         /// An escape byte is removed and the next byte is XORed with 0x20; for example, 7D 5F
-        /// becomes 7F. A trailing escape with no byte after it throws ArgumentOutOfRange.
+        /// becomes 7F. A trailing escape with no byte after it is dropped.
         /// </summary>
         private List<byte> RxPacketOutOfRawPacket(List<byte> rawPacket)
         {
@@ -185,6 +185,8 @@ namespace JalveLor.Wheeled.BeldedorBusTranseiver
                 if (rawPacketCopy[i] == dataLinkEscape)
                 {
                     rawPacketCopy.RemoveAt(i);
+                    if (i >= rawPacketCopy.Count)
+                        break;
                     parsedMsg.Add((byte)(rawPacketCopy[i] ^ byteModifier));
                 }
                 else
