@@ -246,12 +246,11 @@ namespace JalveLor.Wheeled.Helpers
         public static bool TryParseP524XRSpeedActuatorError(uint value, out List<int> systemErrorList)
         {
             systemErrorList = new List<int>();
-            // These positions are beyond the 32 bits of the BitArray, so Get throws and this
-            // method returns false.
-            int startBitPosition = 37;
-            int lastBitPosition = 38;
-            int startBitPosition2 = 35;
-            int lastBitPosition2 = 36;
+            // Bits 37 and 35 of the 64-bit feedback are bits 5 and 3 of its upper 32-bit word.
+            int startBitPosition = 37 - 32;
+            int lastBitPosition = 38 - 32;
+            int startBitPosition2 = 35 - 32;
+            int lastBitPosition2 = 36 - 32;
 
             try
             {
