@@ -705,9 +705,9 @@ namespace JalveLor.Wheeled.Protocols.Rider
 
         private void FramePDOMessage(RalretraElement ralretraElement, List<byte> requestFrame, List<byte> canFrame)
         {
-            // Count > 1 means there is at least one input besides what is assumed to be nodeId.
+            // Data is framed when there is at least one input besides nodeId.
             // Otherwise the PDO is sent as 8 zero bytes.
-            if (ralretraElement.InParameters.Count > 1)
+            if (ralretraElement.InParameters.Any(p => !p.Key.Equals(nodeIdKey)))
             {
                 foreach (KeyValuePair<string, RalretraArgument> pair in ralretraElement.InParameters)
                 {
@@ -802,6 +802,7 @@ namespace JalveLor.Wheeled.Protocols.Rider
             catch (Exception e)
             {
                 _log?.Error(e);
+                throw;
             }
         }
 
