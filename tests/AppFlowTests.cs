@@ -146,6 +146,22 @@ public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
     }
 
     [Fact]
+    public async Task BatteryWatchStartedBeforeTheMowerIsSetUpStillReportsLowBattery()
+    {
+        var low = new TaskCompletionSource<byte>();
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<object, LowBatteryMessage>(recipient, (_, m) => low.TrySetResult(m.BatteryLevel));
+        _context.Services.GetRequiredService<BatteryWatchService>().Start();
+        var model = new P005();
+        model.Battery.BatteryLevel = 48;
+
+        await ConnectDemoMowerAsync(model);
+
+        Assert.Equal(48, await low.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+        WeakReferenceMessenger.Default.UnregisterAll(recipient);
+    }
+
+    [Fact]
     public async Task KeepAliveReachesTheConnectedMower()
     {
         await ConnectDemoMowerAsync(new P005());

@@ -137,6 +137,29 @@ public sealed class BackendFlowTests : IClassFixture<BackendStandIn>, IDisposabl
         Assert.Null(await _bundleService.DownloadLatestBundleAsync(mowerInfo, CancellationToken.None));
     }
 
+    [Fact]
+    public async Task UpdateWithABundleThatCannotBeOpenedFailsInsteadOfThrowing()
+    {
+        var statistics = new StatisticService(_client, _settings, _settings, _alleZoService, _backend.Url);
+        using var firmwareUpdate = new FirmwareUpdateService(_alleZoService) { UpdateProgress = () => { } };
+
+        var result = await new TestSuiteService(_alleZoService, firmwareUpdate, statistics, _settings)
+            .ExecuteAsync(Path.Combine(_folder, "missing.zip"), CancellationToken.None);
+
+        Assert.True(result.Failed);
+    }
+
+    [Fact]
+    public async Task MowerInterfaceAcceptsACommandWithParametersAndCamelCaseOutValues()
+    {
+        await ConnectAsync(new P005());
+        var alleZo = (AlleZo)_alleZoService.GetAlleZo();
+        var helper = new Robotics.ConsumerProgramming.Helpers.MowerInterfaceHelper(alleZo, alleZo.Parser, CancellationToken.None);
+
+        Assert.True(helper.MowerInterfaceCanExecuteCommand("Authentication.EnterOperatorPin(pin: 1234)"));
+        Assert.True(helper.MowerInterfaceCanExecuteCommand("System.GetSwPackageVersionString()", null, ["swPackageVersion"]));
+    }
+
     /// <summary>
     /// Keeps the downloaded bundles in the test's own folder.
     /// </summary>
