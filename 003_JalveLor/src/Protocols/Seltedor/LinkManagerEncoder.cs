@@ -97,13 +97,13 @@ namespace JalveLor.Protocols.Seltedor
                         {
                             string stringValue = ToNullTerminatedString(data, position, parameter.Length);
                             parameter.Value = stringValue;
-                            if (parameter.Length >= 0)
+                            if (parameter.Length > 0)
                             {
                                 internalLength = parameter.Length;
                             }
                             else
                             {
-                                internalLength = stringValue.Length;
+                                internalLength = stringValue.Length + 1;
                             }
                         }
                         break;
@@ -596,9 +596,8 @@ namespace JalveLor.Protocols.Seltedor
                         if (encodedLength > 0)
                         {
                             // variable length string
-                            int paddingLength = encodedLength - asciiString.Length;
-                            Encoding.UTF8.GetBytes(asciiString).CopyTo(destination, offset);
-                            new byte[paddingLength].CopyTo(destination, asciiString.Length + offset);
+                            new byte[encodedLength].CopyTo(destination, offset);
+                            Encoding.UTF8.GetBytes(asciiString).Take(encodedLength).ToArray().CopyTo(destination, offset);
                             bytesWritten = encodedLength;
                         }
                         else
