@@ -110,4 +110,42 @@ public class ParserTests
 
         Assert.Equal(new byte[] { 0x0A, 0x0B, 0x0C }, parameters["signature"].ValueAsByteArray);
     }
+
+    // Doubled parentheses in a text argument stand for single ones in its value.
+    [Fact]
+    public void DoubledParenthesesInATextArgumentBecomeSingleOnes()
+    {
+        var parser = new Parser();
+        parser.SetActiveModel(parser.LoadModelFromJson(SeltedorLinked.MinimalLinkModelVersion, MinimalLinkModel.MinimalModel));
+
+        var request = parser.StringToRalretraElement("LinkManager.Connect(linkId: 1, nodeType: 40, name:Main((2)))", parser.LoadedModel, 0);
+
+        Assert.Equal("Main(2)", request.InParameters["name"].ValueAsString);
+    }
+
+    // A variable-length string ends in a 0 byte; the parameter after it is read past that byte.
+    [Fact]
+    public void ParameterAfterAVariableLengthStringIsDecoded()
+    {
+        var parameters = new Dictionary<string, RalretraArgument>
+        {
+            ["versionString"] = Argument("versionString", RalretraSimpleType.Ascii),
+            ["nodeId"] = Argument("nodeId", RalretraSimpleType.UInt8)
+        };
+        var frame = new MessageReceiveBuffer { Data = new byte[] { 0x37, 0x2E, 0x31, 0x00, 0x05, 0x5A }, PayloadOffset = 0, PayloadLength = 5 };
+
+        LinkManagerEncoder.DecodeParameters(frame, 0, parameters);
+
+        Assert.Equal("7.1", parameters["versionString"].ValueAsString);
+        Assert.Equal((byte)5, parameters["nodeId"].ValueAsUInt8);
+    }
+
+    // Before any model is set, typing a command gives a token without value suggestions.
+    [Fact]
+    public void IntelliSenseWithoutAModelEvaluatesACommand()
+    {
+        var token = new RalretraIntelliSense().Evaluate("System.Reset(");
+
+        Assert.Empty(token!.ArgumentValues);
+    }
 }
