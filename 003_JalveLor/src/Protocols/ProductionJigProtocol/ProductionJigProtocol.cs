@@ -199,20 +199,23 @@ namespace JalveLor.Protocols.ProductionJigProtocol
                         break;
                     case RalretraSimpleType.UInt16:
                     case RalretraSimpleType.UInt32:
-                    case RalretraSimpleType.UInt64:
                     case RalretraSimpleType.UnixTime:
                     case RalretraSimpleType.RoboticsVersion:
                     case RalretraSimpleType.UInt8:
-                        // Every unsigned type is stored as uint, and every signed type below is
-                        // stored as int, whatever the declared width. Values above uint.MaxValue
-                        // or outside int's range throw.
+                        // Unsigned types up to 32 bits are stored as uint, and signed types up to
+                        // 32 bits below are stored as int; the 64-bit types use ulong and long.
                         arg.Value = uint.Parse(responseValues[cnt++]);
+                        break;
+                    case RalretraSimpleType.UInt64:
+                        arg.Value = ulong.Parse(responseValues[cnt++]);
                         break;
                     case RalretraSimpleType.Int8:
                     case RalretraSimpleType.Int16:
                     case RalretraSimpleType.Int32:
-                    case RalretraSimpleType.Int64:
                         arg.Value = int.Parse(responseValues[cnt++]);
+                        break;
+                    case RalretraSimpleType.Int64:
+                        arg.Value = long.Parse(responseValues[cnt++]);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(arg.Type), arg.Type, null);
@@ -383,16 +386,20 @@ namespace JalveLor.Protocols.ProductionJigProtocol
                     case RalretraSimpleType.UInt8:
                     case RalretraSimpleType.UInt16:
                     case RalretraSimpleType.UInt32:
-                    case RalretraSimpleType.UInt64:
                         // uint.Parse throws on a non-numeric word. The caller in CheckResponse
                         // catches this and logs it.
                         outParam.Value.Value = uint.Parse(p.Value);
                         break;
+                    case RalretraSimpleType.UInt64:
+                        outParam.Value.Value = ulong.Parse(p.Value);
+                        break;
                     case RalretraSimpleType.Int8:
                     case RalretraSimpleType.Int16:
                     case RalretraSimpleType.Int32:
-                    case RalretraSimpleType.Int64:
                         outParam.Value.Value = int.Parse(p.Value);
+                        break;
+                    case RalretraSimpleType.Int64:
+                        outParam.Value.Value = long.Parse(p.Value);
                         break;
                     default:
                         _logger?.Warn(
