@@ -24,6 +24,18 @@ public class ProtocolFrameTests
               "inParams": [ { "name": "cell", "type": "uint8" } ],
               "outParams": [ { "name": "charge", "type": "uint16" }, { "name": "temperature", "type": "int8" } ],
               "protocol": [ { "key": "subCmd", "value": "0x21" } ]
+            },
+            {
+              "family": "Battery", "command": "GetName",
+              "inParams": [],
+              "outParams": [ { "name": "name", "type": "ascii", "length": "0" }, { "name": "charge", "type": "uint16" } ],
+              "protocol": [ { "key": "subCmd", "value": "0x22" } ]
+            },
+            {
+              "family": "Motor", "command": "SetTorque",
+              "inParams": [ { "name": "torque", "type": "uint16" } ],
+              "outParams": [],
+              "protocol": [ { "key": "fnCode", "value": "4" }, { "key": "nodeId", "value": "5" } ]
             }
           ]
         }
@@ -79,5 +91,25 @@ public class ProtocolFrameTests
         for (var i = 0; i < 100 && results.Count < 2; i++) await Task.Delay(20);
 
         Assert.Equal(new[] { "3000/-5", "NACK: Protocol timeout - no ETX - checksum error - not a battery command." }, results);
+    }
+
+    [Fact]
+    public void HandheldBatteryTextEndingInAZeroIsFollowedByTheNextField()
+    {
+        var element = Element("Battery.GetName()");
+
+        new ProBattery().ByteArrayToRalretraElement(element, new byte[] { (byte)'A', (byte)'B', 0x00, 0xB8, 0x0B });
+
+        Assert.Equal("AB", element.OutParameters["name"].ValueAsString);
+        Assert.Equal(3000, element.OutParameters["charge"].ValueAsUInt16);
+    }
+
+    [Fact]
+    public void CanOpenPdoWithTheNodeIdInTheProtocolCarriesItsOnlyInput()
+    {
+        var frame = new CANProtocolCanOpen(null, null).RalretraElementToByteArray(Element("Motor.SetTorque(torque: 0x0102)"), out _);
+
+        // fnCode 4 << 7 | node 5 with bit 31 set, then the torque little-endian padded to 8 bytes.
+        Assert.Equal(BitConverter.GetBytes(0x80000205u).Concat(new byte[] { 2, 1, 0, 0, 0, 0, 0, 0 }), frame);
     }
 }

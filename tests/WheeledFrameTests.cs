@@ -57,4 +57,17 @@ public class WheeledFrameTests
         Assert.Equal(0, found);
         Assert.Equal(1, requests);
     }
+
+    [Fact]
+    public void FrameEndingInAnEscapeIsDroppedAndTheNextFrameIsFound()
+    {
+        var finder = new MessageFinder();
+        var found = 0;
+        finder.MessageFound += (_, _) => found++;
+
+        finder.Add(new List<byte> { MessageFinder.startOfFrame, 0x60, 0x01, MessageFinder.dataLinkEscape, MessageFinder.endOfFrame });
+        finder.Add(Frame(new byte[] { 0x60, 0x01, 0x05, 0x01, 0x02, 0x00, 0x11 }));
+
+        Assert.Equal(1, found);
+    }
 }
