@@ -1,8 +1,11 @@
 using System.Net;
+using System.Net.Sockets;
+using Newtonsoft.Json;
 using JalveLor.Bundle;
 using JalveLor.Exceptions;
 using JalveLor.RalretraParser;
 using JalveLor.RalretraParser.RalretraAttributeCompilation;
+using JalveLor.Robotics.Cloud;
 using JalveLor.Robotics.Cloud.Authentication;
 using JalveLor.Robotics.Cloud.BundleSelector;
 using JalveLor.Robotics.Cloud.RollOutManagement;
@@ -77,5 +80,67 @@ public class CloudTests
 
         Assert.Equal(3720u, argument.ValueAsUInt32);
         Assert.True(viewModel.Edited);
+    }
+
+    [Fact]
+    public void CleanUpKeepsAFolderThatWasLoadedInPlace()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "index.json"), """{ "name": "local", "sequence": [ { "file": "update.py" } ] }""");
+        var bundle = new RalretraBundle(null!);
+
+        Assert.Single(bundle.LoadTestsFromFolder(folder));
+        bundle.CleanUp();
+
+        Assert.True(File.Exists(Path.Combine(folder, "index.json")));
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void CatalogDoesNotTakeOverAnotherCatalogsSavedFolder()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(folder, "firmware"));
+        File.WriteAllText(Path.Combine(folder, "firmware", "_catalog.json"), """{ "version": 7, "languages": ["en"], "resources": [] }""");
+
+        var catalog = Catalog.LoadCatalog(folder, "media", "en", null, null, null!);
+
+        Assert.Equal(0, catalog.Version);
+    }
+
+    [Fact]
+    public async Task DownloadReplacesALeftoverPartialFile()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var destination = Path.Combine(folder, "manual.pdf");
+        File.WriteAllText(destination + ".download", "stale bytes of an earlier, longer attempt");
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        var serve = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            await context.Response.OutputStream.WriteAsync("fresh"u8.ToArray());
+            context.Response.Close();
+        });
+
+        Assert.True(await DownloadFileService.Download(Profile(TimeSpan.FromHours(1), RoleAccessLevel.Read),
+            $"http://127.0.0.1:{port}/manual.pdf", "autocheck", destination, (_, _, _) => { }, CancellationToken.None));
+        await serve;
+
+        Assert.Equal("fresh", File.ReadAllText(destination));
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void DocumentUpdateTimeWithFractionalMillisecondsIsRead()
+    {
+        var document = JsonConvert.DeserializeObject<DocumentModel>("""{ "updated": 1000.5 }""");
+
+        Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 1, DateTimeKind.Utc).AddTicks(5000), document!.Updated);
     }
 }
