@@ -38,7 +38,7 @@ namespace JalveLor.Robotics.Commands
             bool useInternalPrint = _console != null;
             IMower mower = this._getMowerInterface();
             
-            // Handled false, so the interpreter reports this as its generic unhandled success.
+            // Handled true, so the interpreter reports this failure rather than its generic success.
             if ((_alleZo == null) || (mower == null))
             {
                 _latestErrorMessage = "No mower connected";
@@ -46,7 +46,7 @@ namespace JalveLor.Robotics.Commands
                 {
                     Success = false,
                     Text = _latestErrorMessage,
-                    Handled = false
+                    Handled = true
                 });
             }
             DeviceNode node = null;
