@@ -28,7 +28,7 @@ namespace JalveLor.Robotics.Commands
                 {
                     Success = false,
                     Text = "no mower connected",
-                    Handled = false
+                    Handled = true
                 };
             }
 
