@@ -29,12 +29,12 @@ namespace JalveLor.Robotics.MowerInterface.G4
             var res = await SendHelper.Get<short?>(GetTempMessage, MowerTempValue, mowerNode: _mainNode)
                                       .ConfigureAwait(false);
 
-            // The zero reading is returned as 0.0 directly; dividing would give the same number,
-            // so this branch only records the reason.
+            // The zero reading is returned as null, so callers do not mistake it for a real
+            // reading of 0 °C.
             if (res == 0)
             {
                 // If the mower is turned off, temperature=0 is reported
-                return 0.0f;
+                return null;
             }
 
             return res / 10.0f;
