@@ -11,7 +11,7 @@ namespace Robotics.Tests;
 public class MowerG4Tests
 {
     // The demo mower's P005, as the consumer app's demo model sets it up.
-    private static MowerModel P005() => new()
+    private static MowerModel P005(byte mainBoardMinor = 17) => new()
     {
         System = { SerialNumber = 777702904, DeviceType = 29, DeviceVariant = 4 },
         Pin = 4711,
@@ -19,7 +19,7 @@ public class MowerG4Tests
         Battery = { BatteryLevel = 56 },
         Nodes =
         {
-            new(40, "Main", "40.12_Main-App-P005_73.2", 0, null, new(20, 17)),
+            new(40, "Main", "40.12_Main-App-P005_73.2", 0, null, new(20, mainBoardMinor)),
             new(51, "Wifi-BLE", "51.1_Wifi-BLE-App_73.2", 0, null, new(20, 21))
         }
     };
@@ -82,6 +82,19 @@ public class MowerG4Tests
             Assert.Null(await new Security(sendHelper, null, null, bms).GetPinSecurityCode());
             Assert.Null(await new Battery(sendHelper, bms, true, TimeSpan.Zero).GetVoltage());
             Assert.Empty(await mower.GetMowerBoardCollection(new[] { bms }));
+        }
+    }
+
+    // Main board 20.15 has no WifiBle component.
+    [Fact]
+    public async Task P005OnMainBoard2015IgnoresAWifiEvent()
+    {
+        var (demoMower, alleZo, mower) = await ConnectAsync(P005(15));
+        using (demoMower)
+        using (alleZo)
+        {
+            Assert.IsType<MowerP005>(mower);
+            Assert.Null(Record.Exception(() => mower.HandleEvent("Wifi", "ConnectionChanged")));
         }
     }
 }
