@@ -34,4 +34,16 @@ public class RalretraServerJsonTests
 
         Assert.Contains("value", e.Message);
     }
+
+    // The error answer the server writes can be read back.
+    [Fact]
+    public void AnErrorAnswerIsReadBackWithItsMessageAndResult()
+    {
+        var json = JsonConvert.SerializeObject(NativeAttributesJsonModel.ConstructErrorModel("No answer from node"));
+
+        var model = JsonConvert.DeserializeObject<NativeAttributesJsonModel>(json)!;
+
+        Assert.Equal(("No answer from node", ResponseResult.Error), (model.Message, model.ResponseResult));
+        Assert.Empty(model.Families);
+    }
 }
