@@ -83,4 +83,17 @@ public class TestSuiteTests
         Assert.True(suite.LatestTestResult.Failed);
         Assert.Equal("System.GetSwPackageVersionString(): Undefined", suite.LatestTestResult.FailMessage);
     }
+
+    [Fact]
+    public void ScriptBoolCheckedAgainstABooleanAssertPasses()
+    {
+        // A bundle stores a boolean assert value as 1; the script checks it with True.
+        var runner = new TestRunner(null, new TestCaseStatisticsCollector(), null);
+        runner.AddPlaceholderTestCase();
+        var assertion = new Assertion(1) { Operand = TestOperator.AssertEqual, Name = "flag", Description = "flag set", TestRunner = runner };
+
+        assertion.Check(true);
+
+        Assert.True(runner.TestCases.Single().TestResultItems.Single().Successful);
+    }
 }
