@@ -78,10 +78,10 @@ public class LinkManager : IRalretraManager
         }
         else
         {
-            var responseArg2 = request.CloneAsResponse();
+            var nodeIdResponse = request.CloneAsResponse();
             // A node without a static id reports 0.
-            responseArg2.OutParameters["nodeId"].Value = link.Node.StaticId ?? 0;
-            response = responseArg2;
+            nodeIdResponse.OutParameters["nodeId"].Value = link.Node.StaticId ?? 0;
+            response = nodeIdResponse;
             return true;
         }
     }
