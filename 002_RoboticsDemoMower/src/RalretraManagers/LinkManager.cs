@@ -136,7 +136,7 @@ public class LinkManager : IRalretraManager
     private bool Discover(RalretraElement request, out RalretraResponses ralretraResponses)
     {
         var tracebackId = request.InParameters["tracebackId"].ValueAsUInt32;
-        List<RalretraElement> ralretraRequest = [];
+        List<RalretraElement> nodeResponses = [];
         foreach (var nodeModel in _demoMower.MowerModel.Nodes)
         {
             var clonedRequest = request.CloneElement();
@@ -145,10 +145,10 @@ public class LinkManager : IRalretraManager
             clonedRequest.OutParameters["tracebackId"].Value = tracebackId;
             clonedRequest.OutParameters["nodeType"].Value = nodeModel.Type;
             clonedRequest.OutParameters["nodeName"].Value = nodeModel.Name;
-            ralretraRequest.Add(clonedRequest);
+            nodeResponses.Add(clonedRequest);
         }
 
-        ralretraResponses = new RalretraResponses([.. ralretraRequest]);
+        ralretraResponses = new RalretraResponses([.. nodeResponses]);
         return true;
     }
 }
