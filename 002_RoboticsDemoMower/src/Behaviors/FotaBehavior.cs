@@ -90,19 +90,19 @@ public class FotaBehavior(bool useSsl = true) : IBehavior
         // LoadedModel already includes the backend definition loaded above.
         serverNode.Model = parser.LoadedModel;
 
-        var ralretraElement =
+        var registerWithSerialResponse =
             await serverNode.SendAsync(
                 $"BackendRegistration.RegisterWithSerial(serialNumber: {_demoMower.MowerModel.System.SerialNumber})",
                 cancellationToken, ReadTimeoutMs);
-        ralretraElement.EnsureOkResponse();
-        var challenge = ralretraElement.GetParameter<byte[]>("challenge");
+        registerWithSerialResponse.EnsureOkResponse();
+        var challenge = registerWithSerialResponse.GetParameter<byte[]>("challenge");
         // Needs the PEM file whose presence was checked at the start.
         var signature = MowerCrypto.SignChallenge(challenge);
         // Each signature byte is formatted with {0:X2}, e.g. 0x0A becomes "0A".
-        var ralretraElement2 = await serverNode.SendAsync($"BackendRegistration.ChallengeResponse(challengeResponse: {signature.ToHexString(0, "{0:X2}")})",
+        var challengeResponseResult = await serverNode.SendAsync($"BackendRegistration.ChallengeResponse(challengeResponse: {signature.ToHexString(0, "{0:X2}")})",
             cancellationToken, ReadTimeoutMs);
-        ralretraElement2.EnsureOkResponse();
-        var accepted = ralretraElement2.GetParameter<bool>("registrationSuccessful");
+        challengeResponseResult.EnsureOkResponse();
+        var accepted = challengeResponseResult.GetParameter<bool>("registrationSuccessful");
         // An OK response can still carry a refused registration, so the flag is checked
         // separately.
         if (accepted == false)
