@@ -29,16 +29,16 @@ public class RalretraManagerChain : IRalretraManager, IDisposable
         var handlers = new List<IRalretraManager>();
         foreach (var t in types)
         {
-            IRalretraManager tm;
+            IRalretraManager handler;
             if (t.GetConstructor([typeof(DemoMower)]) == null)
             {
-                tm = (IRalretraManager?)Activator.CreateInstance(t) ?? throw new InvalidOperationException();
+                handler = (IRalretraManager?)Activator.CreateInstance(t) ?? throw new InvalidOperationException();
             }
             else
             {
-                tm = (IRalretraManager?)Activator.CreateInstance(t, demoMower) ?? throw new InvalidOperationException();
+                handler = (IRalretraManager?)Activator.CreateInstance(t, demoMower) ?? throw new InvalidOperationException();
             }
-            handlers.Add(tm);
+            handlers.Add(handler);
         }
         
 
