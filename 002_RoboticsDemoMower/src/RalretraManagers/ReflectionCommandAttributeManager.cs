@@ -77,8 +77,7 @@ internal class ReflectionCommandAttributeManager : RalretraManagerBase
         foreach (var mapping in mappings)
         {
             // Command values are never indexed, so null is passed as the index.
-            var v = mapping.GetValue(_demoMower.MowerModel, null);
-            response.OutParameters[mapping.Attribute.ParameterName].Value = v;
+            response.OutParameters[mapping.Attribute.ParameterName].Value = mapping.GetValue(_demoMower.MowerModel, null);
         }
 
         return true;
