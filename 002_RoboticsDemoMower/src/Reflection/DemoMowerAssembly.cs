@@ -16,8 +16,7 @@ namespace Robotics.DemoMower.Reflection
         public static IReadOnlyCollection<Type> GetTypes<TInterface>()
         {
             var assemblyTypes = AssemblyInstance.GetTypes();
-            var classTypes = assemblyTypes.Where(t => typeof(TInterface).IsAssignableFrom(t) && t is { IsInterface: false, IsAbstract: false }).ToList();
-            return classTypes;
+            return assemblyTypes.Where(t => typeof(TInterface).IsAssignableFrom(t) && t is { IsInterface: false, IsAbstract: false }).ToList();
         }
     }
 }
