@@ -482,12 +482,10 @@ public class FileSystemManager : RalretraManagerBase, IDisposable
 
     private MowerPath[] GetMowerFilePaths()
     {
-        var result = GetFiles()
+        return GetFiles()
             .Select(computerPath => MowerPath.MakeMowerFilePath(_demoMower.MowerModel.FileSystem.Path, computerPath))
             .OrderBy(c => c.Path)
             .ToArray();
-
-        return result;
     }
 
     private FileSystemItem[] GetMowerFileSystemItems(MowerPath filter)
