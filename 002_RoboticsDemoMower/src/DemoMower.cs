@@ -7,6 +7,7 @@ using Robotics.DemoMower.Models;
 using Robotics.DemoMower.Protocol;
 using Robotics.DemoMower.RalretraManagers;
 using JalveLor.Interfaces;
+using JalveLor.Protocols.Seltedor;
 using JalveLor.RalretraParser;
 using JalveLor.RalretraSync;
 
@@ -104,7 +105,7 @@ public class DemoMower : IDisposable, IMowerModelSupplier
     {
         // A second byte of 253 marks a linked message; every other value goes to the legacy
         // handler. A message shorter than two bytes throws IndexOutOfRangeException.
-        return message[1] == 253
+        return message[1] == LinkManagerEncoder.LinkedPacketType
             ? await _linkedMessageHandler.HandleMessageAsync(message)
             : _legacyMessageHandler.HandleMessage(message);
     }
