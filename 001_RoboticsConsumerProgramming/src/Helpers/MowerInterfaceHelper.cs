@@ -147,12 +147,12 @@ namespace Robotics.ConsumerProgramming.Helpers
             {
                 parameterNames = new List<string>();
                 var inParameterStrings = inParameter.TrimEnd(')').Split(',');
-                foreach (var inParameters in inParameterStrings)
+                foreach (var inParameterString in inParameterStrings)
                 {
                     // Only the name before ":" is kept, and it is lower-cased so it can be
                     // compared with the lower-cased definition keys.
-                    var inParameters1 = inParameters.Trim().Split(':')[0];
-                    parameterNames.Add(inParameters1.ToLower());
+                    var parameterName = inParameterString.Trim().Split(':')[0];
+                    parameterNames.Add(parameterName.ToLower());
                 }
             }
 
