@@ -270,7 +270,7 @@ public class AlleZoService : IDisposable
         
         _loginHandler.Init(MowerInterface);
         
-        _queryable = new RoboticsDeviceQuery(MowerInterface, (IAlleZo)_alleZo, _loginHandler);
+        _queryable = new RoboticsDeviceQuery(MowerInterface, _alleZo, _loginHandler);
     }
 
     private void FirmwareUpdateStartedHandler(AlleZoService recipient, FirmwareUpdateStartedMessage message)
