@@ -218,8 +218,7 @@ public class AlleZoService : IDisposable
 
     public async Task<string?> GetPinSecurityCodeAsync()
     {
-        var code = (await MowerInterface.Security.GetPinSecurityCode()).SecurityCode;
-        return code ?? null;
+        return (await MowerInterface.Security.GetPinSecurityCode()).SecurityCode;
     }
 
     public async Task<byte?> GetCurrentBatteryPercentAsync()
