@@ -90,8 +90,7 @@ public class CheckFirmwareService
         {
             _ralretraUtils.SetWorkingDirectory(bundle.ArchiveFolder);
 
-            var checkFirmwareResult = Run(bundle.CheckFirmwareInfo.File, bundle.CheckFirmwareInfo.Method, cancellationToken);
-            return checkFirmwareResult;
+            return Run(bundle.CheckFirmwareInfo.File, bundle.CheckFirmwareInfo.Method, cancellationToken);
         }
         finally
         {
