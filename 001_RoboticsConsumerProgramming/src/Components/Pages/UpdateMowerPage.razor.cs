@@ -29,7 +29,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
         public string ImageSource { get; set; }
 
         [Inject]
-        private TestSuiteService _testSuiteService { get; set; }
+        private TestSuiteService TestSuiteService { get; set; }
 
         [Inject]
         protected FirmwareUpdateService FirmwareUpdateService { get; set; }
@@ -117,7 +117,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
             {
                 ProgrammingStatus = ProgrammingStatus.InProgress;
 
-                var result = await _testSuiteService.ExecuteAsync(
+                var result = await TestSuiteService.ExecuteAsync(
                     BundlePath, CancellationToken.None);
 
                 // The version is read before the status becomes Completed, so the render triggered
