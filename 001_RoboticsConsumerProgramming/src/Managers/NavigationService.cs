@@ -27,9 +27,9 @@ public class NavigationService : IDisposable
     public void NavigateBack()
     {
         // With empty history this does nothing.
-        if(_navigationStack.TryPop(out var peekedUri))
+        if(_navigationStack.TryPop(out var previousUri))
         {
-            _navigationManager.NavigateTo(peekedUri, false, false);
+            _navigationManager.NavigateTo(previousUri, false, false);
         }
     }
 
