@@ -25,8 +25,8 @@ public sealed class P005 : MowerModelBase
         // Main and Wifi-BLE are the only nodes, so node lookups by any other name fail.
         this.Nodes = new List<NodeModel>
         {
-            new(40, "Main", "40.12_Main-App-P005_73.2", 0, null, new(20, 17)),
-            new(51, "Wifi-BLE", "51.1_Wifi-BLE-App_73.2", 0, null, new(20, 21)),
+            new(40, "Main", "40.12_Main-App-P005_73.2", NodeName.Unknown, null, new(20, 17)),
+            new(51, "Wifi-BLE", "51.1_Wifi-BLE-App_73.2", NodeName.Unknown, null, new(20, 21)),
 
         };
     }

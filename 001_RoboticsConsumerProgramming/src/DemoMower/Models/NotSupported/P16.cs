@@ -23,13 +23,13 @@ namespace Robotics.ConsumerProgramming.DemoMower.Models.NotSupported
             // type 43 and differ only by name.
             this.Nodes = new List<NodeModel>
             {
-                new(40, "Main", "40.3_Main-App-P16_68.3", 0, null, new(27, 7)),
-                new(37, "BLEPeripheral", "37.3_BLE-App-Peripheral_54.1", 0, null, new(27, 4)),
-                new(36, "ComBoard", "36.4_Com-App_54.1", 0, null, new(24, 4)),
-                new(43, "LoopReceiver_F", "43.1_LoopReceiver-App_54.2", 0, null, new(26, 2)),
-                new(43, "LoopReceiver_R", "43.1_LoopReceiver-App_54.2", 0, null, new(26, 6)),
-                new(39, "MotorControl", "39.3_MotorControl-App_54.2", 0, null, new(29, 1)),
-                new(32, "HMI", "32.17_HMI-App-P16_54.3", 0, null, new(27, 4)),
+                new(40, "Main", "40.3_Main-App-P16_68.3", NodeName.Unknown, null, new(27, 7)),
+                new(37, "BLEPeripheral", "37.3_BLE-App-Peripheral_54.1", NodeName.Unknown, null, new(27, 4)),
+                new(36, "ComBoard", "36.4_Com-App_54.1", NodeName.Unknown, null, new(24, 4)),
+                new(43, "LoopReceiver_F", "43.1_LoopReceiver-App_54.2", NodeName.Unknown, null, new(26, 2)),
+                new(43, "LoopReceiver_R", "43.1_LoopReceiver-App_54.2", NodeName.Unknown, null, new(26, 6)),
+                new(39, "MotorControl", "39.3_MotorControl-App_54.2", NodeName.Unknown, null, new(29, 1)),
+                new(32, "HMI", "32.17_HMI-App-P16_54.3", NodeName.Unknown, null, new(27, 4)),
         };
         }
     }
