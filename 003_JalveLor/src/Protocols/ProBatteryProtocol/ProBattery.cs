@@ -399,7 +399,7 @@ namespace JalveLor.Protocols.ProBatteryProtocol
             byte t = 0;
             for (int i = 0; i < bytes.Count; i++)
             {
-                t += (byte)bytes[i];
+                t += bytes[i];
             }
 
             return t;
