@@ -396,13 +396,13 @@ namespace JalveLor.Protocols.ProBatteryProtocol
         
         private byte CalcChSum(List<byte> bytes)
         {
-            byte t = 0;
+            byte checksum = 0;
             for (int i = 0; i < bytes.Count; i++)
             {
-                t += bytes[i];
+                checksum += bytes[i];
             }
 
-            return t;
+            return checksum;
         }
 
         private void AddCrcStartEndToBuffer(List<byte> buffer)
