@@ -724,7 +724,7 @@ namespace JalveLor.RalretraParser
         {
             return Elements
                 .FirstOrDefault(el => el.Protocol.TryGetIntValue(protocolNode, out var value) && value == expectedValue)?
-                .CloneElement() as RalretraElement;
+                .CloneElement();
         }
 
         internal RalretraElement? GetElementCloneByProtocol(string protocolNode1, int expectedValue1, string protocolNode2, int expectedValue2)
@@ -736,7 +736,7 @@ namespace JalveLor.RalretraParser
             return elements.FirstOrDefault(el =>
                     el.Protocol.TryGetIntValue(protocolNode1, out var value1) && value1 == expectedValue1 &&
                     el.Protocol.TryGetIntValue(protocolNode2, out var value2) && value2 == expectedValue2)?
-                .CloneElement() as RalretraElement;
+                .CloneElement();
         }
 
 
@@ -755,7 +755,7 @@ namespace JalveLor.RalretraParser
             return elements.Where(el =>
                     el.Protocol.TryGetIntValue(protocolNode1, out var value1) && value1 == expectedValue1 &&
                     el.Protocol.TryGetIntValue(protocolNode2, out var value2) && value2 == expectedValue2)
-                .Select(el => el.CloneElement() as RalretraElement)!;
+                .Select(el => el.CloneElement())!;
         }
 
         private void FireContentChanged()
