@@ -408,8 +408,7 @@ namespace JalveLor.Format
             }
 
             //Convert the list of GenericAttributes back into a json
-            var genericJson = Serialize(outputAttributes, formatting);
-            return genericJson;
+            return Serialize(outputAttributes, formatting);
         }
         #endregion
         #region Public internal data collector serialization logic, used to generate file for other programs.
@@ -672,8 +671,7 @@ namespace JalveLor.Format
             // Does not support nested attributes/attribute-lists, those need to be done manually
             var paramObjects = attributeOrList.Value.Children().Cast<JProperty>().ToDictionary(
                 prop => prop.Name, prop => prop.Value.ToObject<object>());
-            var genericAttribute = new GenericAttribute(familyName, attributeOrList.Name, paramObjects);
-            return genericAttribute;
+            return new GenericAttribute(familyName, attributeOrList.Name, paramObjects);
         }
 
         /// <summary>

@@ -270,8 +270,7 @@ namespace JalveLor.Protocols.EvmenexProtocol
         private List<string> SplitResponseString(string stringData)
         {
             var mc = Regex.Matches(stringData, @"[\""].+?[\""]|[^ ]+");
-            var stringList = mc.Cast<Match>().Select(m => m.Value.Trim('"')).ToList();
-            return stringList;
+            return mc.Cast<Match>().Select(m => m.Value.Trim('"')).ToList();
         }
         
         private void CheckResponse(string response)
