@@ -458,7 +458,7 @@ namespace JalveLor.Protocols.Seltedor
                 return;
             }
 
-            var transportHeader = AddTransportHeader(bytes);
+            var transportHeader = CreateTransportHeader(bytes);
 
             var responsePayload = new ResponsePayload();
             var payloadFromMessage = PayloadFromMessage(bytes, transportHeader, responsePayload, out _latestResultCode);
@@ -653,7 +653,7 @@ namespace JalveLor.Protocols.Seltedor
             return payload;
         }
 
-        private TransportHeader AddTransportHeader(List<byte> bytes)
+        private TransportHeader CreateTransportHeader(List<byte> bytes)
         {
             // The first byte selects the header layout. Both 0x80 and 0xfe carry connection ids,
             // 0x81 carries the plain transport header, and any other value means there is no
