@@ -660,11 +660,11 @@ namespace JalveLor.Protocols.Seltedor
             // header.
             switch (bytes[0])
             {
-                case 0x80:
+                case Definitions.ExtendedRoboticsProtocolWithConnectionId:
                     return new TransportHeaderWithConnectionId();
-                case 0x81:
+                case Definitions.ExtendedRoboticsProtocolWithTransactionId:
                     return new TransportHeader();
-                case 0xfe:
+                case Definitions.ExtendedRoboticsProtocolPskEncrypted:
                     return new TransportHeaderWithConnectionId();
                 default:
                     return new NoTransportHeader();
@@ -865,7 +865,7 @@ namespace JalveLor.Protocols.Seltedor
             {
                 var header = new TransportHeader()
                 {
-                    Encrypted = false, ProtocolId = 0x81, TransactionId = _transactionId
+                    Encrypted = false, ProtocolId = Definitions.ExtendedRoboticsProtocolWithTransactionId, TransactionId = _transactionId
                 };
                 // Each headed message takes the current transaction id, then the id moves on by
                 // one and wraps from 255 back to 0.
