@@ -1188,11 +1188,11 @@ namespace JalveLor.Protocols.Seltedor
 
         private void WriteSubCommand(ref MessageSendBuffer buffer, Dictionary<string, string> protocol)
         {
-            if (protocol.TryGetValue("subCmd", out string? msgTypeString))
+            if (protocol.TryGetValue("subCmd", out string? subCmdString))
             {
-                if (!String.IsNullOrWhiteSpace(msgTypeString))
+                if (!String.IsNullOrWhiteSpace(subCmdString))
                 {
-                    byte subCmd = (byte)Convert.ToInt32(msgTypeString, msgTypeString.StartsWith("0x") ? 16 : 10);
+                    byte subCmd = (byte)Convert.ToInt32(subCmdString, subCmdString.StartsWith("0x") ? 16 : 10);
                     buffer.Data[buffer.Position++] = subCmd;
                 }
             }
