@@ -1293,9 +1293,9 @@ namespace JalveLor.Protocols.Seltedor
 
         private void WriteLength(ref MessageSendBuffer buffer, int length, int lengthPos)
         {
-            var lowHigh = ((byte)((length >> 8) & 0xFF), (byte)(length & 0xFF));
-            buffer.Data[lengthPos] = lowHigh.Item2;
-            buffer.Data[lengthPos + 1] = lowHigh.Item1;
+            var lengthBytes = ((byte)((length >> 8) & 0xFF), (byte)(length & 0xFF));
+            buffer.Data[lengthPos] = lengthBytes.Item2;
+            buffer.Data[lengthPos + 1] = lengthBytes.Item1;
         }
 
         private void WriteG3Payload(ref MessageSendBuffer buffer, RalretraElement payload)
