@@ -34,21 +34,21 @@ namespace JalveLor.Protocols.Seltedor
             // Zero length byte indicates that there's no parameters
             // Getters return a single result code, first payload byte for zero length payloads
             // Setters return result code and zero length value
-            int getOffset1 = (payload[0] & 0x80) == 0x80 ? 3 : 2;
+            int resultOffset = (payload[0] & 0x80) == 0x80 ? 3 : 2;
             // A zero length means no result byte, so the result is Empty and stripping starts
             // after the length byte.
             if (Length == 0)
             {
-                getOffset1--;
+                resultOffset--;
                 Result = ResultCodes.Empty;
             }
             else
             {
-                Result = (ResultCodes) payload[getOffset1];
+                Result = (ResultCodes) payload[resultOffset];
             }
 
             // Drops type, length and result: three bytes for a narrow type, four for a wide one.
-            tempPayload.RemoveRange(0, getOffset1 + 1);
+            tempPayload.RemoveRange(0, resultOffset + 1);
             return tempPayload;
         }
 
