@@ -48,10 +48,10 @@ public class MessageFinder
         {
             if (_ackReceived && _currentState is FindStx findStx)
             {
-                var save = findStx.StartType;
+                var startType = findStx.StartType;
                 _currentState = new SearchState();
                 FireMessageFoundWithHeader(_messageBuffer);
-                FireMessageFound(new List<byte>(), save);
+                FireMessageFound(new List<byte>(), startType);
                 _messageBuffer.Clear();
             }
         }
@@ -66,13 +66,13 @@ public class MessageFinder
             _currentState = _currentState.CheckByte(bte);
             if (_currentState is MessageFoundState messageFound)
             {
-                var save = messageFound.StartType;
+                var startType = messageFound.StartType;
                 _currentState = new SearchState();
                 _messageBuffer.Add(bte);
                 // StartType.None marks a full framed message. Removing the first two bytes and the
                 // last byte drops the start type, STX and ETX. The command byte, any length byte,
                 // the payload and the checksum all remain in the payload.
-                if (save == StartType.None)
+                if (startType == StartType.None)
                 {
                     FireMessageFoundWithHeader(_messageBuffer);
                     _messageBuffer.RemoveAt(0); //stx
@@ -81,7 +81,7 @@ public class MessageFinder
 
                     var answer = new List<byte>(_messageBuffer);
 
-                    FireMessageFound(answer, save);
+                    FireMessageFound(answer, startType);
                 }
                 else
                 {
@@ -89,7 +89,7 @@ public class MessageFinder
                     // reported as a one-byte message with an empty payload. The byte that ended it
                     // was also added to the buffer and is not re-scanned as a new start.
                     FireMessageFoundWithHeader(_messageBuffer);
-                    FireMessageFound(new List<byte>(), save);
+                    FireMessageFound(new List<byte>(), startType);
                 }
 
                 _messageBuffer.Clear();
