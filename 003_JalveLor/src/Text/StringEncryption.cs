@@ -44,13 +44,13 @@ namespace JalveLor.Text
             if (string.IsNullOrWhiteSpace(value))
                 return "";
 
-            var encoding = ProtectedData.Protect(
+            var protectedBytes = ProtectedData.Protect(
                 Encoding.Unicode.GetBytes(value), 
                 _secretKey, 
                 DataProtectionScope.CurrentUser);
 
             // Base64 lets the protected bytes be stored as text.
-            return Convert.ToBase64String(encoding);
+            return Convert.ToBase64String(protectedBytes);
         }
 
         /// <summary>
