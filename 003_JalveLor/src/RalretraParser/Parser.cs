@@ -1082,11 +1082,11 @@ namespace JalveLor.RalretraParser
         /// Gives "family.name" in the same form the element dictionary is keyed by, or null when
         /// there is no command.
         /// </summary>
-        private string FormatCommand(IntermediateNestedCommand intermediateAttributeRead)
+        private string FormatCommand(IntermediateNestedCommand nestedCommand)
         {
-            if (intermediateAttributeRead?.Command != null)
+            if (nestedCommand?.Command != null)
             {
-                return $"{intermediateAttributeRead.Command.Family}.{intermediateAttributeRead.Command.Name}";
+                return $"{nestedCommand.Command.Family}.{nestedCommand.Command.Name}";
             }
 
             return null;
