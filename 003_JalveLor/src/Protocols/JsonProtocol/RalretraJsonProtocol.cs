@@ -108,7 +108,7 @@ namespace JalveLor.Protocols.JsonProtocol
 
             // Returns null on a non-Ok reply or when the named out-parameter is absent, so the
             // caller can fall back to another query.
-            async Task<string?> one(string command, string parameterName)
+            async Task<string?> queryParameter(string command, string parameterName)
             {
                 var element = await device.SendAsync(command, cancellationToken);
                 if (element.ResponseResult == ResponseResult.Ok && element.TryGetParameter<string>(parameterName, out var value))
@@ -119,7 +119,7 @@ namespace JalveLor.Protocols.JsonProtocol
             }
             // Prefers the model version and falls back to the software version string; the second
             // query is only sent when the first yields null.
-            var version = await one("Ralretra.GetModelVersion()", "version") ?? await one("LinkManager.GetVersionString()", "swVersion");
+            var version = await queryParameter("Ralretra.GetModelVersion()", "version") ?? await queryParameter("LinkManager.GetVersionString()", "swVersion");
 
             if (version == null)
             {
