@@ -36,7 +36,7 @@ namespace JalveLor.Protocols.Seltedor
             sb.Append($"len:{Length}, ");
 
             // Packet type 252 reuses the channel id field as a broadcast header.
-            if (PacketType == 252)
+            if (PacketType == LinkManagerEncoder.BroadcastPacketType)
             {
                 var bc = BroadcastHeader;
                 sb.Append($"msg:{bc.MessageFamily}, ");

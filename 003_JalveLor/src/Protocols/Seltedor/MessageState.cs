@@ -105,7 +105,7 @@ namespace JalveLor.Protocols.Seltedor
                     // Received checksum
                     {
                         // Calculate header checksum
-                        _header.Insert(0, 253);
+                        _header.Insert(0, LinkManagerEncoder.LinkedPacketType);
                         // Covers the marker and the seven header bytes and excludes the received
                         // checksum, which is added after.
                         var checksum = Checksum.CalcCrc8(_header.ToArray(), 0, _header.Count - 1);
@@ -140,7 +140,7 @@ namespace JalveLor.Protocols.Seltedor
     {
         public override MessageState CheckByte(byte value)
         {
-            if (value == 253)
+            if (value == LinkManagerEncoder.LinkedPacketType)
             {
                 return new LinkManagerState();
             }
