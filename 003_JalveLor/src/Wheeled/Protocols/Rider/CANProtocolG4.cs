@@ -560,8 +560,8 @@ namespace JalveLor.Wheeled.Protocols.Rider
                             {
                                 if(dataIndex < data.Length)
                                 {
-                                    List<byte> test = new List<byte>(data);
-                                    var arr = test.GetRange(dataIndex, (data.Length - dataIndex));
+                                    List<byte> dataList = new List<byte>(data);
+                                    var arr = dataList.GetRange(dataIndex, (data.Length - dataIndex));
                                     outputParam.Value.Value = arr.ToArray();
                                     dataIndex = data.Length;
                                 }
