@@ -289,7 +289,7 @@ namespace JalveLor.AlleZo.EmbeddedConfig
                 }
             }
 
-            DataCollectorOutputModel model2 = new DataCollectorOutputModel();
+            DataCollectorOutputModel outputModel = new DataCollectorOutputModel();
             foreach (string resp in embeddedConfiguration.LogResponses.Select(item => item.ResponseString))
             {
                 if (cancellationToken.IsCancellationRequested)
@@ -314,9 +314,9 @@ namespace JalveLor.AlleZo.EmbeddedConfig
                 outputItem.Nodes = normalDeviceNodes.Select(n => n.Clone()).ToList();
 
                 int i = 1;
-                foreach (ConfigNode node2 in outputItem.Nodes)
+                foreach (ConfigNode outputNode in outputItem.Nodes)
                 {
-                    foreach (ConfigAttribute attribute2 in node2.Attributes)
+                    foreach (ConfigAttribute outputAttribute in outputNode.Attributes)
                     {
                         if (i > stringResponses.Length)
                         {
@@ -357,7 +357,7 @@ namespace JalveLor.AlleZo.EmbeddedConfig
                             continue;
                         }
 
-                        attribute2.Values = element.OutParameters.Select(param => new ConfigAttributeValue()
+                        outputAttribute.Values = element.OutParameters.Select(param => new ConfigAttributeValue()
                         {
                             Parameter = param.Key,
                             Value = param.Value.ValueAsString,
@@ -368,10 +368,10 @@ namespace JalveLor.AlleZo.EmbeddedConfig
                     }
                 }
 
-                model2.Samples.Add(outputItem);
+                outputModel.Samples.Add(outputItem);
             }
 
-            return model2;
+            return outputModel;
         }
     }
 }
