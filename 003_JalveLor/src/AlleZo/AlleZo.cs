@@ -531,7 +531,7 @@ namespace JalveLor.AlleZo
         public NativeAttributeSetResult SetRawAttribute(string filter, byte[] data, int timeoutMs = DefaultResponseTimeout, bool silent = false, RalretraModel model = null)
         {
             _logger.Info("Using legacy method SetRawAttribute");
-            return _nativeAttributesHandler.SetRawAsync(filter, data, CancellationToken.None, timeoutMs, silent, 230).GetAwaiter().GetResult();
+            return _nativeAttributesHandler.SetRawAsync(filter, data, CancellationToken.None, timeoutMs, silent, NativeAttributesHandler.DefaultMaxCmdLength).GetAwaiter().GetResult();
         }
 
         public override string ToString()
@@ -916,9 +916,9 @@ namespace JalveLor.AlleZo
                     _awaitedEventName = eventName;
                     _awaitEventCancellationTokenSource = new CancellationTokenSource();
 
-                    // 230 is passed through to SetRawAsync unchanged, just as SetRawAttribute
+                    // DefaultMaxCmdLength is passed through to SetRawAsync, just as SetRawAttribute
                     // does.
-                    var response = await _nativeAttributesHandler.SetRawAsync(filter, data, cancelToken, timeoutMs, silent, 230);
+                    var response = await _nativeAttributesHandler.SetRawAsync(filter, data, cancelToken, timeoutMs, silent, NativeAttributesHandler.DefaultMaxCmdLength);
                     if (response.Success)
                     {
                         try
