@@ -1394,7 +1394,7 @@ namespace JalveLor.AlleZo
             }
 
             _logger.Trace("Request Id: {0}", requestId);
-            var requestContext = new RequestContext(request, RemoveRequestModel, cancellationToken);
+            var requestContext = new RequestContext(request, RemoveRequestContext, cancellationToken);
 
             if (!_outstandingRequests.TryAdd(requestId, requestContext))
             {
@@ -1524,7 +1524,7 @@ namespace JalveLor.AlleZo
 
                 // The context registers the request in _outstandingRequests so that response
                 // handlers can find it. Disposing it at the end of the using block is expected to
-                // remove it again through RemoveRequestModel.
+                // remove it again through RemoveRequestContext.
                 using (var requestContext = CreateRequestContext(requestElement, cancel))
                 {
                     // Reset clears any stale signal before sending, so only a response to this
@@ -2488,7 +2488,7 @@ namespace JalveLor.AlleZo
             return asyncProtocol.GetRalretraElementId(ralretraElement);
         }
 
-        private void RemoveRequestModel(RequestContext requestContext)
+        private void RemoveRequestContext(RequestContext requestContext)
         {
             if (requestContext == null)
             {
