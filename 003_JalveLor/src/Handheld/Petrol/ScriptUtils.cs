@@ -118,8 +118,7 @@ namespace JalveLor.Handheld.Petrol
             if (pageSize == 0)
                 return null;
 
-            var flash = new FlashHandle(handle.Reader.ToBinPages((PageSize)pageSize, unitId), pageSize, unitId);
-            return flash;
+            return new FlashHandle(handle.Reader.ToBinPages((PageSize)pageSize, unitId), pageSize, unitId);
         }
 
         public IntelHexFileHandle OpenHexFile(string path)

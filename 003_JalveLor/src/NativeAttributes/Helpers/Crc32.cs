@@ -59,8 +59,7 @@ public class Crc32
         var bytes = ComputeHash(data, startIndex);
         // With the little-endian flag on, the bytes read back as the plain CRC value on a
         // little-endian host.
-        var value = BitConverter.ToUInt32(bytes, 0);
-        return value;
+        return BitConverter.ToUInt32(bytes, 0);
     }
 
     internal const uint Polynomial = 0xEDB88320;

@@ -555,8 +555,7 @@ namespace JalveLor.Wheeled.Protocols.Rider
 
         public async Task<List<string>> InitAsync(IAlleZo device, Dictionary<string, string> ralretraHeaderProtocol, CancellationToken cancel)
         {
-            var initMessages = new List<string>() { RalretraStatusMessage() };
-            return initMessages;
+            return new List<string>() { RalretraStatusMessage() };
         }
 
         private void FrameNMTMessage(RalretraElement ralretraElement, List<byte> canFrame)
