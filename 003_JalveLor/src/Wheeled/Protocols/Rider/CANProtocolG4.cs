@@ -162,9 +162,7 @@ namespace JalveLor.Wheeled.Protocols.Rider
                                            Dictionary<string, string> ralretraHeaderProtocol,
                                            CancellationToken          cancel)
         {
-            var ret = new List<string>();
-
-            return ret;
+            return new List<string>();
         }
 
         /// <summary>
