@@ -227,11 +227,11 @@ namespace JalveLor.Wheeled.Helpers
         public static bool Try_Parse_P524XR_Ctrl_Battery(byte value1, out List<int> systemErrorList)
         {
             systemErrorList = new List<int>();
-            int value = 100;
+            int upperLimit = 100;
             try
             {
                 // Raises 4752 when the byte is above 100.
-                if (value1 > value)
+                if (value1 > upperLimit)
                 {
                     systemErrorList.Add(P524XRCtrlStatusBattery);
                 }
