@@ -30,7 +30,7 @@ namespace JalveLor.NativeAttributes.Helpers
         {
             // Elements are matched on their protocol "msgType" and "subCmd" strings, so the
             // numeric ids are compared in their decimal text form.
-            RalretraElement clone = (RalretraElement)model.Elements.FirstOrDefault(a => a.Protocol?["msgType"] == n.FamilyId.ToString() && a.Protocol?["subCmd"] == n.AttributeId.ToString())?.CloneElement();
+            RalretraElement clone = model.Elements.FirstOrDefault(a => a.Protocol?["msgType"] == n.FamilyId.ToString() && a.Protocol?["subCmd"] == n.AttributeId.ToString())?.CloneElement();
             // Runs on the clone, so the list id written into a parameter never reaches the shared
             // model.
             UpdateListIndex(clone?.InParameters, n);
@@ -57,16 +57,16 @@ namespace JalveLor.NativeAttributes.Helpers
         {
             // Attributes are matched on family and attribute ids in decimal text form; the first
             // match wins.
-            RalretraAttribute? ralretraAttribute1 = model.Attributes.FirstOrDefault<RalretraAttribute>((Func<RalretraAttribute, bool>)(x => x.Protocol.FamilyId == nativeAttribute.FamilyId.ToString() && x.Protocol.AttributeId == nativeAttribute.AttributeId.ToString()));
+            RalretraAttribute? ralretraAttribute1 = model.Attributes.FirstOrDefault<RalretraAttribute>(x => x.Protocol.FamilyId == nativeAttribute.FamilyId.ToString() && x.Protocol.AttributeId == nativeAttribute.AttributeId.ToString());
             // The non-short-circuit '&' is harmless here because both operands are plain bools.
             if (ralretraAttribute1 == null & fallbackBasedOnRalretraElement)
             {
                 RalretraElement? ralretraElement = model.Elements.FirstOrDefault<RalretraElement>(e => e.Protocol?["msgType"] == nativeAttribute.FamilyId.ToString() && e.Protocol?["subCmd"] == nativeAttribute.AttributeId.ToString());
                 // Falls back to the attribute whose Get command names the matching element, e.g.
                 // "Family.Command".
-                if (ralretraElement != null) ralretraAttribute1 = model.Attributes.FirstOrDefault<RalretraAttribute>((Func<RalretraAttribute, bool>)(a => a.Get == ralretraElement.FamilyAndCommand));
+                if (ralretraElement != null) ralretraAttribute1 = model.Attributes.FirstOrDefault<RalretraAttribute>(a => a.Get == ralretraElement.FamilyAndCommand);
             }
-            RalretraAttribute? ralretraAttribute = ralretraAttribute1 != null ? (RalretraAttribute)ralretraAttribute1.CloneElement() : (RalretraAttribute)null;
+            RalretraAttribute? ralretraAttribute = ralretraAttribute1 != null ? ralretraAttribute1.CloneElement() : null;
             if (ralretraAttribute != null)
             {
                 if (ValidateListIds && ralretraAttribute.List != null)
@@ -88,7 +88,7 @@ namespace JalveLor.NativeAttributes.Helpers
                     // Any index on the native attribute is written into the clone's index
                     // argument.
                     RalretraArgument indexParameter = ralretraAttribute.IndexParameter;
-                    indexParameter.Value = (object)nativeAttribute.Index.Value;
+                    indexParameter.Value = nativeAttribute.Index.Value;
                 }
             }
             return ralretraAttribute;
@@ -113,7 +113,7 @@ namespace JalveLor.NativeAttributes.Helpers
                     _logger.Error(ex);
                 }
             }
-            return (short?)null;
+            return null;
         }
 
         internal static IEnumerable<short> GetFamilyIds(RalretraModel model, NativeAttributesGetFilter nativeFilter) =>
@@ -128,7 +128,7 @@ namespace JalveLor.NativeAttributes.Helpers
         {
             // With no command, the first attribute of the family that has a family id is returned,
             // which is enough to get the family id alone.
-            return !string.IsNullOrEmpty(cmd) ? model.Attributes.FirstOrDefault<RalretraAttribute>((Func<RalretraAttribute, bool>)(a => a.Family == family && a.Name == cmd)) : model.Attributes.FirstOrDefault<RalretraAttribute>((Func<RalretraAttribute, bool>)(a => a.Family == family && !string.IsNullOrEmpty(a.Protocol.FamilyId)));
+            return !string.IsNullOrEmpty(cmd) ? model.Attributes.FirstOrDefault<RalretraAttribute>(a => a.Family == family && a.Name == cmd) : model.Attributes.FirstOrDefault<RalretraAttribute>(a => a.Family == family && !string.IsNullOrEmpty(a.Protocol.FamilyId));
         }
 
         private static RalretraTypeElement? GetInParameterType(
@@ -139,7 +139,7 @@ namespace JalveLor.NativeAttributes.Helpers
         {
             // The indexer on InParameters is reached only when the element exists; a missing
             // parameter name is not guarded.
-            return model.Elements.FirstOrDefault((Func<RalretraElement, bool>)(x => x.Family == family && x.Command == command))?.InParameters[inParameterName].Type;
+            return model.Elements.FirstOrDefault(x => x.Family == family && x.Command == command)?.InParameters[inParameterName].Type;
         }
 
         private static RalretraAttribute? GetAttributeViaList(
@@ -147,7 +147,7 @@ namespace JalveLor.NativeAttributes.Helpers
             string family,
             string list)
         {
-            return model.Attributes.FirstOrDefault((Func<RalretraAttribute, bool>)(a => a.Family == family && a.List?.Name == list));
+            return model.Attributes.FirstOrDefault(a => a.Family == family && a.List?.Name == list);
         }
 
         /// <summary>
@@ -161,19 +161,19 @@ namespace JalveLor.NativeAttributes.Helpers
                 return;
             // Each loop body returns on its first match, so it acts as a first-match lookup
             // instead of a real iteration.
-            foreach (KeyValuePair<string, RalretraArgument> keyValuePair in ((IEnumerable<KeyValuePair<string, RalretraArgument>>)parameters).Where((Func<KeyValuePair<string, RalretraArgument>, bool>)(pair => pair.Value.Type.Range?.Dictionary != null)))
+            foreach (KeyValuePair<string, RalretraArgument> keyValuePair in parameters.Where(pair => pair.Value.Type.Range?.Dictionary != null))
             {
-                keyValuePair.Value.Value = (object)n.ListId.Value;
+                keyValuePair.Value.Value = n.ListId.Value;
                 return;
             }
-            foreach (KeyValuePair<string, RalretraArgument> keyValuePair in ((IEnumerable<KeyValuePair<string, RalretraArgument>>)parameters).Where((Func<KeyValuePair<string, RalretraArgument>, bool>)(pair => pair.Value.Type.Range?.Type == "sizeQuery")))
+            foreach (KeyValuePair<string, RalretraArgument> keyValuePair in parameters.Where(pair => pair.Value.Type.Range?.Type == "sizeQuery"))
             {
-                keyValuePair.Value.Value = (object)n.ListId.Value;
+                keyValuePair.Value.Value = n.ListId.Value;
                 return;
             }
-            foreach (KeyValuePair<string, RalretraArgument> keyValuePair in ((IEnumerable<KeyValuePair<string, RalretraArgument>>)parameters).Where((Func<KeyValuePair<string, RalretraArgument>, bool>)(pair => pair.Key == "index")))
+            foreach (KeyValuePair<string, RalretraArgument> keyValuePair in parameters.Where(pair => pair.Key == "index"))
             {
-                keyValuePair.Value.Value = (object)n.ListId.Value;
+                keyValuePair.Value.Value = n.ListId.Value;
                 break;
             }
         }
