@@ -57,16 +57,16 @@ namespace JalveLor.NativeAttributes.Helpers
         {
             // Attributes are matched on family and attribute ids in decimal text form; the first
             // match wins.
-            RalretraAttribute? ralretraAttribute1 = model.Attributes.FirstOrDefault<RalretraAttribute>(x => x.Protocol.FamilyId == nativeAttribute.FamilyId.ToString() && x.Protocol.AttributeId == nativeAttribute.AttributeId.ToString());
+            RalretraAttribute? matchingAttribute = model.Attributes.FirstOrDefault<RalretraAttribute>(x => x.Protocol.FamilyId == nativeAttribute.FamilyId.ToString() && x.Protocol.AttributeId == nativeAttribute.AttributeId.ToString());
             // The non-short-circuit '&' is harmless here because both operands are plain bools.
-            if (ralretraAttribute1 == null & fallbackBasedOnRalretraElement)
+            if (matchingAttribute == null & fallbackBasedOnRalretraElement)
             {
                 RalretraElement? ralretraElement = model.Elements.FirstOrDefault<RalretraElement>(e => e.Protocol?["msgType"] == nativeAttribute.FamilyId.ToString() && e.Protocol?["subCmd"] == nativeAttribute.AttributeId.ToString());
                 // Falls back to the attribute whose Get command names the matching element, e.g.
                 // "Family.Command".
-                if (ralretraElement != null) ralretraAttribute1 = model.Attributes.FirstOrDefault<RalretraAttribute>(a => a.Get == ralretraElement.FamilyAndCommand);
+                if (ralretraElement != null) matchingAttribute = model.Attributes.FirstOrDefault<RalretraAttribute>(a => a.Get == ralretraElement.FamilyAndCommand);
             }
-            RalretraAttribute? ralretraAttribute = ralretraAttribute1 != null ? ralretraAttribute1.CloneElement() : null;
+            RalretraAttribute? ralretraAttribute = matchingAttribute != null ? matchingAttribute.CloneElement() : null;
             if (ralretraAttribute != null)
             {
                 if (ValidateListIds && ralretraAttribute.List != null)
