@@ -75,7 +75,7 @@ public class NativeAttributeConverter
         try
         {
             var filter = new RalretraAttributeFilter(cmd);            
-            var foundAttribute = RalretraItemFinder.GetRalretraAttribute(model, (INativeAttributeFilter)filter);
+            var foundAttribute = RalretraItemFinder.GetRalretraAttribute(model, filter);
             // Copies filter argument values onto matching parameters by name, including the index
             // parameter.
             return Populate(foundAttribute, filter);
@@ -106,7 +106,7 @@ public class NativeAttributeConverter
             if (!a.IndexParameter.TryCastValue<uint>(out uint toucanIndexValue))
                 index = null;
             else
-                index = (uint?)toucanIndexValue;
+                index = toucanIndexValue;
 
             return new NativeAttribute(a)
             {
