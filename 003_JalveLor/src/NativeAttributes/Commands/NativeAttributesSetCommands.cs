@@ -81,7 +81,7 @@ public class NativeAttributesSetCommandFactory
     public static List<INativeAttributesSetCommand> CreateSetCommands(byte[] data, int maxCmdLength, uint transactionId, bool isCrc32CheckEnabled, AlleZo.NativeAttributesSetMethod setMethod)
     {
         // With checking disabled, crc32 is sent as 0.
-        var crc32 = (uint)(isCrc32CheckEnabled ? Helpers.Crc32.CalculateCrc32(data, 0) : 0);
+        var crc32 = isCrc32CheckEnabled ? Helpers.Crc32.CalculateCrc32(data, 0) : 0;
 
         var items = data.SplitBytes(maxCmdLength);
 
@@ -123,7 +123,7 @@ public class NativeAttributesSetCommandFactory
 
     public static List<INativeAttributesSetCommand> CreateSetRawCommands(short familyId, short attributeId, byte[] data, int maxCmdLength, uint transactionId, bool isCrc32CheckEnabled)
     {
-        var crc32 = (uint)(isCrc32CheckEnabled ? Helpers.Crc32.CalculateCrc32(data, 0) : 0);
+        var crc32 = isCrc32CheckEnabled ? Helpers.Crc32.CalculateCrc32(data, 0) : 0;
 
         var items = data.SplitBytes(maxCmdLength);
 
