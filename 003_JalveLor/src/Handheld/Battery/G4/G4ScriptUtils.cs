@@ -52,13 +52,13 @@ namespace JalveLor.Handheld.Battery.G4
         {
             // Each char is cast straight to a byte, so only characters up to 0xFF survive; higher
             // code points lose their upper bits.
-            byte[] bytes2 = new byte[value.Length];
-            for (int i = 0; i < bytes2.Length; i++)
+            byte[] bytes = new byte[value.Length];
+            for (int i = 0; i < bytes.Length; i++)
             {
-                bytes2[i] = (byte)value[i];
+                bytes[i] = (byte)value[i];
             }
 
-            return ByteArrayToString(bytes2);
+            return ByteArrayToString(bytes);
         }
 
         /// <summary>
