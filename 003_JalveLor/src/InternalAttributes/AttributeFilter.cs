@@ -70,7 +70,7 @@ internal class AttributeFilter
                                   ?? throw new JalveLorInvalidOperationException($"Could not find any list matching: \"{subFilter}\"");
                     var keyValue = splitSubFilter[2];
                     // With four parts the last one narrows the list entry to a single attribute.
-                    var specificAttributeName = splitSubFilter.Length == RawSplitFourParts ? splitSubFilter[ThirdElementIndex] : null;
+                    var specificAttributeName = splitSubFilter.Length == RawSplitFourParts ? splitSubFilter[SpecificAttributeNameIndex] : null;
                     listSubsets.Add(ralretraList.Clone(), keyValue, specificAttributeName);
                     break;
                 default:
@@ -93,5 +93,5 @@ internal class AttributeFilter
     public ListSubsets ListSubsets { get; private set; }
 
     private const int RawSplitFourParts = 4;
-    private const int ThirdElementIndex = 3;
+    private const int SpecificAttributeNameIndex = 3;
 }
