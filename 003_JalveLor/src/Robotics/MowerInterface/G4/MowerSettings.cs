@@ -222,7 +222,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
             return !(await SendHelper.ExecFunction(string.Format(SetPsuNominalCurrentMessage, current))).Failed;
         }
 
-        public async Task<uint> GetPSUNominalCurrent(bool a = true) {
+        public async Task<uint> GetPSUNominalCurrent(bool cached = true) {
             return await SendHelper.Get<uint>(GetPsuNominalCurrentMessage, NominalCurrentValue);
         }
 
