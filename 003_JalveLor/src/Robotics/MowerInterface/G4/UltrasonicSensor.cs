@@ -300,10 +300,10 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         public async Task<bool> ConfigureAddress(int address, int distance, int tolerance)
         {
-            var message1 = string.Format(ConfigureAddressMessage, address, distance, tolerance);
+            var message = string.Format(ConfigureAddressMessage, address, distance, tolerance);
             // Only a returned status of exactly 1 counts as success; null or any other value is
             // failure. Allows 5000 ms.
-            var status = await SendHelper.GetNullableUInt8(message1, ConfigureAddressValue, _ultrasonicNode, false, 5000);
+            var status = await SendHelper.GetNullableUInt8(message, ConfigureAddressValue, _ultrasonicNode, false, 5000);
             return status == 1;
         }
 
@@ -311,8 +311,8 @@ namespace JalveLor.Robotics.MowerInterface.G4
         {
             // The enum value of position is used directly as the sensor index, not looked up in
             // SensorPositions.
-            var messge = string.Format(GetSensorAddressMessage, (int)position);
-            return (int?)await SendHelper.GetNullableUInt8(messge, AddressValue, _ultrasonicNode, false, 5000);
+            var message = string.Format(GetSensorAddressMessage, (int)position);
+            return (int?)await SendHelper.GetNullableUInt8(message, AddressValue, _ultrasonicNode, false, 5000);
         }
 
         public async Task<bool> SetSensorGain(int gain)
