@@ -265,10 +265,10 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
                     // Integer division drops any remainder, so only whole hours survive. For
                     // example, start 150 gives 2, and start 150 with duration 100 gives an end of
                     // 4.
-                    var starHour = (int)(start / 60);
+                    var startHour = (int)(start / 60);
                     var endHour = (int)((start + duration) / 60);
 
-                    var task = new CalendarTask { Start = new(starHour), End = new(endHour) };
+                    var task = new CalendarTask { Start = new(startHour), End = new(endHour) };
 
                     if (useOnMonday) task.EnabledWeekDays.Add(DayOfWeek.Monday);
                     if (useOnTuesday) task.EnabledWeekDays.Add(DayOfWeek.Tuesday);
