@@ -994,10 +994,10 @@ namespace JalveLor.Robotics.MowerInterface.G4
                         
             // The production time and message count are only applied when the statistics reply
             // produced an object. Otherwise null is returned with no partial data.
-            var tofDateTime = await SendHelper.GetNullableDateTime("System.GetProductionTime()", "productionTime", _mainNode, true);
-            if (tofDateTime.HasValue && childOperatingData != null)
+            var productionTime = await SendHelper.GetNullableDateTime("System.GetProductionTime()", "productionTime", _mainNode, true);
+            if (productionTime.HasValue && childOperatingData != null)
             {
-                childOperatingData.DateTimeOfMowerProduction = tofDateTime.Value.ToUnixTimeStamp();
+                childOperatingData.DateTimeOfMowerProduction = productionTime.Value.ToUnixTimeStamp();
             }
 
             var numberOfMessages = await SendHelper.GetNullableUInt32("Messages.GetNumberOfMessages()", "numberOfMessages", _mainNode);
