@@ -88,23 +88,23 @@ public class Gps : ComponentBase, IGPS, IComponentReady, ISmartComponent
     {
         // The reply value is read as a byte, so the lower clamp below can never apply; only values
         // above 20 are cut down, for example 27 is reported as 20.
-        var noS = (byte?)await GetPropertyValue(nameof(NumberOfSatellites), GpsDataMessage, NumberOfSatellitesValue, cached: cached);
-        if (noS == null)
+        var numberOfSatellites = (byte?)await GetPropertyValue(nameof(NumberOfSatellites), GpsDataMessage, NumberOfSatellitesValue, cached: cached);
+        if (numberOfSatellites == null)
         {
             return null;
         }
 
-        if (noS > 20)
+        if (numberOfSatellites > 20)
         {
             return 20;
         }
         
-        if (noS < 0)
+        if (numberOfSatellites < 0)
         {
             return 0;
         }
 
-        return noS;
+        return numberOfSatellites;
     }
 
     public async Task<ushort?> GetHorizontalDop(bool cached = true)
