@@ -75,8 +75,8 @@ public class CorridorItem(byte index, SendHelper sendHelper, bool cacheEnabled, 
     /// Raw values 0 to 2 map to known states; anything else, including no reply, becomes Unknown.
     /// </summary>
     public async Task<Enumerations.WireInGuideState> GetWireInGuideCorridor(bool cached = true) {
-        var roughState = await GetPropertyValue<byte?>(nameof(WireInGuideState), _corridorItemMessage, WireInGuideValue, null, cached);
-        return roughState switch {
+        var rawState = await GetPropertyValue<byte?>(nameof(WireInGuideState), _corridorItemMessage, WireInGuideValue, null, cached);
+        return rawState switch {
             0 => Enumerations.WireInGuideState.TerminateFollow,
             1 => Enumerations.WireInGuideState.TemporarilyCloser,
             2 => Enumerations.WireInGuideState.DriveOutside,
@@ -89,11 +89,11 @@ public class CorridorItem(byte index, SendHelper sendHelper, bool cacheEnabled, 
     /// guess.
     /// </summary>
     public async Task<bool?> GetAutoDistanceEnabled(bool cached = true) {
-        var roughData = await GetPropertyValue<byte?>(nameof(AutoDistanceEnabled), _corridorItemMessage, AutoDistanceEnableValue, null, cached);
-        if (roughData == 0) {
+        var rawValue = await GetPropertyValue<byte?>(nameof(AutoDistanceEnabled), _corridorItemMessage, AutoDistanceEnableValue, null, cached);
+        if (rawValue == 0) {
             return false;
         }
-        if (roughData == 1) {
+        if (rawValue == 1) {
             return true;
         }
         return null;
