@@ -177,7 +177,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
             // Control is taken even if releasing the brake failed, but power is only applied on
             // success.
-            bool success = await ReleaseMotorBreak(cancellationToken);
+            bool success = await ReleaseMotorBrake(cancellationToken);
 
             await TakeWheelMotorControl();
 
@@ -202,7 +202,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
                 return true;
             }
 
-            bool success = await ReleaseMotorBreak(cancellationToken);
+            bool success = await ReleaseMotorBrake(cancellationToken);
 
             await TakeWheelMotorControl();
 
@@ -222,7 +222,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
                 return false;
             }
 
-            bool success = await ReleaseMotorBreak(cancellationToken);
+            bool success = await ReleaseMotorBrake(cancellationToken);
 
             await TakeWheelMotorControl();
 
@@ -333,7 +333,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
         /// Waits 100 ms after the release command; cancelling the token throws here instead of
         /// returning false.
         /// </summary>
-        private async Task<bool> ReleaseMotorBreak(CancellationToken cancellationToken)
+        private async Task<bool> ReleaseMotorBrake(CancellationToken cancellationToken)
         {
             IResponse response = await SendHelper.ExecFunction(ReleaseMotorMessage, _motorControlNode);
             await Task.Delay(100, cancellationToken);
