@@ -47,8 +47,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         public async Task<bool> GetEnabled()
         {
-            bool enabled = await SendHelper.Get<bool>(GetEnabledMessage, GetEnabledValue, _wifiNode);
-            return enabled;
+            return await SendHelper.Get<bool>(GetEnabledMessage, GetEnabledValue, _wifiNode);
         }
 
         public async Task<bool> SetEnabled(bool enabled)
@@ -59,8 +58,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         public async Task<string?> GetConnectedAccessPoint()
         {
-            string? ssid = await SendHelper.Get<string>(GetConnectedAccessPointMessage, SsidValue, _wifiNode);
-            return ssid;
+            return await SendHelper.Get<string>(GetConnectedAccessPointMessage, SsidValue, _wifiNode);
         }
 
         public async Task<bool> TryAddAccessPoint(string ssid, string password)
@@ -78,8 +76,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         public async Task<bool> GetAvailable()
         {
-            bool available = await SendHelper.Get<bool>(GetAvailableMessage, GetAvailableValue, _wifiNode);
-            return available;
+            return await SendHelper.Get<bool>(GetAvailableMessage, GetAvailableValue, _wifiNode);
         }
 
         /// <summary>
@@ -102,9 +99,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         public async Task<string?> GetAccessPointByIndex(int i)
         {
-            string ssid =
-                await SendHelper.Get<string>(string.Format(GetSavedAccessPointMessage, i), SsidValue, _wifiNode);
-            return ssid;
+            return await SendHelper.Get<string>(string.Format(GetSavedAccessPointMessage, i), SsidValue, _wifiNode);
         }
 
         public async Task<bool> ScanStart()
@@ -150,10 +145,8 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         private async Task<int> GetNumberOfSavedAccessPoints()
         {
-            int numberOfAccessPoints =
-                await SendHelper.Get<int>(GetNumberOfSavedAccessPointsMessage, NumberOfSavedAccessPointsValue,
+            return await SendHelper.Get<int>(GetNumberOfSavedAccessPointsMessage, NumberOfSavedAccessPointsValue,
                     _wifiNode);
-            return numberOfAccessPoints;
         }
 
         /// <summary>
