@@ -117,9 +117,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
             var response = await SendHelper.ExecFunction(FactoryResetMessage, null, timeout);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -127,9 +125,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
         {
             var response = await SendHelper.ExecFunction(RemoveAllSeltedorConnectPairingsMessage);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -140,9 +136,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
             var response =
                 await SendHelper.ExecFunction(string.Format(NewStartupSequenceMessage, pinCode), null, timeout);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -166,9 +160,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
                 _logger.Error("Unable to set eco mode.");
             }
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -242,22 +234,18 @@ namespace JalveLor.Robotics.MowerInterface.G3
                 return null;
             }
 
-            var datetime = new DateTime(year.Value, month.Value, day.Value, hour.Value, minute.Value, second.Value);
-
-            return datetime;
+            return new DateTime(year.Value, month.Value, day.Value, hour.Value, minute.Value, second.Value);
         }
 
         /// <inheritdoc />
         public async Task<string> GetDateTimeFormat(bool cached = true)
         {
-            var dateTimeFormat = (string)await GetPropertyValue(
+            return (string)await GetPropertyValue(
                 nameof(DateFormat),
                 DateMessage,
                 DateFormatValue,
                 null,
                 cached);
-
-            return dateTimeFormat;
         }
 
         /// <inheritdoc />
@@ -297,9 +285,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
             var response = await SendHelper.ExecFunction(message);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -424,9 +410,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
             var response =
                 await SendHelper.ExecFunction(TemporaryPairingMessage);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -490,10 +474,8 @@ namespace JalveLor.Robotics.MowerInterface.G3
         /// <inheritdoc />
         public async Task<ushort?> GetPeriodTime(bool cached = true)
         {
-            var periodTime = (ushort?)await GetPropertyValue(nameof(PeriodTime), GetPeriodTimeMessage,
+            return (ushort?)await GetPropertyValue(nameof(PeriodTime), GetPeriodTimeMessage,
                 PeriodTimeValue, null, cached);
-
-            return periodTime;
         }
 
         /// <inheritdoc />
@@ -566,10 +548,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
         /// <inheritdoc />
         public async Task<bool?> GetAdvancedSlopeControlEnabled()
         {
-            var enabled =
-                await SendHelper.GetNullableBoolean("DrivingSettings.GetSlopeEnabled()", "slopeEnabled");
-
-            return enabled;
+            return await SendHelper.GetNullableBoolean("DrivingSettings.GetSlopeEnabled()", "slopeEnabled");
         }
 
         /// <inheritdoc />
@@ -584,9 +563,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
                _logger.Error("Unable to set advanced slope control.");
             }
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -627,17 +604,13 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
             var response = await SendHelper.ExecFunction(message);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
         public async Task<bool?> GetLoopDetectionEnabled(bool cached = true)
         {
-            var enabled = await SendHelper.GetNullableBoolean("SystemSettings.GetLoopDetection()", "loopDetection");
-
-            return enabled;
+            return await SendHelper.GetNullableBoolean("SystemSettings.GetLoopDetection()", "loopDetection");
         }
 
         /// <inheritdoc />
@@ -647,9 +620,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
             var response = await SendHelper.ExecFunction(message);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -693,11 +664,9 @@ namespace JalveLor.Robotics.MowerInterface.G3
         {
             // The key is the shared "enabled" constant, which is the parameter name used in the
             // response.
-            var enabled = await SendHelper.GetNullableBoolean(
+            return await SendHelper.GetNullableBoolean(
                 "FollowWire.GetAutoPassageHandlingEnabled()",
                 HeatSupervisionEnabledValue);
-
-            return enabled;
         }
 
         /// <inheritdoc />
@@ -707,9 +676,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
             var response = await SendHelper.ExecFunction(message);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -757,17 +724,13 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
             var response = await SendHelper.ExecFunction(message);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
         public async Task<bool?> GetDemoModeEnabled()
         {
-            var enabled = await SendHelper.GetNullableBoolean("SystemSettings.GetDemoMode()", "demoMode");
-
-            return enabled;
+            return await SendHelper.GetNullableBoolean("SystemSettings.GetDemoMode()", "demoMode");
         }
 
         /// <inheritdoc />
@@ -777,9 +740,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
             var response = await SendHelper.ExecFunction(message);
 
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         /// <inheritdoc />
@@ -860,11 +821,8 @@ namespace JalveLor.Robotics.MowerInterface.G3
         /// <inheritdoc />
         public async Task<string> GetFeatureConfigVersionString(bool cached = true)
         {
-            var version =
-                (string)await GetPropertyValue(nameof(ConfigVersion), GetFeatureConfigVersionStringMessage,
+            return (string)await GetPropertyValue(nameof(ConfigVersion), GetFeatureConfigVersionStringMessage,
                     ConfigVersionValue, null, cached);
-
-            return version;
         }
 
         /// <inheritdoc />
@@ -914,27 +872,21 @@ namespace JalveLor.Robotics.MowerInterface.G3
         /// <inheritdoc />
         public async Task<ushort?> GetFeatureConfigGroup(bool cached = true)
         {
-            var configType =
-                (ushort?)await GetPropertyValue(nameof(ConfigGroup),
+            return (ushort?)await GetPropertyValue(nameof(ConfigGroup),
                     GetFeatureConfigVersionMessage,
                     ConfigGroupValue,
                     null,
                     cached);
-
-            return configType;
         }
 
         /// <inheritdoc />
         public async Task<ushort?> GetFeatureConfigType(bool cached = true)
         {
-            var configType =
-                (ushort?)await GetPropertyValue(nameof(ConfigType),
+            return (ushort?)await GetPropertyValue(nameof(ConfigType),
                     GetFeatureConfigVersionMessage,
                     ConfigTypeValue,
                     null,
                     cached);
-
-            return configType;
         }
 
         /// <inheritdoc />
@@ -942,14 +894,11 @@ namespace JalveLor.Robotics.MowerInterface.G3
         {
             // This is cast to byte? while the property and the return type are ushort?, so the
             // boxed value must actually be a byte for the unboxing cast to succeed.
-            var configProcessingVariantObject =
-                (byte?)await GetPropertyValue(nameof(ConfigVariant),
+            return (byte?)await GetPropertyValue(nameof(ConfigVariant),
                     GetFeatureConfigVersionMessage,
                     ConfigVariantValue,
                     null,
                     cached);
-
-            return configProcessingVariantObject;
         }
 
         /// <inheritdoc />
@@ -957,9 +906,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
         {
             // Double quotes are removed because the value is placed inside a quoted string in the
             // command. A null version gives an empty value.
-            var success = await TryExecuteCommand(string.Format(SetFeatureConfigVersionStringMessage, configVersion?.Replace("\"", string.Empty)));
-
-            return success;
+            return await TryExecuteCommand(string.Format(SetFeatureConfigVersionStringMessage, configVersion?.Replace("\"", string.Empty)));
         }
 
         /// <inheritdoc />
@@ -972,10 +919,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
             // Major, Minor and Build map back to group, type and variant, matching
             // GetFeatureConfigVersion.
-            var success =
-                await TryExecuteCommand(string.Format(SetFeatureConfigVersionMessage, version.Major, version.Minor, version.Build));
-
-            return success;
+            return await TryExecuteCommand(string.Format(SetFeatureConfigVersionMessage, version.Major, version.Minor, version.Build));
         }
 
         /// <inheritdoc />
@@ -1040,10 +984,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
         /// <inheritdoc />
         public async Task<int?> GetNominalChargingCurrent()
         {
-            var response =
-                await SendHelper.Get<int?>(GetPSUNominalCurrentMessage, NominalCurrentValue, null);
-
-            return response;
+            return await SendHelper.Get<int?>(GetPSUNominalCurrentMessage, NominalCurrentValue, null);
         }
 
         /// <inheritdoc />
@@ -1059,9 +1000,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
         {
             var value = enabled ? 1 : 0;
 
-            var success = await TryExecuteCommand(string.Format(SetHeatSupervisionMessage, value));
-
-            return success;
+            return await TryExecuteCommand(string.Format(SetHeatSupervisionMessage, value));
         }
 
         /// <inheritdoc />
@@ -1099,15 +1038,12 @@ namespace JalveLor.Robotics.MowerInterface.G3
         /// <inheritdoc />
         public async Task<bool?> GetHeatSupervisionEnabled(bool cached = true)
         {
-            var enabled =
-                (bool?)await GetPropertyValue(
+            return (bool?)await GetPropertyValue(
                     nameof(HeatSupervisionEnabled),
                     GetHeatSupervisionMessage,
                     HeatSupervisionEnabledValue,
                     null,
                     cached);
-
-            return enabled;
         }
 
         /// <inheritdoc />
@@ -1767,9 +1703,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
                 _logger.Error("Unable to set time table.");
             }
             
-            var success = !response.Failed;
-
-            return success;
+            return !response.Failed;
         }
 
         private async Task<bool> SetCorridors(SnapshotModel snapshot)
