@@ -162,8 +162,7 @@ public class MowerStatus : ComponentBase,
                                                             cached: cached);
 
         // A missing MainState gives false here, not null, because null never equals BootState.
-        var value = mainState == BootState;
-        return value;
+        return mainState == BootState;
     }
 
     public async Task<bool?> GetIsInPowerUpState(bool cached = true)
@@ -274,11 +273,9 @@ public class MowerStatus : ComponentBase,
 
         // The value is taken as seconds. For example, 90 gives 00:01:30. The cast to int wraps
         // values above int.MaxValue into negative numbers.
-        var time = new TimeSpan(0,
-                                0,
-                                (int)seconds.Value);
-
-        return time;
+        return new TimeSpan(0,
+                            0,
+                            (int)seconds.Value);
     }
 
     /// <summary>
@@ -337,10 +334,8 @@ public class MowerStatus : ComponentBase,
 
     public async Task<bool?> CheckOperatorLoggedIn()
     {
-        var isLoggedIn = await this.SendHelper.GetNullableBoolean(@"Authentication.IsOperatorLoggedIn()",
-                                                                  @"operatorLoggedIn");
-
-        return isLoggedIn;
+        return await this.SendHelper.GetNullableBoolean(@"Authentication.IsOperatorLoggedIn()",
+                                                        @"operatorLoggedIn");
     }
 
     /// <summary>
