@@ -112,9 +112,8 @@ internal class ChargingSystem : ComponentBase, IChargingSystem
 
     public async Task<int?> GetBatteryCurrent(bool cached = true)
     {
-        var current = (int?)await GetPropertyValue(nameof(Current), BatteryCurrentMessage, BatteryCurrentValue, null, cached)
+        return (int?)await GetPropertyValue(nameof(Current), BatteryCurrentMessage, BatteryCurrentValue, null, cached)
             .ConfigureAwait(false);
-        return current;
     }
 
     /// <summary>
@@ -131,17 +130,14 @@ internal class ChargingSystem : ComponentBase, IChargingSystem
 
     public async Task<bool?> GetEnabled(bool cached = true)
     {
-        var enabled = (bool?)await GetPropertyValue(nameof(ChargingEnabled), ChargingEnabledMessage, ChargingEnabledValue, null, cached)
+        return (bool?)await GetPropertyValue(nameof(ChargingEnabled), ChargingEnabledMessage, ChargingEnabledValue, null, cached)
             .ConfigureAwait(false);
-        return enabled;
     }
 
     public async Task<bool?> GetPowerConnected(bool cached = true)
     {
-        var enabled =
-            (bool?)await GetPropertyValue(nameof(ChargingPowerConnected), ChargingPowerConnectedMessage, ChargingPowerConnectedValue, null, cached)
+        return (bool?)await GetPropertyValue(nameof(ChargingPowerConnected), ChargingPowerConnectedMessage, ChargingPowerConnectedValue, null, cached)
                 .ConfigureAwait(false);
-        return enabled;
     }
 
 
