@@ -210,8 +210,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
 
         public async Task<bool> SetHeatSupervision(bool enabled) {
             // Heat supervision is sent as 1 or 0 rather than True or False.
-            var result = await TryExecuteCommand(string.Format(SetHeatSupervisionMessage, enabled ? 1 : 0));
-            return result;
+            return await TryExecuteCommand(string.Format(SetHeatSupervisionMessage, enabled ? 1 : 0));
         }
 
         public async Task<bool?> GetHeatSupervisionEnabled(bool cached = true) {
@@ -393,8 +392,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
             var response = await SendHelper.ExecFunction(InitiateTemporaryPairingAutoSyncMessage, MainNode);
             // Short-circuits: if the command fails, no polling happens. The wait is fixed at 30 s
             // with no cancellation.
-            var result = !response.Failed && await IsLoopSensorSignalOk(LoopSensorQualityLowerLimit, 30_000, _frontLoopSensor, _rearLoopSensor, CancellationToken.None);
-            return result;
+            return !response.Failed && await IsLoopSensorSignalOk(LoopSensorQualityLowerLimit, 30_000, _frontLoopSensor, _rearLoopSensor, CancellationToken.None);
         }
 
         /// <summary>
@@ -467,8 +465,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
             }
 
             var connectedChargingStationSerial = await GetConnectedChargingStationSerialNumber();
-            var result = connectedChargingStationSerial == serialNumber;
-            return result;
+            return connectedChargingStationSerial == serialNumber;
         }
 
         /// <summary>
@@ -476,8 +473,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
         /// </summary>
         public async Task<bool> CheckIfChargingStationIsConnected() {
             var isConnected = await SendHelper.GetNullableBoolean(IsChargingStationConnectedMessage, IsChargingStationConnectedValue, MainNode);
-            var result = isConnected ?? false;
-            return result;
+            return isConnected ?? false;
         }
 
         private async Task<int?> GetConnectedChargingStationSerialNumber() {
@@ -489,8 +485,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
         /// </summary>
         public async Task<bool> ResetPeriodTime() {
             // 17000 is the get/set value which is most normal
-            var result = await SetPeriodTime((ushort)17_000);
-            return result;
+            return await SetPeriodTime((ushort)17_000);
         }
 
         public async Task<bool> SetPeriodTime(ushort periodTime) {
@@ -524,8 +519,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
 
             if (group == null || type == null || variant == null) return null;
 
-            var version = new Version(group.Value, type.Value, variant.Value);
-            return version;
+            return new Version(group.Value, type.Value, variant.Value);
         }
 
         public async Task<ushort?> GetFeatureConfigGroup(bool cached = true) {
@@ -1000,8 +994,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
         public async Task<CloneFileChecksum> GetCloneFileChecksumAsync(MowerCloneFileType fileType, CancellationToken? optionalCancellationToken = null) {
             var cancellationToken = optionalCancellationToken ?? CancellationToken.None;
             try {
-                var checksum = new CloneFileChecksum { FileType = fileType, Checksum = await GetChecksumAsync(fileType, cancellationToken) };
-                return checksum;
+                return new CloneFileChecksum { FileType = fileType, Checksum = await GetChecksumAsync(fileType, cancellationToken) };
             } catch (Exception e) {
                 _logger.Error($"Error occurred while handling {nameof(MowerCloneFileType)}: {fileType}");
                 _logger.Error(e);
