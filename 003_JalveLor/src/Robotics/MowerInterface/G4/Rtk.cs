@@ -204,7 +204,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
       // Convert.ToInt32 throws on non-numeric text, so a bad number raises instead of being
       // skipped by the list.
-      var gnssSatInfo = new SatelliteInfo
+      return new SatelliteInfo
       {
         GnssId = gnssType,
         SatelliteIdentifier = Convert.ToInt32(satelliteId.Value),
@@ -212,8 +212,6 @@ namespace JalveLor.Robotics.MowerInterface.G4
         Elevation = Convert.ToInt32(elevation.Value),
         SignalQualityIndicator = qualityIndicator
       };
-
-      return gnssSatInfo;
     }
 
     public async Task<bool> GetEposServiceEnabled()
