@@ -781,14 +781,12 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         private async Task<OperatingData> GetOperatingData()
         {
-            var operatingData = new OperatingData
+            return new OperatingData
             {
                 DeviceOperatingData = await GetDeviceOperatingData(),
                 MowerStatisticCounters = await GetStatisticCounters(),
                 MowerPublic = await GetMowerPublic()
             };
-
-            return operatingData;
         }
 
         /// <summary>
