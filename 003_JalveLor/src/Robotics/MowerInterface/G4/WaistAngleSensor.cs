@@ -78,16 +78,12 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         public async Task<bool?> GetIsCalibrated(bool cached = true)
         {
-            var isCalibrated = await SendHelper.Get<bool?>(IsCalibratedMessage, IsCalibratedValue, _mowerNode);
-
-            return isCalibrated;
+            return await SendHelper.Get<bool?>(IsCalibratedMessage, IsCalibratedValue, _mowerNode);
         }
 
         public async Task<bool?> GetIsCalibrating(bool cached = true)
         {
-            var isCalibrating = await SendHelper.Get<bool?>(IsCalibratingMessage, IsCalibratingValue, _mowerNode);
-
-            return isCalibrating;
+            return await SendHelper.Get<bool?>(IsCalibratingMessage, IsCalibratingValue, _mowerNode);
         }
 
         public async Task<bool> Calibrate(bool cached = true)
