@@ -127,8 +127,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
         private short GetPowerValue(sbyte powerPercentage)
         {
             // Convert from percent to absolute power value.
-            var power = (short) (MaxPower * ((float) powerPercentage / 100));
-            return power;
+            return (short) (MaxPower * ((float) powerPercentage / 100));
         }
     }
 }
