@@ -465,8 +465,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
         private short GetPowerValue(sbyte powerPercentage)
         {
             // Convert from percent to absolute power value.
-            var power = (short) (MaxPower * ((float) powerPercentage / 100));
-            return power;
+            return (short) (MaxPower * ((float) powerPercentage / 100));
         }
 
         private int ConvertToDegreeTenths(float angle)
@@ -486,8 +485,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
             // The cast applies before the multiply, so fractions are dropped: 12.7 degrees gives
             // 120, not 127.
-            var convertedAngle = (int) angle * AngleTenthsFactor;
-            return convertedAngle;
+            return (int) angle * AngleTenthsFactor;
         }
     }
 }
