@@ -38,7 +38,7 @@ internal class ChargingSystem : ComponentBase, IChargingSystem
     /// </summary>
     public async Task<List<ChargingResistanceHistoryItem>> GetChargingResistanceHistoryItems()
     {
-        var chargingCurrentHistoryItems = new List<ChargingResistanceHistoryItem>();
+        var chargingResistanceHistoryItems = new List<ChargingResistanceHistoryItem>();
 
         // If the length comes back as zero, no posts are requested and an empty list is returned.
         var numberOfItems = await
@@ -48,20 +48,20 @@ internal class ChargingSystem : ComponentBase, IChargingSystem
             var chargingResistanceHistoryPost =
                 await SendHelper.GetAll(string.Format(GetHistoryPostMessage, i)).ConfigureAwait(false);
 
-            var chargingCurrentHistoryItem = new ChargingResistanceHistoryItem();
+            var chargingResistanceHistoryItem = new ChargingResistanceHistoryItem();
 
             // Fields whose type does not match are left at their defaults, so an item is still
             // added even if its resistance or timestamp is missing.
             if (chargingResistanceHistoryPost[HistoryDataValue].TypedValue is ushort resistance)
-                chargingCurrentHistoryItem.Resistance = resistance;
+                chargingResistanceHistoryItem.Resistance = resistance;
 
             if (chargingResistanceHistoryPost[HistoryTimestampValue].TypedValue is uint timestamp)
-                chargingCurrentHistoryItem.Timestamp = timestamp.ToDateTime();
+                chargingResistanceHistoryItem.Timestamp = timestamp.ToDateTime();
 
-            chargingCurrentHistoryItems.Add(chargingCurrentHistoryItem);
+            chargingResistanceHistoryItems.Add(chargingResistanceHistoryItem);
         }
 
-        return chargingCurrentHistoryItems;
+        return chargingResistanceHistoryItems;
     }
 
     private const string BatteryCurrentMessage = "HeatDetector.GetBatteryCurrent()";

@@ -48,7 +48,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
 
         public async Task<List<ChargingResistanceHistoryItem>> GetChargingResistanceHistoryItems()
         {
-            var chargingCurrentHistoryItems = new List<ChargingResistanceHistoryItem>();
+            var chargingResistanceHistoryItems = new List<ChargingResistanceHistoryItem>();
             // The history is fetched one post per request, so a long history costs one round trip
             // per entry.
             var numberOfItems = await SendHelper.Get<int>(GetHeatDetectorHistoryLengthMessage, HistoryLengthValue);
@@ -58,24 +58,24 @@ namespace JalveLor.Robotics.MowerInterface.G4
                 var responseValues =
                     await SendHelper.GetAll(string.Format(GetHistoryPostMessage, i));
 
-                var chargingCurrentHistoryItem = new ChargingResistanceHistoryItem();
+                var chargingResistanceHistoryItem = new ChargingResistanceHistoryItem();
 
                 // Fields whose typed value is not the expected ushort or uint are left at their
                 // defaults, and the item is still added.
                 if (responseValues[HistoryDataValue].TypedValue is ushort resistance)
                 {
-                    chargingCurrentHistoryItem.Resistance = resistance;
+                    chargingResistanceHistoryItem.Resistance = resistance;
                 }
 
                 if (responseValues[HistoryTimestampValue].TypedValue is uint timestamp)
                 {
-                    chargingCurrentHistoryItem.Timestamp = timestamp.ToDateTime();
+                    chargingResistanceHistoryItem.Timestamp = timestamp.ToDateTime();
                 }
 
-                chargingCurrentHistoryItems.Add(chargingCurrentHistoryItem);
+                chargingResistanceHistoryItems.Add(chargingResistanceHistoryItem);
             }
 
-            return chargingCurrentHistoryItems;
+            return chargingResistanceHistoryItems;
         }
 
         public async Task<bool> GetResistanceTestAvailable()
