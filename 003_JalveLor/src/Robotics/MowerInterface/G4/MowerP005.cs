@@ -15,25 +15,25 @@ public class MowerP005 : MowerG4
 
     public MowerP005(SendHelper sendHelper, Version mainBoardType) : base(sendHelper)
     {
-        MowerNode chargingDockBleId;
-        var chargingDockWifiId = new MowerNode(51, "WifiBle", null);
-        var chargingDockHotspotId = new MowerNode(40, "MainInstaller", null);
+        MowerNode bleNode;
+        var wifiBleNode = new MowerNode(51, "WifiBle", null);
+        var mainInstallerNode = new MowerNode(40, "MainInstaller", null);
         // Main board 20.15 has a separate BLE peripheral node and gets no WifiBle component. On
         // any other board, Bluetooth goes through the WifiBle node, so WifiBle is only created on
         // that path.
         if (mainBoardType.IsEqualTo(20, 15))
         {
-            chargingDockBleId = new MowerNode(37, "BLEPeripheral", null);
+            bleNode = new MowerNode(37, "BLEPeripheral", null);
         }
         else
         {
-            chargingDockBleId = chargingDockWifiId;
-            WifiBle = new WifiBle(chargingDockBleId, SendHelper);
+            bleNode = wifiBleNode;
+            WifiBle = new WifiBle(bleNode, SendHelper);
         }
 
         // The BLE node passed here is whichever one the board check picked, so the info class and
         // BlueTooth below always address the same node.
-        MowerInfo = new MowerInfoP005(SendHelper, MainNode, chargingDockHotspotId, null, null, null, null, null, null, null, null, chargingDockBleId,
+        MowerInfo = new MowerInfoP005(SendHelper, MainNode, mainInstallerNode, null, null, null, null, null, null, null, null, bleNode,
             null, null, true, ExpireOneSecond);
         FrostSensor = new FrostSensor(sendHelper, MainNode);
         Security = new NoTheftSecurity(SendHelper, null, MainNode, MainNode);
@@ -56,10 +56,10 @@ public class MowerP005 : MowerG4
         CuttingHeightMotor = new CuttingHeightMotor(MowerInfo.GetMowerState, SendHelper, MainNode, MainNode, cacheEnabled: true, Expire200Ms, 40);
         CuttingDiskMotorA = new CuttingDiskMotor(MowerInfo.GetMowerState, SendHelper, MainNode, MainNode, cacheEnabled: true, ExpireOneSecond);
         StopButton = new StopButton(SendHelper, MainNode);
-        Firmware = new Firmware(SendHelper, MainNode, chargingDockHotspotId);
+        Firmware = new Firmware(SendHelper, MainNode, mainInstallerNode);
         ChargingSystem = new ChargingSystem(SendHelper, null);
-        BlueTooth = new BlueTooth(chargingDockBleId, SendHelper);
-        MowerStatus = new MowerStatusP005(SendHelper, MainNode, MainNode, chargingDockHotspotId, cacheEnabled: true, Expire200Ms,
+        BlueTooth = new BlueTooth(bleNode, SendHelper);
+        MowerStatus = new MowerStatusP005(SendHelper, MainNode, MainNode, mainInstallerNode, cacheEnabled: true, Expire200Ms,
             new OperatingStatisticsP005(MainNode, SendHelper, true, Expire200Ms));
         Fota = new Fota(SendHelper, MainNode, true, Expire500Ms);
     }

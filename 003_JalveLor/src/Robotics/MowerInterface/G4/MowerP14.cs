@@ -21,7 +21,7 @@ public class MowerP14 : MowerG4
     public MowerP14(SendHelper sendHelper, byte deviceType) : base(sendHelper)
     {
         var bmsNode = new MowerNode(42, "BMS", null);
-        var chargingDockHotspotId = new MowerNode(40, "MainInstaller", null);
+        var mainInstallerNode = new MowerNode(40, "MainInstaller", null);
         var comboardNode = new MowerNode(36, "ComBoard", null);
         var motorControlNode = new MowerNode(39, "MotorControl", null);
         var cuttingMotorNode = new MowerNode(45, "CuttingMotor", null);
@@ -41,15 +41,15 @@ public class MowerP14 : MowerG4
         var accessoryNode = new MowerNode(50, "AccessoryHub", null);
         var radarNode = new MowerNode(52, "Radar", null);
         var rtkMowerNode = new MowerNode(46, "RTKMower", null);
-        var chargingDockBleId = new MowerNode(51, "WifiBle", null);
+        var bleNode = new MowerNode(51, "WifiBle", null);
 
         // Kept so GetCuttingDiskMotorsForGroup can repeat the same rear-only check after
         // construction.
         _deviceType = deviceType;
-        MowerInfo = new MowerInfo(SendHelper, MainNode, chargingDockHotspotId, bmsNode, comboardNode, motorControlNodes, new List<MowerNode>(), loopSensorNodes,
-            new List<MowerNode>(), null, null, chargingDockBleId, null, rtkMowerNode, accessoryNode, radarNode, null, true, ExpireOneSecond);
-        MowerStatus = new MowerStatusP14(SendHelper, MainNode, bmsNode, chargingDockHotspotId,null);
-        Firmware = new Firmware(SendHelper, MainNode, chargingDockHotspotId);
+        MowerInfo = new MowerInfo(SendHelper, MainNode, mainInstallerNode, bmsNode, comboardNode, motorControlNodes, new List<MowerNode>(), loopSensorNodes,
+            new List<MowerNode>(), null, null, bleNode, null, rtkMowerNode, accessoryNode, radarNode, null, true, ExpireOneSecond);
+        MowerStatus = new MowerStatusP14(SendHelper, MainNode, bmsNode, mainInstallerNode,null);
+        Firmware = new Firmware(SendHelper, MainNode, mainInstallerNode);
         LoopSensorA = new IndependentLoopSensor(SendHelper, frontLoopNode, FrontLeftLoopSensorIndex, true, Expire200Ms);
         LoopSensorB = new IndependentLoopSensor(SendHelper, frontLoopNode, FrontCenterLoopSensorIndex, true, Expire200Ms);
         LoopSensorC = new IndependentLoopSensor(SendHelper, frontLoopNode, FrontRightLoopSensorIndex, true, Expire200Ms);
@@ -61,7 +61,7 @@ public class MowerP14 : MowerG4
         SoundUnit = new SoundUnit(SendHelper, MainNode, true, Expire200Ms);
         BatteryA = new BatteryP16(SendHelper, MainNode, bmsNode, true, ExpireOneSecond);
         Keypad = new KeypadP14(MowerInfo.GetMowerState, SendHelper);
-        BlueTooth = new BlueTooth(chargingDockBleId, SendHelper);
+        BlueTooth = new BlueTooth(bleNode, SendHelper);
         LiftSensorA = new LiftSensor(SendHelper, MainNode, MagneticSensorPosition.Front, 1);
         WheelMotorA = new WheelMotor(MowerInfo.GetMowerState, SendHelper, motorControlNode, MainNode, isFront: false, true, Expire500Ms);
         // On rear-only devices the main disk motor drives the Rear position, otherwise Front.
@@ -94,7 +94,7 @@ public class MowerP14 : MowerG4
         Rtk = new Rtk(MowerInfo.GetMowerState, SendHelper, rtkMowerNode, MainNode);
         ChargingSystem = new ChargingSystem(SendHelper, bmsNode);
         Radar = new Radar(sendHelper, radarNode, MainNode);
-        WifiBle = new WifiBle(chargingDockBleId, SendHelper);
+        WifiBle = new WifiBle(bleNode, SendHelper);
     }
 
     public override void HandleEvent(string family, string command, IResponse e = null)

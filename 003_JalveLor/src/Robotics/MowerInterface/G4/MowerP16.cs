@@ -21,7 +21,7 @@ public class MowerP16 : MowerG4
     public MowerP16(SendHelper sendHelper) : base(sendHelper)
     {
         var bmsNode = new MowerNode(42, "BMS", null);
-        var chargingDockHotspotId = new MowerNode(40, "MainInstaller", null);
+        var mainInstallerNode = new MowerNode(40, "MainInstaller", null);
         var comboardNode = new MowerNode(36, "ComBoard", null);
         var motorControlNode = new MowerNode(39, "MotorControl", null);
         var frontLoopNode = new MowerNode(43, "LoopReceiver_F", null);
@@ -33,17 +33,17 @@ public class MowerP16 : MowerG4
         };
         // Bluetooth uses the separate BLE peripheral node; this model has no WifiBle component and
         // no HandleEvent override.
-        var chargingDockBleId = new MowerNode(37, "BLEPeripheral", null);
+        var bleNode = new MowerNode(37, "BLEPeripheral", null);
         var hmiNode = new MowerNode(32, "HMI", null);
 
         // The only motor-control node listed is the one that also drives cutting, so the
         // cutting-disk list is empty.
-        MowerInfo = new MowerInfoP16(SendHelper, MainNode, chargingDockHotspotId, bmsNode, comboardNode,
+        MowerInfo = new MowerInfoP16(SendHelper, MainNode, mainInstallerNode, bmsNode, comboardNode,
             new List<MowerNode>
             {
                 motorControlNode
             },
-            new List<MowerNode>(), loopSensorNodes, new List<MowerNode>(), null, null, chargingDockBleId, null, null, true, ExpireOneSecond);
+            new List<MowerNode>(), loopSensorNodes, new List<MowerNode>(), null, null, bleNode, null, null, true, ExpireOneSecond);
         FrostSensor = new FrostSensor(sendHelper, MainNode);
 
         Security = new Security(SendHelper, null, motorControlNode, MainNode);
@@ -71,13 +71,13 @@ public class MowerP16 : MowerG4
         CuttingDiskMotorA = new CuttingDiskMotor(MowerInfo.GetMowerState, SendHelper, motorControlNode, MainNode, cacheEnabled: true, ExpireOneSecond,
             ImbalancedBladeDetectorGroupMain, motorsForCuttingDisc);
         TiltSensorA = new TiltSensor(SendHelper, MainNode);
-        MowerStatus = new MowerStatusP16(SendHelper, MainNode, bmsNode, chargingDockHotspotId, cacheEnabled: true, Expire200Ms);
+        MowerStatus = new MowerStatusP16(SendHelper, MainNode, bmsNode, mainInstallerNode, cacheEnabled: true, Expire200Ms);
         ComBoard = new ComBoard(comboardNode, SendHelper, cacheEnabled: true, Expire200Ms);
         Gps = new Gps(MowerInfo.GetMowerState, SendHelper, MainNode, comboardNode, cacheEnabled: true, Expire200Ms);
         SoundUnit = new SoundUnit(SendHelper, MainNode, cacheEnabled: true, Expire200Ms);
         StopButton = new StopButton(SendHelper, MainNode);
-        Firmware = new Firmware(SendHelper, MainNode, chargingDockHotspotId);
-        BlueTooth = new BlueTooth(chargingDockBleId, SendHelper);
+        Firmware = new Firmware(SendHelper, MainNode, mainInstallerNode);
+        BlueTooth = new BlueTooth(bleNode, SendHelper);
         Keypad = new KeypadP16(MowerInfo.GetMowerState, SendHelper, true, Expire200Ms);
         // The display is reached through the dedicated HMI node, which is passed to the info class
         // as null.

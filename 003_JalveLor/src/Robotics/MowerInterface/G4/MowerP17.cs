@@ -17,7 +17,7 @@ public class MowerP17 : MowerG4
     public MowerP17(SendHelper sendHelper) : base(sendHelper)
     {
         var bmsNode = new MowerNode(42, "BMS", null);
-        var chargingDockHotspotId = new MowerNode(40, "MainInstaller", null);
+        var mainInstallerNode = new MowerNode(40, "MainInstaller", null);
         var comboardNode = new MowerNode(36, "ComBoard", null);
         var motorControlNode = new MowerNode(39, "MotorControl", null);
         var cuttingMotorNode = new MowerNode(45, "CuttingMotor", null);
@@ -42,7 +42,7 @@ public class MowerP17 : MowerG4
         };
         // This single WifiBle node serves both Bluetooth and Wi-Fi, and is also passed to the info
         // class as the BLE node.
-        var chargingDockWifiId = new MowerNode(51, "WifiBle", null);
+        var wifiBleNode = new MowerNode(51, "WifiBle", null);
         var accessoryNode = new MowerNode(50, "AccessoryHub", null);
         var radarNode = new MowerNode(52, "Radar", null);
         var rtkMowerNode = new MowerNode(46, "RTKMower", null);
@@ -50,8 +50,8 @@ public class MowerP17 : MowerG4
 
         // The accessory, radar and vision nodes are passed only to the info class here; the vision
         // node has no component of its own.
-        MowerInfo = new MowerInfo(SendHelper, MainNode, chargingDockHotspotId, bmsNode, comboardNode, motorControlNodes, magneticSensorNodes,
-            loopSensorNodes, new List<MowerNode>(), null, null, chargingDockWifiId, null, rtkMowerNode, accessoryNode, radarNode, visionNode, true, ExpireOneSecond);
+        MowerInfo = new MowerInfo(SendHelper, MainNode, mainInstallerNode, bmsNode, comboardNode, motorControlNodes, magneticSensorNodes,
+            loopSensorNodes, new List<MowerNode>(), null, null, wifiBleNode, null, rtkMowerNode, accessoryNode, radarNode, visionNode, true, ExpireOneSecond);
         FrostSensor = new FrostSensor(sendHelper, MainNode);
         LoopSensorA = new IndependentLoopSensor(SendHelper, frontLoopNode, FrontLeftLoopSensorIndex, true, Expire200Ms);
         LoopSensorB = new IndependentLoopSensor(SendHelper, frontLoopNode, FrontCenterLoopSensorIndex, true, Expire200Ms);
@@ -81,7 +81,7 @@ public class MowerP17 : MowerG4
         CuttingDiskMotorB = new CuttingDiskMotor(MowerInfo.GetMowerState, SendHelper, cuttingMotorNode, MainNode, cacheEnabled: true, ExpireOneSecond,
             ImbalancedBladeDetectorGroupEdge, motorsForRearDisc);
         CuttingHeightMotor = new CuttingHeightMotor(MowerInfo.GetMowerState, SendHelper, motorControlNode, MainNode, cacheEnabled: true, Expire200Ms, 30);
-        MowerStatus = new MowerStatus(SendHelper, MainNode, bmsNode ,chargingDockHotspotId, null);
+        MowerStatus = new MowerStatus(SendHelper, MainNode, bmsNode ,mainInstallerNode, null);
         Radar = new Radar(sendHelper, radarNode, MainNode);
         BatteryA = new BatteryP16(SendHelper, MainNode, bmsNode, true, ExpireOneSecond);
         TiltSensorA = new TiltSensor(SendHelper, MainNode);
@@ -89,20 +89,20 @@ public class MowerP17 : MowerG4
         StopButton = new StopButton(SendHelper, MainNode);
         Display = new Display(SendHelper, MainNode);
         JogWheel = new JogWheel(SendHelper, MainNode);
-        BlueTooth = new BlueTooth(chargingDockWifiId, SendHelper);
+        BlueTooth = new BlueTooth(wifiBleNode, SendHelper);
         // Settings is created after the loop sensors, because the casts need A and D to already be
         // IndependentLoopSensor instances.
         Settings = new MowerSettings(MainNode, (IndependentLoopSensor)LoopSensorA, (IndependentLoopSensor)LoopSensorD, SendHelper);
-        WifiBle = new WifiBle(chargingDockWifiId, sendHelper);
+        WifiBle = new WifiBle(wifiBleNode, sendHelper);
         ComBoard = new ComBoard(comboardNode, SendHelper, cacheEnabled: true, Expire200Ms);
         Gps = new Gps(MowerInfo.GetMowerState, SendHelper, MainNode, comboardNode, cacheEnabled: true, Expire200Ms);
         Rtk = new Rtk(MowerInfo.GetMowerState, SendHelper, rtkMowerNode, MainNode);
         // Radio and Rtk share the RTK mower node.
         Radio = new Radio(MowerInfo.GetMowerState, SendHelper, rtkMowerNode);
         Headlights = new HeadlightsP21(sendHelper, MainNode);
-        Led = new LedP21(sendHelper, MainNode, chargingDockHotspotId);
+        Led = new LedP21(sendHelper, MainNode, mainInstallerNode);
         ChargingSystem = new ChargingSystem(SendHelper, bmsNode);
-        Firmware = new Firmware(SendHelper, MainNode, chargingDockHotspotId);
+        Firmware = new Firmware(SendHelper, MainNode, mainInstallerNode);
     }
 
     public override void HandleEvent(string family, string command, IResponse e = null)
