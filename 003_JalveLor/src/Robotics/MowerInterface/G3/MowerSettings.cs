@@ -1313,7 +1313,7 @@ namespace JalveLor.Robotics.MowerInterface.G3
             }
 
             // Values of 9 or less are already treated as a step and are sent unchanged.
-            if ((int?)cuttingHeight > 9)
+            if (cuttingHeight > 9)
             {
                 // Values above 9 are taken as a height rather than a step and converted to a step
                 // index. Example: 20 gives (20-20)/5+1 = 1, 35 gives 4, 60 gives 9. Values of 9 or
