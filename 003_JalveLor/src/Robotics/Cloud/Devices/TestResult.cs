@@ -190,7 +190,7 @@ namespace JalveLor.Robotics.Cloud.Devices
         /// <param name="fingerprint">The device fingerprint to take the identifiers from.</param>
         public void AddOrUpdateFingerprint(JalveLor.Robotics.Models.Snapshot.DeviceInformation.Fingerprint fingerprint)
         {
-           var _fing = new Dictionary<string, string>
+           var identifiers = new Dictionary<string, string>
             {
                 { "serialnumber", fingerprint.Serialnumber },
                 { "mainboarduid", fingerprint.MainBoardUId },
@@ -200,7 +200,7 @@ namespace JalveLor.Robotics.Cloud.Devices
             };
             // The dictionary is replaced rather than merged, so keys set earlier and defaults are
             // dropped; ClearFingerprint still restores the defaults afterwards.
-            _fingerprint = _fing;
+            _fingerprint = identifiers;
         }
 
         public string GetFilenameWithoutExtension()
