@@ -817,9 +817,9 @@ namespace JalveLor.Robotics.Cloud.Devices
 
             var dict = new Dictionary<string, string>();
 
-            foreach (var destop in (JObject)item[property])
+            foreach (var entry in (JObject)item[property])
             {
-                dict.Add(destop.Key, destop.Value.ToString());
+                dict.Add(entry.Key, entry.Value.ToString());
             }
 
             return dict;
