@@ -735,7 +735,7 @@ namespace JalveLor.Robotics.Cloud.Devices
 
             foreach (var tc in (JArray)item[property])
             {
-                var tcc = new TestCase()
+                var testCase = new TestCase()
                 {
                     Id = AssertType<string>(tc, "id", JTokenType.String),
                     Name = AssertType<string>(tc, "name", JTokenType.String),
@@ -772,7 +772,7 @@ namespace JalveLor.Robotics.Cloud.Devices
                     })
                 };
 
-                tests.Add(tcc);
+                tests.Add(testCase);
             }
 
             return tests;
