@@ -77,14 +77,14 @@ namespace JalveLor.Robotics {
                 }
 
                 // Runs for every node, including the BMS node.
-                var partData2 = await _driveUnitDeviceInfo.GetPartDataForNodeAsync(new MowerNode(node));
-                if (partData2 != null)
+                var nodePart = await _driveUnitDeviceInfo.GetPartDataForNodeAsync(new MowerNode(node));
+                if (nodePart != null)
                 {
                     var positionDescription = node.Name;
                     // The node name is the position. When it is blank, the part's article number
                     // is used instead.
-                    partData2.State.Add("positionDescription", string.IsNullOrWhiteSpace(positionDescription) ? partData2.HID.ArticleNumber : positionDescription);
-                    parts.Add(partData2);
+                    nodePart.State.Add("positionDescription", string.IsNullOrWhiteSpace(positionDescription) ? nodePart.HID.ArticleNumber : positionDescription);
+                    parts.Add(nodePart);
                 }
             }
 
