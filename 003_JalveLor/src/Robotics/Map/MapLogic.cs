@@ -605,8 +605,8 @@ public class MapLogic
 
     private async Task<bool> SaveToGpsMemoryAsync()
     {
-        var resultEraseGpsMemory = await SaveGpsMemoryToDeviceAsync(_device).ConfigureAwait(false);
-        if (resultEraseGpsMemory.ResponseResult == ResponseResult.Ok)
+        var resultSaveGpsMemory = await SaveGpsMemoryToDeviceAsync(_device).ConfigureAwait(false);
+        if (resultSaveGpsMemory.ResponseResult == ResponseResult.Ok)
             return true;
 
         _logger.Error("Could not save map data to GPS memory");
