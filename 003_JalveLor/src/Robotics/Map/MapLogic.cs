@@ -338,22 +338,22 @@ public class MapLogic
             var numberOfPages = MowerMap.BlockSize/PacketSizeMap;
             for (var pageIndex = 0; pageIndex < numberOfPages; pageIndex++)
             {
-                var responseMapBock = await _device.SendAsync($"GPSMapCommands.GetGPSMapBlockData(index:{blockIndex}, offset:{pageIndex * PacketSizeMap}, size:{PacketSizeMap})", token, 300, false).ConfigureAwait(false);
+                var responseMapBlock = await _device.SendAsync($"GPSMapCommands.GetGPSMapBlockData(index:{blockIndex}, offset:{pageIndex * PacketSizeMap}, size:{PacketSizeMap})", token, 300, false).ConfigureAwait(false);
 
-                while (responseMapBock.ResponseResult != ResponseResult.Ok && attempts < 5)
+                while (responseMapBlock.ResponseResult != ResponseResult.Ok && attempts < 5)
                 {
-                    responseMapBock = await _device.SendAsync($"GPSMapCommands.GetGPSMapBlockData(index:{blockIndex}, offset:{pageIndex * PacketSizeMap}, size:{PacketSizeMap})", token, 300, false).ConfigureAwait(false);
-                    _logger.Warn($"Failed to get GPSMapBlockData from index {blockIndex}, ResponseResult: {responseMapBock.ResponseResult}");
+                    responseMapBlock = await _device.SendAsync($"GPSMapCommands.GetGPSMapBlockData(index:{blockIndex}, offset:{pageIndex * PacketSizeMap}, size:{PacketSizeMap})", token, 300, false).ConfigureAwait(false);
+                    _logger.Warn($"Failed to get GPSMapBlockData from index {blockIndex}, ResponseResult: {responseMapBlock.ResponseResult}");
                     attempts++;
                 }
 
-                if (responseMapBock.ResponseResult != ResponseResult.Ok)
+                if (responseMapBlock.ResponseResult != ResponseResult.Ok)
                 {
                     throw new MapParseException(
-                        $"Failed to get GPSMapBlockData from index {blockIndex}, ResponseResult: {responseMapBock.ResponseResult}");
+                        $"Failed to get GPSMapBlockData from index {blockIndex}, ResponseResult: {responseMapBlock.ResponseResult}");
                 }
 
-                dynamic blockDataPack = responseMapBock["blockdata"];
+                dynamic blockDataPack = responseMapBlock["blockdata"];
                 byte[] data = blockDataPack;
 
                 // Copies only as many bytes as the device returned, so a short page leaves the
