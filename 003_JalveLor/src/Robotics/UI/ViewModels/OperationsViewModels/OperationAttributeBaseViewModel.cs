@@ -212,7 +212,7 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        private void ParameterViewModelChanged(object? a, PropertyChangedEventArgs e)
+        private void ParameterViewModelChanged(object? sender, PropertyChangedEventArgs e)
         {
             // The parameter's change is matched by the name "Edited". Other property changes are
             // ignored.
