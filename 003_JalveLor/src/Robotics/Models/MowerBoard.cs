@@ -34,7 +34,7 @@ public record MowerBoard
         _NodeName = nodeName;
         _BoardType = new Version(boardType);
         // An unparsable serial quietly becomes 0 instead of throwing.
-        _SerialNumber = (ulong)(ulong.TryParse(serialNumber, out ulong parsedSerialNumber) ? parsedSerialNumber : 0);
+        _SerialNumber = ulong.TryParse(serialNumber, out ulong parsedSerialNumber) ? parsedSerialNumber : 0;
         // Parse throws on bad text; Unspecified times are treated as local before conversion to
         // UTC.
         _ProductionDate = DateTime.Parse(productionDate).ToUniversalTime();
