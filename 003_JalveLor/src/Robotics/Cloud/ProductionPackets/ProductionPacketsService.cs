@@ -46,8 +46,7 @@ namespace JalveLor.Robotics.Cloud.ProductionPackets
                     var responseBody = await responseMessage.Content.ReadAsStringAsync();
                     // A success body of JSON "null" deserializes to null, so null comes back for
                     // both an empty body and a failed request.
-                    IEnumerable<ProductionPacket> res = JsonConvert.DeserializeObject<IEnumerable<ProductionPacket>>(responseBody);
-                    return res;
+                    return JsonConvert.DeserializeObject<IEnumerable<ProductionPacket>>(responseBody);
                 }
                 else
                 {
