@@ -30,8 +30,7 @@ namespace JalveLor.Robotics.Cloud.Devices
         {
             // Any JSON that deserializes is accepted, so this writer can claim bodies meant for
             // other formats if it comes first in the list.
-            var bodyObj = JsonConvert.DeserializeObject<SnapshotModel>(body);
-            return bodyObj;
+            return JsonConvert.DeserializeObject<SnapshotModel>(body);
         }
 
         public async Task SendAsync(IResourceContainer container, System.Threading.CancellationToken cancel)
