@@ -209,9 +209,7 @@ public class ErrorCodeService
                     throw new JalveLorHttpContentEmptyException($"Response content was empty from {url}");
                 }
 
-                var errorCodeBase = JsonConvert.DeserializeObject<ErrorCodeModel>(strContent);
-                    
-                return errorCodeBase;
+                return JsonConvert.DeserializeObject<ErrorCodeModel>(strContent);
             }
             else
             {
