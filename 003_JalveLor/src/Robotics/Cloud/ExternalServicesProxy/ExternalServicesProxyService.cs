@@ -96,8 +96,7 @@ namespace JalveLor.Robotics.Cloud.ExternalServicesProxy
                 }
 
                 var responseStream = await httpResponse.Content.ReadAsStreamAsync();
-                var mowerName = responseStream.DeserializeJsonStream<MinimalIprRecord>();
-                return mowerName;
+                return responseStream.DeserializeJsonStream<MinimalIprRecord>();
             }
             catch (Exception ex)
             {
