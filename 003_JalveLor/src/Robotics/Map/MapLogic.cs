@@ -365,7 +365,7 @@ public class MapLogic
                 }
             }
 
-            GetValuesFromBlock(MowerMap.MapWidthAndHeight, blockList, blockIndex, blockData, grassLayer);
+            SetValuesFromBlock(MowerMap.MapWidthAndHeight, blockList, blockIndex, blockData, grassLayer);
         }
 
         // Runs after every block has widened the outer points.
@@ -443,7 +443,7 @@ public class MapLogic
     /// first. For example, with BlockSize 256 (side 16) and map width 512 there are 32 blocks per
     /// row, so block 33 starts at x 16, y 16.
     /// </summary>
-    private void GetValuesFromBlock(int mapWidth, ushort[] blockList, int blockIndex, byte[] blockData, MapLayer grassLayer)
+    private void SetValuesFromBlock(int mapWidth, ushort[] blockList, int blockIndex, byte[] blockData, MapLayer grassLayer)
     {
         var blocksInMapRow = mapWidth / (int)Math.Sqrt(MowerMap.BlockSize);
         int blockRowStart = (blockList[blockIndex] % blocksInMapRow) * (int)Math.Sqrt(MowerMap.BlockSize);
