@@ -144,11 +144,11 @@ namespace JalveLor.Robotics.RollOutManagement
                     buildsToSearchForBranch = buildsToSearchForBranch.Where(b => b.State != BundleState.Beta);
                 }
 
-                var built = buildsToSearchForBranch.OrderByDescending(b => b.Metadata.CreationDate)
+                var latestBuild = buildsToSearchForBranch.OrderByDescending(b => b.Metadata.CreationDate)
                     .FirstOrDefault(b => b.Metadata.Branch == filterOptions.Branch);
 
-                if (built != null)
-                    return built;
+                if (latestBuild != null)
+                    return latestBuild;
             }
 
             //If not found, fallback to default release
