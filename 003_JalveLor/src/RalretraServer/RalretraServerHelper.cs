@@ -68,7 +68,7 @@ public static class RalretraServerHelper
         // every list.
         foreach (var (familyName, familyModel) in nativeAttributesJson.Families)
         {
-            foreach (var (attributeName, attributeParametersModelModel) in familyModel.Attributes)
+            foreach (var (attributeName, attributeParametersModel) in familyModel.Attributes)
             {
                 // Matching is by family and name together, so the same attribute name in two
                 // families is kept apart.
@@ -78,7 +78,7 @@ public static class RalretraServerHelper
                     throw new RalretraServerParseException($"Could not find attribute/list with name={familyName}.{attributeName} in Ralretra-definition {ralretraModel.Version}");
                 }
 
-                attributes.Add(ConvertWithValues(ralretraAttribute, familyName, attributeName, attributeParametersModelModel));
+                attributes.Add(ConvertWithValues(ralretraAttribute, familyName, attributeName, attributeParametersModel));
             }
 
             foreach (var (listName, listModel) in familyModel.Lists)
@@ -106,7 +106,7 @@ public static class RalretraServerHelper
         var attributes = new List<RalretraAttribute>();
         foreach (var (indexString, indexModel) in listModel)
         {
-            foreach (var (attributeName, attributeParametersModelModel) in indexModel)
+            foreach (var (attributeName, attributeParametersModel) in indexModel)
             {
                 // List members are looked up in the list's family among the plain attribute
                 // definitions, not inside the list definition itself.
@@ -116,7 +116,7 @@ public static class RalretraServerHelper
                     throw new RalretraServerParseException($"Could not find attribute with name={ralretraAttributeList.Family}.{attributeName} in Ralretra-definition {ralretraModel.Version}");
                 }
 
-                attributes.Add(ConvertWithValues(ralretraAttribute, ralretraAttributeList.Family, attributeName, attributeParametersModelModel, indexString));
+                attributes.Add(ConvertWithValues(ralretraAttribute, ralretraAttributeList.Family, attributeName, attributeParametersModel, indexString));
             }
         }
 
