@@ -174,14 +174,14 @@ public static class RalretraServerHelper
     {
         // Enum values are matched on the value's string form, so a JSON number can also select an
         // enum entry if the enum accepts it.
-        if (ralretraArgument.Type.IsEnum && ralretraArgument.Type.TryConvertToRalretraEnumValue(objectValue.ToString(), out var result0))
+        if (ralretraArgument.Type.IsEnum && ralretraArgument.Type.TryConvertToRalretraEnumValue(objectValue.ToString(), out var enumValue))
         {
-            return result0;
+            return enumValue;
         }
 
-        if (ralretraArgument.Type.TryConvertToIntegerType(objectValue, out var result1))
+        if (ralretraArgument.Type.TryConvertToIntegerType(objectValue, out var integerValue))
         {
-            return result1;
+            return integerValue;
         }
 
         // Strings are accepted only for UCS2/Ascii and booleans only for Bool/Bit; UnixTime takes
