@@ -455,8 +455,8 @@ namespace JalveLor.RalretraServer
                         _jsonStringBuilder.Append(commandString.Replace(NativeAttributesSetPrefix, "").Replace(NativeAttributesApplyPrefix, ""));
                         while (stream.DataAvailable)
                         {
-                            var tempBytesRead2 = await stream.ReadAsync(readBuffer, 0, readBuffer.Length);
-                            _jsonStringBuilder.Append(_encoding.GetString(readBuffer, 0, tempBytesRead2));
+                            var moreBytesRead = await stream.ReadAsync(readBuffer, 0, readBuffer.Length);
+                            _jsonStringBuilder.Append(_encoding.GetString(readBuffer, 0, moreBytesRead));
                         }
                         response = await HandleNativeAttributesSetCommandAsync(_jsonStringBuilder.ToString(), setMethod);
                         _jsonStringBuilder.Clear();
