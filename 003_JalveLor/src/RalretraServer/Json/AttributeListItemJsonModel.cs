@@ -19,9 +19,9 @@ public class AttributeListItemJsonModel : Attributes
     /// </summary>
     public AttributeListItemJsonModel(JObject listItemObject) : base()
     {
-        foreach (var (attrName, objectAtttribute) in listItemObject)
+        foreach (var (attrName, attrToken) in listItemObject)
         {
-            var parameters = objectAtttribute.CastOrThrow<JObject>(attrName);
+            var parameters = attrToken.CastOrThrow<JObject>(attrName);
             Add(attrName, new AttributeParameters(parameters));
         }
     }
