@@ -106,11 +106,11 @@ namespace JalveLor.TestSuite
                         bool isBoolean = checkValue is bool;
                         if (isBoolean)
                         {
-                           bool checkValue1 = (bool)checkValue;
+                           bool boolCheckValue = (bool)checkValue;
                            // A bool check value turns Value into an int before retrying with 1 or
                            // 0, and that change to Value persists after the call.
                            Value = (int)Value;
-                           Check(checkValue1 ? 1 : 0);
+                           Check(boolCheckValue ? 1 : 0);
                            return;
                         }
 
