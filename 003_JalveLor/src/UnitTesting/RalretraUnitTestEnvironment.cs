@@ -176,8 +176,8 @@ namespace JalveLor.UnitTesting
                 model = nodeOnAlleZo.Model;
             }
 
-            var command1 = model.Elements.FirstOrDefault(element => element.Family == family && element.Command == command);
-            if (command1 == null)
+            var commandElement = model.Elements.FirstOrDefault(element => element.Family == family && element.Command == command);
+            if (commandElement == null)
             {
                 return false;
             }
@@ -186,7 +186,7 @@ namespace JalveLor.UnitTesting
             {
                 // In-parameters must match the model in count and order, compared
                 // case-insensitively.
-                if (!command1.InParameters.Keys.Select(x => x.ToLower()).ToList().SequenceEqual(inParametersLowerCase))
+                if (!commandElement.InParameters.Keys.Select(x => x.ToLower()).ToList().SequenceEqual(inParametersLowerCase))
                 {
                     return false;
                 }
@@ -194,7 +194,7 @@ namespace JalveLor.UnitTesting
 
             if (outParameters != null)
             {
-                var existingOutParameters = command1.OutParameters.Keys.Select(x => x.ToLower()).ToList();
+                var existingOutParameters = commandElement.OutParameters.Keys.Select(x => x.ToLower()).ToList();
                 // Requested out-parameters are lower-cased and compared against lower-cased model
                 // names.
                 if (!outParameters.All(x => existingOutParameters.Contains(x?.ToLower())))
