@@ -13,7 +13,7 @@ namespace JalveLor.Watches
     /// </summary>
     public class BroadcastEventWatch : IWatch
     {
-        private bool _ending;
+        private bool _ended;
         private CancellationTokenSource _cancelToken;
         private readonly NLog.Logger _log = NLog.LogManager.GetCurrentClassLogger();
 
@@ -56,7 +56,7 @@ namespace JalveLor.Watches
         public IAlleZo Device { get; private set; }
         public bool Enabled => WatchState.Enabled;
         public string Name { get; }
-        public bool IsEnded => _ending;
+        public bool IsEnded => _ended;
 
         /// <summary>
         /// Forwards each broadcast element to subscribers whether or not the watch is enabled or
@@ -72,7 +72,7 @@ namespace JalveLor.Watches
             if (_cancelToken != null && !_cancelToken.IsCancellationRequested) End();
             Interval = interval;
             _cancelToken = new CancellationTokenSource();
-            _ending = false;
+            _ended = false;
             WatchState.Enabled = true;
             FireWatchResumed();
         }
@@ -88,7 +88,7 @@ namespace JalveLor.Watches
                 _log?.Error(e);
             }
 
-            _ending = true;
+            _ended = true;
             FireWatchEnded();
         }
 
