@@ -117,7 +117,7 @@ public class TestExecutionHandle
     /// <returns><see langword="true"/> if complete sucessfully. <see langword="false"/> otherwise.</returns>
     public bool Wait(int timeout)
     {
-        var remaningTime = timeout;
+        var remainingTime = timeout;
         var interval = 100;
         // Zero means wait with no limit; a negative timeout exits the loop at once and reports a
         // timeout.
@@ -132,11 +132,11 @@ public class TestExecutionHandle
         {
             // Polls every 100 ms, so completion is noticed up to one interval late and the timeout
             // overshoots by the same amount.
-            while (!_cancel.IsCancellationRequested && (!hasTimeout || remaningTime > 0))
+            while (!_cancel.IsCancellationRequested && (!hasTimeout || remainingTime > 0))
             {
                 await Task.Delay(interval);
 
-                if (hasTimeout) remaningTime -= interval;
+                if (hasTimeout) remainingTime -= interval;
             }
 
             if (!Finished)
