@@ -36,9 +36,9 @@ public static class RalretraServerHelper
     /// </summary>
     public static async Task<RalretraServerMessageResponse> SetNativeAttributesJsonAsync(NativeAttributesHandler nativeAttributesHandler, List<RalretraAttribute> ralretraAttributes, CancellationToken cancellationToken, NativeAttributesSetMethod setMethod = NativeAttributesSetMethod.Set)
     {
-        // The positional literals true, 230 and false are passed through as they stand; their
+        // The positional literals true and false are passed through as they stand; their
         // meaning is defined by SetAttributesAsync.
-        var nativeAttributeSetResult = await nativeAttributesHandler.SetAttributesAsync(ralretraAttributes, cancellationToken, TimeoutMs, true, 230, setMethod, false);
+        var nativeAttributeSetResult = await nativeAttributesHandler.SetAttributesAsync(ralretraAttributes, cancellationToken, TimeoutMs, true, NativeAttributesHandler.DefaultMaxCmdLength, setMethod, false);
         if (nativeAttributeSetResult.Success)
         {
             return new RalretraServerMessageResponse()
