@@ -10,6 +10,12 @@ using JalveLor.Cpms;
 using JalveLor.Interfaces;
 using JalveLor.Robotics.Cloud.Devices;
 using JalveLor.Robotics.Models.Snapshot;
+using JalveLor.Format;
+using JalveLor.AlleZo;
+using JalveLor.Bundle;
+using System.IO.Compression;
+using JalveLor.TestSuite;
+using JalveLor.FileSystem;
 
 namespace JalveLor.Statistics
 {
