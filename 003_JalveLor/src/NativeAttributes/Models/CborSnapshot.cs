@@ -110,8 +110,9 @@ public class CborSnapshot : IDynamicModel
     }
 
     /// <summary>
-    /// Hashes data.Length - length bytes, so a length of 40 on a 100-byte buffer covers 60 bytes; a
-    /// length larger than the buffer gives a negative count.
+    /// Hashes the last length bytes, from data.Length - length to the end, so a length of 40 on a
+    /// 100-byte buffer covers its last 40 bytes; a length larger than the buffer gives a negative
+    /// start index.
     /// </summary>
     internal static uint GetCrc32ForCborSnapshot(byte[] data, uint length)
     {
