@@ -748,11 +748,9 @@ namespace JalveLor.RalretraParser
 
         internal IEnumerable<RalretraElement> GetMultipleElementsByProtocol(string protocolNode1, int expectedValue1, string protocolNode2, int expectedValue2)
         {
-            var hashedValue = RalretraModelHasher.HashProtocolNode(protocolNode1, expectedValue1, protocolNode2, expectedValue2);
-            IEnumerable<RalretraElement> elements = _hashElementsMap.TryGetValue(hashedValue, out var candidates)
-                ? candidates.Concat(Elements.Where(el => !candidates.Any(c => ReferenceEquals(c, el))))
-                : Elements;
-            return elements.Where(el =>
+            // Every element is scanned: the hash groups hold only elements whose protocol has exactly
+            // these two nodes, so they would miss matches with further nodes.
+            return Elements.Where(el =>
                     el.Protocol.TryGetIntValue(protocolNode1, out var value1) && value1 == expectedValue1 &&
                     el.Protocol.TryGetIntValue(protocolNode2, out var value2) && value2 == expectedValue2)
                 .Select(el => el.CloneElement())!;
