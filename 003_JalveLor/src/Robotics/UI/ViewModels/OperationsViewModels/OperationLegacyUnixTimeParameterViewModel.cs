@@ -181,10 +181,6 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
 
                     _minutes = ValueAsDateTime?.TimeOfDay.Minutes;
                     _seconds = ValueAsDateTime?.TimeOfDay.Seconds;
-                    OnPropertyChanged(nameof(Hours));
-                    OnPropertyChanged(nameof(Minutes));
-                    OnPropertyChanged(nameof(Seconds));
-                    OnPropertyChanged(nameof(DescriptiveString));
                 }
                 catch (Exception)
                 {
@@ -195,11 +191,12 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
                     _hours = null;
                     _minutes = null;
                     _seconds = null;
-                    OnPropertyChanged(nameof(Hours));
-                    OnPropertyChanged(nameof(Minutes));
-                    OnPropertyChanged(nameof(Seconds));
-                    OnPropertyChanged(nameof(DescriptiveString));
                 }
+
+                OnPropertyChanged(nameof(Hours));
+                OnPropertyChanged(nameof(Minutes));
+                OnPropertyChanged(nameof(Seconds));
+                OnPropertyChanged(nameof(DescriptiveString));
             }
             finally
             {
