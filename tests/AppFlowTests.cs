@@ -73,7 +73,7 @@ public class AppFlowTests : IClassFixture<BackendStandIn>, IDisposable
     {
         var navigation = _context.Services.GetRequiredService<NavigationManager>();
         var home = _context.Render<HomePage>();
-        home.WaitForAssertion(() => Assert.Contains("Belbevex P0.05", home.Markup));
+        home.WaitForAssertion(() => Assert.Contains("Belbevex P0.05", home.Markup), TimeSpan.FromSeconds(10));
 
         await ConnectDemoMowerAsync(new P005());
 

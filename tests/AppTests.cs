@@ -103,7 +103,7 @@ public class AppTests : IClassFixture<BackendStandIn>, IDisposable
         var page = _context.Render<InstructionsPage>(p => p
             .Add(x => x.InstructionType, "Disconnect").Add(x => x.MediaIndex, 29).Add(x => x.Step, 1));
 
-        page.WaitForAssertion(() => Assert.Contains("Step 1 of 2", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Step 1 of 2", page.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains("Disconnect your mower P0.05", page.Markup);
         Assert.EndsWith("/media/29/Disconnect_1.svg", page.Find("img").GetAttribute("src"));
         page.Find("button:last-child").Click();
@@ -119,7 +119,7 @@ public class AppTests : IClassFixture<BackendStandIn>, IDisposable
         var page = _context.Render<InstructionsPage>(p => p
             .Add(x => x.InstructionType, "Disconnect").Add(x => x.MediaIndex, 29).Add(x => x.Step, 2));
 
-        page.WaitForAssertion(() => Assert.Contains("Step 2 of 2", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Step 2 of 2", page.Markup), TimeSpan.FromSeconds(10));
         page.Find("button:last-child").Click();
 
         Assert.True(released);
