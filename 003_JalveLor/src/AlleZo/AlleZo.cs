@@ -723,14 +723,13 @@ namespace JalveLor.AlleZo
 
                     _awaitedEventElement = null;
                     _awaitedEventLinkId = null;
+                    _awaitEventCancellationTokenSource = new CancellationTokenSource();
                     _awaitedEventName = eventName;
 
                     // Wakes the event cache task so it starts draining cached events against the
                     // new awaited name. If the cache is disabled, the release only raises the
                     // semaphore count, and the queue task matches events directly instead.
                     _eventCacheQueueSignal.Release();
-
-                    _awaitEventCancellationTokenSource = new CancellationTokenSource();
 
                     try
                     {
@@ -809,14 +808,13 @@ namespace JalveLor.AlleZo
 
                     _awaitedEventElement = null;
                     _awaitedEventLinkId = linkId;
+                    _awaitEventCancellationTokenSource = new CancellationTokenSource();
                     _awaitedEventName = eventName;
 
                     // The signal is released before sending so that events already cached, or
                     // arriving together with the response, are matched while the command is in
                     // flight.
                     _eventCacheQueueSignal.Release();
-
-                    _awaitEventCancellationTokenSource = new CancellationTokenSource();
 
                     RalretraModel model = null;
 
@@ -913,8 +911,8 @@ namespace JalveLor.AlleZo
                     // something else releases the signal.
                     _awaitedEventElement = null;
                     _awaitedEventLinkId = linkId;
-                    _awaitedEventName = eventName;
                     _awaitEventCancellationTokenSource = new CancellationTokenSource();
+                    _awaitedEventName = eventName;
 
                     // DefaultMaxCmdLength is passed through to SetRawAsync, just as SetRawAttribute
                     // does.
