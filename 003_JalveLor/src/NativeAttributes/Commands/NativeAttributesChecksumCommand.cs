@@ -6,7 +6,8 @@ namespace JalveLor.NativeAttributes.Commands
 {
     /// <summary>
     /// Builds one checksum request; a get-all filter marks the command invalid and leaves _filter
-    /// null, so the string methods must not be called then.
+    /// null, so the string methods must not be called then. A filter that resolves to no family
+    /// and no tag is invalid too, as it would ask for the unfiltered checksum.
     /// </summary>
     public class NativeAttributesChecksumCommand : INativeAttributesCommand
     {
@@ -21,7 +22,7 @@ namespace JalveLor.NativeAttributes.Commands
             var nativeFilter = new NativeAttributesGetFilter(filter);
             if (nativeFilter.IsGetAll) { IsValidCmd = false; return; }
             _filter = new InterpretedFilter(model, filter);
-            IsValidCmd = true;
+            IsValidCmd = _filter.FamilyId != InterpretedFilter.FamilyDefaultId || _filter.TagsFilter != InterpretedFilter.NoTagsFilter;
         }
 
         public uint TransactionId { get; set; }
