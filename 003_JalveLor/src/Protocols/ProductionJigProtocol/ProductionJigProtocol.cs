@@ -117,14 +117,14 @@ namespace JalveLor.Protocols.ProductionJigProtocol
                         msg += " \"" + arg.ValueAsString + "\"";
                         break;
                     case RalretraSimpleType.ByteArray:
-                        msg += " \"" + ByteArrayToString(arg.ValueAsByteArray) + "\"";
+                        msg += " \"" + Encoding.Latin1.GetString(arg.ValueAsByteArray) + "\"";
                         break;
                     case RalretraSimpleType.Bool:
                         msg += arg.ValueAsBool ? " 1" : " 0";
                         break;
 
-                    // UnixTime and RoboticsVersion are written through their UInt16 accessor.
-                    case RalretraSimpleType.UnixTime:
+                    // A RoboticsVersion is two bytes on the wire, so it goes through the UInt16
+                    // accessor.
                     case RalretraSimpleType.RoboticsVersion:
                     case RalretraSimpleType.UInt16:
                         msg += " " + arg.ValueAsUInt16;
@@ -132,6 +132,7 @@ namespace JalveLor.Protocols.ProductionJigProtocol
                     case RalretraSimpleType.UInt8:
                         msg += " " + arg.ValueAsUInt8;
                         break;
+                    case RalretraSimpleType.UnixTime:
                     case RalretraSimpleType.UInt32:
                         msg += " " + arg.ValueAsUInt32;
                         break;
@@ -157,7 +158,8 @@ namespace JalveLor.Protocols.ProductionJigProtocol
 
             msg += End;
 
-            return StringToByteArray(msg);
+            // Latin1 keeps each character of a byte array argument as its own byte.
+            return Encoding.Latin1.GetBytes(msg);
         }
 
         /// <summary>
