@@ -45,7 +45,6 @@ namespace JalveLor.RalretraServer
         private readonly bool _shouldCloseAlleZo;
         private readonly RalretraServerMode _mode;
         private readonly bool _useNewJsonFormat;
-        private readonly StringBuilder _jsonStringBuilder = new StringBuilder(72000);
         private readonly CommandInterpreter _commandInterpreter;
         private readonly Watches.Watches _watches;
         private readonly bool _enableEvents;
@@ -439,44 +438,77 @@ namespace JalveLor.RalretraServer
                 _alleZo.AlleZoEventReceived += onEventReceived;
             }
 
-            var readBuffer = new byte[4096];
-            var numReadBytes = await stream.ReadAsync(readBuffer, 0, readBuffer.Length, _cancel.Token);
-            while (!_cancel.Token.IsCancellationRequested && numReadBytes > 0)
+            // The builder belongs to this client, so bodies from two clients never mix.
+            var jsonStringBuilder = new StringBuilder(72000);
+            try
             {
-                var commandString = _encoding.GetString(readBuffer, 0, numReadBytes).Trim();
-                if (!string.IsNullOrEmpty(commandString))
+                var readBuffer = new byte[4096];
+                var numReadBytes = await stream.ReadAsync(readBuffer, 0, readBuffer.Length, _cancel.Token);
+                while (!_cancel.Token.IsCancellationRequested && numReadBytes > 0)
                 {
-                    string response;
-                    if (commandString.StartsWith(NativeAttributesSetPrefix) || commandString.StartsWith(NativeAttributesApplyPrefix))
+                    var commandString = _encoding.GetString(readBuffer, 0, numReadBytes).Trim();
+                    if (!string.IsNullOrEmpty(commandString))
                     {
-                        var setMethod = commandString.StartsWith(NativeAttributesApplyPrefix)
-                            ? NativeAttributesSetMethod.SetApply
-                            : NativeAttributesSetMethod.Set;
-                        _jsonStringBuilder.Append(commandString.Replace(NativeAttributesSetPrefix, "").Replace(NativeAttributesApplyPrefix, ""));
-                        while (stream.DataAvailable)
+                        string response;
+                        if (commandString.StartsWith(NativeAttributesSetPrefix) || commandString.StartsWith(NativeAttributesApplyPrefix))
                         {
-                            var moreBytesRead = await stream.ReadAsync(readBuffer, 0, readBuffer.Length);
-                            _jsonStringBuilder.Append(_encoding.GetString(readBuffer, 0, moreBytesRead));
+                            var setMethod = commandString.StartsWith(NativeAttributesApplyPrefix)
+                                ? NativeAttributesSetMethod.SetApply
+                                : NativeAttributesSetMethod.Set;
+                            jsonStringBuilder.Append(commandString.Replace(NativeAttributesSetPrefix, "").Replace(NativeAttributesApplyPrefix, ""));
+                            // A large body can arrive in several segments, so reading goes on until
+                            // its braces close.
+                            while (stream.DataAvailable || !IsCompleteJson(jsonStringBuilder))
+                            {
+                                var moreBytesRead = await stream.ReadAsync(readBuffer, 0, readBuffer.Length, _cancel.Token);
+                                if (moreBytesRead == 0) break;
+                                jsonStringBuilder.Append(_encoding.GetString(readBuffer, 0, moreBytesRead));
+                            }
+                            response = await HandleNativeAttributesSetCommandAsync(jsonStringBuilder.ToString(), setMethod);
+                            jsonStringBuilder.Clear();
                         }
-                        response = await HandleNativeAttributesSetCommandAsync(_jsonStringBuilder.ToString(), setMethod);
-                        _jsonStringBuilder.Clear();
-                    }
-                    else
-                    {
-                        response = await HandleCommandStringAsync(commandString);
+                        else
+                        {
+                            response = await HandleCommandStringAsync(commandString);
+                        }
+
+                        var writeBuffer = _encoding.GetBytes(response);
+                        await stream.WriteAsync(writeBuffer, 0, writeBuffer.Length, _cancel.Token);
                     }
 
-                    var writeBuffer = _encoding.GetBytes(response);
-                    await stream.WriteAsync(writeBuffer, 0, writeBuffer.Length, _cancel.Token);
+                    numReadBytes = await stream.ReadAsync(readBuffer, 0, readBuffer.Length, _cancel.Token);
                 }
-
-                numReadBytes = await stream.ReadAsync(readBuffer, 0, readBuffer.Length, _cancel.Token);
             }
-
-            if (_enableEvents)
+            finally
             {
-                _alleZo.AlleZoEventReceived -= onEventReceived;
+                if (_enableEvents)
+                {
+                    _alleZo.AlleZoEventReceived -= onEventReceived;
+                }
             }
+        }
+
+        /// <summary>
+        /// True when every brace and bracket opened outside a string is closed again.
+        /// </summary>
+        private static bool IsCompleteJson(StringBuilder json)
+        {
+            var depth = 0;
+            var inString = false;
+            for (var i = 0; i < json.Length; i++)
+            {
+                var c = json[i];
+                if (inString)
+                {
+                    if (c == '\\') i++;
+                    else if (c == '"') inString = false;
+                }
+                else if (c == '"') inString = true;
+                else if (c == '{' || c == '[') depth++;
+                else if (c == '}' || c == ']') depth--;
+            }
+
+            return depth <= 0 && !inString;
         }
 
         private async Task<string> HandleNativeAttributesSetCommandAsync(string jsonString, NativeAttributesSetMethod setMethod)
