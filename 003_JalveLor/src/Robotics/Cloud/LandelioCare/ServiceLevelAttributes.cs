@@ -89,11 +89,9 @@ namespace JalveLor.Robotics.Cloud.LandelioCare
 
         private DateTime UnixTimeMillisToDateTime(long unixTimeMillis)
         {
-            // The epoch is created with Unspecified kind; ToLocalTime treats it as UTC and shifts
-            // it by the machine offset.
-            var dateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            dateTime = dateTime.ToLocalTime();
-            return dateTime.AddMilliseconds(unixTimeMillis);
+            // The UTC time is turned into local time with the offset in force at that date.
+            var dateTime = DateTime.UnixEpoch;
+            return dateTime.AddMilliseconds(unixTimeMillis).ToLocalTime();
         }
 
         private ServiceLevelAttributeType StringToServiceLevelAttributeType(string str)

@@ -32,13 +32,12 @@ namespace JalveLor.Robotics.Cloud.LandelioCare
         [JsonIgnore]
         public DateTime RecordDate
         {
-            // Decoding uses a local-time epoch, so it returns local time, while encoding goes
-            // through ToUnixTimeStamp whole seconds times 1000.
+            // Decoding returns local time with the offset in force at that date, while encoding
+            // goes through ToUnixTimeStamp whole seconds times 1000.
             get
             {
-                var dateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-                dateTime = dateTime.ToLocalTime();
-                return dateTime.AddMilliseconds(RecordDateUnixTimeMillis);
+                var dateTime = DateTime.UnixEpoch;
+                return dateTime.AddMilliseconds(RecordDateUnixTimeMillis).ToLocalTime();
             }
             set => RecordDateUnixTimeMillis = value.ToUnixTimeStamp() * 1000;
         }
