@@ -45,8 +45,8 @@ namespace JalveLor.Robotics.Cloud.LogWeb
     public class LogFileInformationModel
     {
         /// <summary>
-        /// Null when the list body has no "files" entry; callers of the LogStorageManager list
-        /// methods filter this sequence directly.
+        /// Null when the list body has no "files" entry; the LogStorageManager list methods then
+        /// return null.
         /// </summary>
         public IEnumerable<LogFileInformation> Files { get; set; }
     }

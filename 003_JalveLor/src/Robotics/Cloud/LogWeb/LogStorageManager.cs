@@ -105,9 +105,8 @@ namespace JalveLor.Robotics.Cloud.LogWeb
             // End uses DateTime.UtcNow to match the UTC timestamps; the full
             // range is requested and pinned files are filtered client side.
             var allFilesInRange = await GetAllFilesForUser(userId, userProfile, DateTime.MinValue, DateTime.UtcNow, cancellationToken);
-            // Throws if the list request failed, because GetAllFilesForUser returns null on
-            // failure.
-            return allFilesInRange.Where(x => x.Pinned).OrderByDescending(x=>x.CreateTimestampUtc).ToList();
+            // Null if the list request failed, as GetAllFilesForUser returns null on failure.
+            return allFilesInRange?.Where(x => x.Pinned).OrderByDescending(x=>x.CreateTimestampUtc).ToList();
         }
 
 
@@ -115,10 +114,14 @@ namespace JalveLor.Robotics.Cloud.LogWeb
         public static async Task<IEnumerable<LogFileInformation>> GetFilesForUserAsync(string userId, UserProfile userProfile, DateTime start, DateTime end, CancellationToken cancellationToken, int maxFilesToReturn = 0, bool includePinned = false)
         {
             var allForUser = await GetAllFilesForUser(userId, userProfile, start, end, cancellationToken);
+            if (allForUser == null)
+            {
+                return null;
+            }
+
             if (!includePinned)
             {
-                // Deferred filter; it runs only when the ordering below enumerates it. A null list
-                // throws here too.
+                // Deferred filter; it runs only when the ordering below enumerates it.
                 allForUser = allForUser.Where(x => !x.Pinned);
             }
 
@@ -253,11 +256,10 @@ namespace JalveLor.Robotics.Cloud.LogWeb
             if (response.IsSuccessStatusCode)
             {
                 var files = JsonConvert.DeserializeObject<LogFileInformationModel>(await response.Content.ReadAsStringAsync());
-                return files.Files;
+                return files?.Files;
             }
             _logger.Error($"Failed to get all files for {userId}. Reason: {response.StatusCode}");
-            // Null rather than an empty list; every public caller dereferences this, so a failed
-            // request surfaces as an exception there.
+            // Null rather than an empty list; the public callers then return null as well.
             return null;
         }
         
