@@ -289,8 +289,8 @@ namespace JalveLor.Robotics.MowerInterface.G4
         }
 
         /// <summary>
-        /// HDOP values 2 to 4 mean a good signal and 5 to 8 a weak one. A value of 0 means no
-        /// signal. Values of 1, 9 or above, or no reply, give Unknown.
+        /// HDOP values 1 to 4 mean a good signal and 5 to 8 a weak one. A value of 0 means no
+        /// signal. Values of 9 or above, or no reply, give Unknown.
         /// </summary>
         private async Task<GpsSignalStatus> GetGpsSignalStatus()
         {
@@ -316,6 +316,7 @@ namespace JalveLor.Robotics.MowerInterface.G4
                 {
                     case 0:
                         return GpsSignalStatus.NoSignal;
+                    case 1:
                     case 2:
                     case 3:
                     case 4:
