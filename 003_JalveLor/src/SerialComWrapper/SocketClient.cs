@@ -73,7 +73,7 @@ namespace JalveLor.SerialComWrapper
             
             try
             {
-                await _client.ConnectAsync(_address, _port);
+                await _client.ConnectAsync(_address, _port).ConfigureAwait(false);
                 _stream = _client.GetStream();
                 _closeCancellationTokenSource = new CancellationTokenSource();
                 // The read loop stops on either the caller's token or Close. The linked source is
@@ -155,9 +155,7 @@ namespace JalveLor.SerialComWrapper
                 {
                     while (!cancellationToken.IsCancellationRequested)
                     {
-                        Read();
-                        // Read blocks on the stream, so this yield only matters when Read returns
-                        // at once, for example with zero bytes after the peer closes.
+                        Read(cancellationToken);
                         Thread.Yield();
                     }
                 }
@@ -188,14 +186,14 @@ namespace JalveLor.SerialComWrapper
             return hex.ToString();
         }
 
-        private void Read()
+        private void Read(CancellationToken cancellationToken)
         {
             var buf = new byte[2048];
 
             try
             {
-                // A return of 0 means the peer closed, but nothing is raised for it, so the loop
-                // keeps spinning until cancelled.
+                // A return of 0 means the peer closed, which closes the client unless Close or a
+                // new Open already stopped this read thread.
                 var numberOfBytesRead = _stream.Read(buf, 0, buf.Length);
 
                 if (numberOfBytesRead > 0)
@@ -208,13 +206,21 @@ namespace JalveLor.SerialComWrapper
                     _logger.Trace("\tBytes received: " + ByteArrayToString(newBuf));
                     BytesReceived?.Invoke(this, newBuf);
                 }
+                else if (!cancellationToken.IsCancellationRequested)
+                {
+                    Close();
+                }
             }
             catch (Exception ex)
             {
                 _logger.Error(ex);
-                // A read failure, including the stream being disposed by Reset, closes the client.
-                // Close raises Disconnected from this read thread.
-                Close();
+                // A read failure closes the client, unless Close or a new Open already stopped this
+                // read thread (the stream disposed by Reset). Close raises Disconnected from this
+                // read thread.
+                if (!cancellationToken.IsCancellationRequested)
+                {
+                    Close();
+                }
             }
         }
 
