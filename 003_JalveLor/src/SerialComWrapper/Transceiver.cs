@@ -70,9 +70,10 @@ namespace JalveLor.SerialComWrapper
                 DataBits = dataBits,
                 StopBits = stopBits,
                 ReadTimeout = SerialPort.InfiniteTimeout,
-                WriteTimeout = 1000
+                WriteTimeout = 1000,
+                RtsEnable = rtsEnable
             };
-            // This only stores the flag for Send's CTS wait. It is not applied to the SerialPort.
+            // The flag raises RTS on the port and turns on Send's CTS wait.
             RtsEnable = rtsEnable;
 
             // The read thread exists before any port is opened. It sleeps in 100 ms steps until
