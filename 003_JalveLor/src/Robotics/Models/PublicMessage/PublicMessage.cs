@@ -35,8 +35,8 @@ namespace JalveLor.Robotics.Models.PublicMessage
 
         /// <summary>
         /// Falls back in order: typed subclass for known codes, then a JSON string list, then the
-        /// raw description. Known codes whose description fails to deserialize return null rather
-        /// than falling through.
+        /// raw description. Known codes whose description fails to deserialize keep the raw
+        /// description.
         /// </summary>
         public static PublicMessage Parse(string message, string description, bool successful)
         {
@@ -56,13 +56,13 @@ namespace JalveLor.Robotics.Models.PublicMessage
                     switch (messageCode)
                     {
                         case 1:
-                            return CreateBoardsMissingError(publicMessage, description);
+                            return (PublicMessage)CreateBoardsMissingError(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
                         case 2:
-                            return CreateNodeMissingError(publicMessage, description);
+                            return (PublicMessage)CreateNodeMissingError(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
                         case 7:
-                            return CreateUnableToDetermineFirmware(publicMessage, description);
+                            return (PublicMessage)CreateUnableToDetermineFirmware(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
                         case 9:
-                            return CreateFailedToLoginError(publicMessage, description);
+                            return (PublicMessage)CreateFailedToLoginError(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
                         case 13:
                             return CreateInstallationFailedError(publicMessage, description);
                     }
@@ -72,7 +72,7 @@ namespace JalveLor.Robotics.Models.PublicMessage
                     switch (messageCode)
                     {
                         case 12:
-                            return CreateSoftwarePackageOnTargetTest(publicMessage, description);
+                            return (PublicMessage)CreateSoftwarePackageOnTargetTest(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
                     }
 
                     break;
