@@ -86,8 +86,8 @@ namespace JalveLor.Cpms
                 certificateId = _certificates.FirstOrDefault().Key;
 
             var id = Guid.NewGuid().ToString();
-            // The spec string is fixed at "AES128" whatever keySize is passed in.
-            var spec = "AES128";
+            // The spec names the size of the key, e.g. "AES256" for a 32-byte key.
+            var spec = "AES" + keyValue.Length * 8;
             EncryptState(property + ":encryptedsecret", keyValue, certificateId, target);
             SetState(target, property + ":id", id);
             SetState(target, property + ":spec", spec);
