@@ -1544,10 +1544,9 @@ namespace JalveLor.Robotics.MowerInterface.G3
 
             foreach (var followWire in followWires)
             {
-                // startPositionEnable is filled from StartPositionId and passageCuttingEnable from
-                // StartPositionEnable, so the snapshot fields land in those protocol parameters as
-                // written here.
-                var message = $"DrivingSettings.SetFollowWireOut(startPositionId:{followWire.StartPositionId}, loopWire:{followWire.LoopWire}, runningDistance:{followWire.RunningDistance}, proportion:{followWire.Proportion}, startPositionEnable:{followWire.StartPositionId}, passageCuttingEnable:{followWire.StartPositionEnable})";
+                // The snapshot holds no passage cutting value, so passageCuttingEnable is filled
+                // from StartPositionEnable as well.
+                var message = $"DrivingSettings.SetFollowWireOut(startPositionId:{followWire.StartPositionId}, loopWire:{followWire.LoopWire}, runningDistance:{followWire.RunningDistance}, proportion:{followWire.Proportion}, startPositionEnable:{followWire.StartPositionEnable}, passageCuttingEnable:{followWire.StartPositionEnable})";
                 var success = await TryExecuteCommand(message);
                 if (!success)
                 {

@@ -883,7 +883,7 @@ namespace JalveLor.Robotics.MowerInterface.G4 {
         private async Task<bool> SetFollowWireOut(IEnumerable<FollowWireOut> followWires) {
             if (followWires == null) return true;
             foreach (var followWire in followWires) {
-                if (!await TryExecuteCommand($"G3StyleIrsDrivingSettings.SetFollowWireOut(startPositionId:{followWire.StartPositionId}, loopWire:{followWire.LoopWire}, runningDistance:{followWire.RunningDistance}, proportion:{followWire.Proportion}, startPositionEnable:{followWire.StartPositionId}, passageCuttingEnable:{followWire.StartPositionEnable})")) {
+                if (!await TryExecuteCommand($"G3StyleIrsDrivingSettings.SetFollowWireOut(startPositionId:{followWire.StartPositionId}, loopWire:{followWire.LoopWire}, runningDistance:{followWire.RunningDistance}, proportion:{followWire.Proportion}, startPositionEnable:{followWire.StartPositionEnable}, passageCuttingEnable:{followWire.StartPositionEnable})")) {
                     _logger.Error($"Unable to set follow wire out for {followWire.LoopWire}.");
                     return false;
                 }
