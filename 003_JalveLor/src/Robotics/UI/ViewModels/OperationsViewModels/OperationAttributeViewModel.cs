@@ -105,18 +105,18 @@ namespace JalveLor.Robotics.UI.ViewModels.OperationsViewModels
                         return;
                     }
                     
-                    // An empty bool value is sent as the text of false, so the command never
-                    // carries an empty value.
-                    if (elementInParameter.Value.Type.SimpleType == RalretraSimpleType.Bool)
-                    {
-                        parameter.RalretraArgument.Value = string.IsNullOrEmpty(parameter.RalretraArgument.ValueAsString) ? false.ToString() : parameter.RalretraArgument.ValueAsText;
-                    }
-
                     string parameterString;
                     // ValueAsText can throw FormatException when no usable value was entered; that
                     // becomes the "No value" message.
                     try
                     {
+                        // An empty bool value is sent as the text of false, so the command never
+                        // carries an empty value.
+                        if (elementInParameter.Value.Type.SimpleType == RalretraSimpleType.Bool)
+                        {
+                            parameter.RalretraArgument.Value = string.IsNullOrEmpty(parameter.RalretraArgument.ValueAsString) ? false.ToString() : parameter.RalretraArgument.ValueAsText;
+                        }
+
                         string tempArgument;
                         if (elementInParameter.Value.Type.SimpleType == RalretraSimpleType.ByteArray)
                         {
