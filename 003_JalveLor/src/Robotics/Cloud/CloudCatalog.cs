@@ -121,9 +121,9 @@ namespace JalveLor.Robotics.Cloud
                 {
                     _ = Task.Run(async () =>
                     {
-                        // Skips this sync when another is already running.
-                        if (!_isSynchronizing) _isSynchronizing = true;
-                        else return;
+                        // Skips this sync when another is already running; the flag is taken in one
+                        // atomic step.
+                        if (Interlocked.CompareExchange(ref _isSynchronizing, true, false)) return;
 
                         try
                         {
@@ -266,7 +266,8 @@ namespace JalveLor.Robotics.Cloud
                         Exception? bufferedException = null;
                         try
                         {
-                            if (!_isSynchronizing) _isSynchronizing = true;
+                            // Waits while a language sync runs, then takes the flag for this pass.
+                            while (Interlocked.CompareExchange(ref _isSynchronizing, true, false)) await Task.Delay(100);
                             try
                             {
                                 // Errors from one sync pass are logged here so the loop keeps
