@@ -59,8 +59,9 @@ public class MessageFinder
 
     private void FindMessage()
     {
-        foreach (var bte in _buffer)
+        for (var i = 0; i < _buffer.Count; i++)
         {
+            var bte = _buffer[i];
             // A new byte cancels any pending single-ack check from the previous byte.
             _ackReceived = false;
             _currentState = _currentState.CheckByte(bte);
@@ -87,9 +88,10 @@ public class MessageFinder
                 {
                     // The frame began with a start byte that was not followed by STX. It is
                     // reported as a one-byte message with an empty payload. The byte that ended it
-                    // was also added to the buffer and is not re-scanned as a new start.
+                    // is scanned again, as it may start the next message.
                     FireMessageFoundWithHeader(_messageBuffer);
                     FireMessageFound(new List<byte>(), startType);
+                    i--;
                 }
 
                 _messageBuffer.Clear();
