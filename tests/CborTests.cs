@@ -119,6 +119,21 @@ public class CborTests
         Assert.StartsWith("CRC32 mismatch", result.Error);
     }
 
+    // A checksum filter that names no known attribute or list is refused before anything is sent,
+    // as an unfiltered checksum would answer for every attribute.
+    [Fact]
+    public async Task ChecksumOfAnUnknownAttributeIsRefused()
+    {
+        var parser = new Parser();
+        var handler = new NativeAttributesHandler(null!, parser);
+        handler.OverrideRalretraModel(parser.LoadModelFromJson(Version, Definition()));
+
+        var result = await handler.GetChecksumAsync("System/NoSuchAttribute");
+
+        Assert.False(result.Success);
+        Assert.StartsWith("Invalid NativeAttributes checksum filter", result.Error);
+    }
+
     private static async Task<NativeAttributeGetResult> GetFromDemoMowerAsync(string filter, bool corrupt)
     {
         var parser = new Parser();

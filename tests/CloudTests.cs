@@ -1,13 +1,18 @@
 using System.Net;
 using System.Net.Sockets;
 using Newtonsoft.Json;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using JalveLor.Bundle;
+using JalveLor.Cpms;
 using JalveLor.Exceptions;
 using JalveLor.RalretraParser;
 using JalveLor.RalretraParser.RalretraAttributeCompilation;
 using JalveLor.Robotics.Cloud;
 using JalveLor.Robotics.Cloud.Authentication;
 using JalveLor.Robotics.Cloud.BundleSelector;
+using JalveLor.Robotics.Cloud.LogWeb;
+using JalveLor.Robotics.Models.PublicMessage;
 using JalveLor.Robotics.Cloud.RollOutManagement;
 using JalveLor.Robotics.RollOutManagement;
 using JalveLor.Robotics.UI.ViewModels.OperationsViewModels;
@@ -82,6 +87,21 @@ public class CloudTests
         Assert.True(viewModel.Edited);
     }
 
+    // A bool entered as text that is no bool is reported as no value when set, not thrown.
+    [Fact]
+    public async Task SettingABoolThatIsNoBoolReportsNoValue()
+    {
+        var setElement = new RalretraElement { Family = "Timer", Command = "SetEnabled" };
+        setElement.InParameters["enabled"] = new RalretraArgument { Name = "enabled", Type = new RalretraTypeElement { SimpleType = RalretraSimpleType.Bool } };
+        var attribute = new CompiledAttribute { Name = "Enabled", Parameters = [new CompiledAttributeCommand.SimpleTypeParameter { Name = "enabled", Type = RalretraSimpleType.Bool }] };
+        var viewModel = new OperationAttributeViewModel(attribute, null, setElement, null, null, _ => Task.CompletedTask, CancellationToken.None);
+        setElement.InParameters["enabled"].Value = "maybe";
+
+        await viewModel.SetParametersAsync();
+
+        Assert.Equal((false, "Failed to set, Error: No value"), (viewModel.ExecutionSuccess, viewModel.ExecutionMessage));
+    }
+
     [Fact]
     public void CleanUpKeepsAFolderThatWasLoadedInPlace()
     {
@@ -142,5 +162,61 @@ public class CloudTests
         var document = JsonConvert.DeserializeObject<DocumentModel>("""{ "updated": 1000.5 }""");
 
         Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 1, DateTimeKind.Utc).AddTicks(5000), document!.Updated);
+    }
+
+    // A failed log list request, and one whose body holds no files, give no list instead of a
+    // null reference exception.
+    [Fact]
+    public async Task LogFileListThatFailsOrHoldsNoFilesGivesNoList()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        using var server = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+        server.Start();
+        var answers = new Queue<(int, string)>([(500, ""), (200, "{}")]);
+        _ = Task.Run(async () =>
+        {
+            while (answers.TryDequeue(out var answer))
+            {
+                var context = await server.GetContextAsync();
+                context.Response.StatusCode = answer.Item1;
+                await context.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(answer.Item2));
+                context.Response.Close();
+            }
+        });
+        LogStorageManager.Initialize($"http://127.0.0.1:{port}", $"http://127.0.0.1:{port}");
+        var user = Profile(TimeSpan.FromHours(1), RoleAccessLevel.Read);
+
+        Assert.Null(await LogStorageManager.GetFilesForUserAsync("user", user, DateTime.MinValue, DateTime.UtcNow, CancellationToken.None));
+        Assert.Null(await LogStorageManager.GetPinnedFilesForUserAsync("user", user, CancellationToken.None));
+    }
+
+    // An error message whose description is no list of board entries keeps the description as text.
+    [Fact]
+    public void BoardsMissingMessageWithAnUnreadableDescriptionKeepsItsText()
+    {
+        var message = PublicMessage.Parse("[E1] Boards missing", "main board", false);
+
+        Assert.Equal(("Boards missing", "main board"), (message.Message, Assert.IsType<PublicMessageStringDescription>(message).Description));
+    }
+
+    // A generated state key is described by its real size.
+    [Fact]
+    public void EncryptedStateKeyNamesItsSize()
+    {
+        using var rsa = RSA.Create(2048);
+        using var certificate = new CertificateRequest("CN=state", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1));
+        var path = Path.GetTempFileName();
+        File.WriteAllText(path, certificate.ExportCertificatePem());
+        var encryption = new StateEncryption();
+        encryption.LoadPublicKey(path, "key");
+        var state = new Dictionary<string, string>();
+
+        var key = encryption.CreateEncryptedKey("secret", "key", 256, state);
+
+        Assert.Equal((32, "AES256"), (key.Value.Length, state["secret:spec"]));
+        File.Delete(path);
     }
 }

@@ -2,9 +2,12 @@ using System.Globalization;
 using JalveLor.RalretraParser;
 using JalveLor.Robotics.Map;
 using JalveLor.Robotics.Enumerations;
+using JalveLor.Robotics.Models.Snapshot;
+using JalveLor.Robotics.Models.Snapshot.DriveSettings;
 using JalveLor.Robotics.Models.Snapshot.DeviceInformation;
 using JalveLor.Robotics.Models.Snapshot.Timer;
 using JalveLor.Robotics.MowerInterface;
+using JalveLor.Robotics.MowerInterface.Enumerations;
 using JalveLor.Robotics.MowerInterface.G3;
 using JalveLor.Robotics.MowerInterface.G3.Components;
 using JalveLor.Robotics.MowerInterface.Snapshot;
@@ -133,6 +136,37 @@ public class MowerInterfaceTests
         var sendHelper = Replying(new() { ["RealTimeData.GetGPSData()"] = MakeResponse(("longitudedegreeminute", 30u), ("longitudedecimalminute", 5u)) });
         var gps = new Gps(() => Task.FromResult(new MowerState()), sendHelper, true, TimeSpan.FromMinutes(1));
         Assert.Equal(30.5 / 60, (double)await gps.GetLongitude(), 9);
+    }
+
+    [Fact]
+    public async Task G4HdopOfOneWithA3DFixIsAGoodSignal()
+    {
+        var sendHelper = Replying(new()
+        {
+            ["Gnss.GetPvtData()"] = MakeResponse(("gpsFix", (byte)3)),
+            ["Gnss.GetGpsHdop()"] = MakeResponse(("gpsHdop", (byte)1))
+        });
+        var gps = new G4.Gps(() => Task.FromResult(new MowerState()), sendHelper, null, null, false, TimeSpan.Zero);
+        Assert.Equal(GpsSignalStatus.GoodSignal, await gps.GetSignalStatus());
+    }
+
+    // A snapshot's follow wire out entry: its enable flag goes to startPositionEnable, not its start position id.
+    [Fact]
+    public async Task G3SnapshotFollowWireOutSendsTheEnableFlagAsStartPositionEnable()
+    {
+        var sent = new List<string>();
+        var sendHelper = Replying(new(), sent);
+        var mowerInfo = new MowerInfo(sendHelper, null, true, TimeSpan.FromMinutes(1));
+        var settings = new MowerSettings(new LoopSensor(() => Task.FromResult(new MowerState()), sendHelper, LoopSensorType.LoopSensorA, true, TimeSpan.FromMinutes(1)),
+            mowerInfo, sendHelper, true, TimeSpan.FromMinutes(1));
+        var snapshot = new SnapshotModel { DrivingSettings = new DrivingSettings
+        {
+            FollowWireOut = [new FollowWireOut { StartPositionId = 3, LoopWire = 1, RunningDistance = 200, Proportion = 50, StartPositionEnable = 1 }]
+        } };
+
+        await settings.TransferMowerSettings(snapshot);
+
+        Assert.Contains(sent, m => m.StartsWith("DrivingSettings.SetFollowWireOut(startPositionId:3, loopWire:1, runningDistance:200, proportion:50, startPositionEnable:1,"));
     }
 
     // A map whose first slot holds block 0 (top left) and whose second slot holds block 33.

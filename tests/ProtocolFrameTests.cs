@@ -1,5 +1,6 @@
 using JalveLor.Interfaces;
 using JalveLor.Protocols.ProBatteryProtocol;
+using JalveLor.Protocols.ProductionJigProtocol;
 using JalveLor.RalretraParser;
 using JalveLor.Wheeled.Protocols.Rider;
 using Xunit;
@@ -30,6 +31,12 @@ public class ProtocolFrameTests
               "inParams": [],
               "outParams": [ { "name": "name", "type": "ascii", "length": "0" }, { "name": "charge", "type": "uint16" } ],
               "protocol": [ { "key": "subCmd", "value": "0x22" } ]
+            },
+            {
+              "family": "Jig", "command": "Stamp",
+              "inParams": [ { "name": "time", "type": "unixTime" }, { "name": "data", "type": "byteArray" } ],
+              "outParams": [],
+              "protocol": []
             },
             {
               "family": "Motor", "command": "SetTorque",
@@ -111,5 +118,34 @@ public class ProtocolFrameTests
 
         // fnCode 4 << 7 | node 5 with bit 31 set, then the torque little-endian padded to 8 bytes.
         Assert.Equal(BitConverter.GetBytes(0x80000205u).Concat(new byte[] { 2, 1, 0, 0, 0, 0, 0, 0 }), frame);
+    }
+
+    // A NACK and a response frame in one read: the frame's start byte ends the lone NACK and is read again as the next start.
+    [Fact]
+    public async Task HandheldBatteryNackFollowedAtOnceByAFrameGivesBoth()
+    {
+        var battery = new ProBattery();
+        var request = Element("Battery.GetCharge(cell: 2)");
+        var results = new List<string>();
+        battery.HandleResponse += (_, e) => results.Add($"{e.Element.OutParameters["charge"].ValueAsUInt16}");
+        battery.HandleResponseNotOk += (_, e) => results.Add("NACK");
+        var payload = new byte[] { 0xEA, 0x04, 0x21, 0xB8, 0x0B, 0xFB };
+        battery.RalretraElementToByteArray(request, out _);
+
+        battery.Add([(byte)StartType.NACK, (byte)StartType.Response, 0x02, .. payload, (byte)payload.Sum(b => b), 0x03], request);
+        for (var i = 0; i < 100 && results.Count < 2; i++) await Task.Delay(20);
+
+        Assert.Equal(new[] { "NACK", "3000" }, results);
+    }
+
+    // The production jig's text line: a current unix time whole, and a byte array byte for byte.
+    [Fact]
+    public void ProductionJigLineCarriesA32BitTimeAndHighBytesUnchanged()
+    {
+        var element = Element("Jig.Stamp(time: 1700000000, data: C8FF41)");
+
+        var line = new ProductionJigProtocol(null).RalretraElementToByteArray(element, out _);
+
+        Assert.Equal("Jig.Stamp 1700000000 \""u8.ToArray().Concat(new byte[] { 0xC8, 0xFF, 0x41 }).Concat("\"\r\n"u8.ToArray()), line);
     }
 }

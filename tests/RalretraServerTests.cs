@@ -4,6 +4,7 @@ using System.Text;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 using JalveLor.RalretraServer;
+using JalveLor.SerialComWrapper;
 using JalveLor.Robotics;
 using Robotics.DemoMower.Models;
 using Robotics.DemoMower.Sockets;
@@ -25,7 +26,8 @@ public class RalretraServerTests
         return port;
     }
 
-    private static async Task<string> AskAsync(RalretraServerMode mode, string request)
+    // Each request part is written on its own, a moment after the one before.
+    private static async Task<string> AskAsync(RalretraServerMode mode, params string[] requestParts)
     {
         using var cancel = new CancellationTokenSource();
         using var mower = new DemoMower.DemoMower(new MowerModel { Nodes = { new NodeModel(40, "Main", Version) } });
@@ -40,7 +42,11 @@ public class RalretraServerTests
         using var client = new TcpClient();
         await client.ConnectAsync(IPAddress.Loopback, serverPort);
         var stream = client.GetStream();
-        await stream.WriteAsync(Encoding.UTF8.GetBytes(request));
+        foreach (var part in requestParts)
+        {
+            await stream.WriteAsync(Encoding.UTF8.GetBytes(part));
+            await Task.Delay(200);
+        }
         var buffer = new byte[8192];
         var read = await stream.ReadAsync(buffer).AsTask().WaitAsync(TimeSpan.FromSeconds(10));
         cancel.Cancel();
@@ -65,5 +71,40 @@ public class RalretraServerTests
         Assert.StartsWith("HTTP/1.1 200 OK\r\nContent-Type: application/json", answer);
         Assert.Contains(Version, answer);
         Assert.Contains("Could not find node with name: Nowhere", unknown);
+    }
+
+    // An attribute body that arrives in two segments is read whole before it is parsed: its
+    // attribute is looked up (the link manager's model has none) instead of a JSON error.
+    [Fact]
+    public async Task AttributeSetBodyInTwoSegmentsIsReadWhole()
+    {
+        var answer = await AskAsync(RalretraServerMode.Normal, "SET { \"Timer\": ", "{ \"Enabled\": { \"value\": true } } }");
+
+        Assert.Contains("Could not find attribute Timer/Enabled", answer);
+    }
+
+    // The socket line under the server's device connection: a peer that closes is reported once,
+    // and so is a Close of its own while its read thread waits.
+    [Fact]
+    public async Task SocketClientReportsOneDisconnectForAPeerCloseAndOneForItsOwnClose()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var client = new SocketClient();
+        var disconnects = 0;
+        client.Disconnected += (_, _) => Interlocked.Increment(ref disconnects);
+        client.Init($"127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}");
+
+        Assert.True(await client.OpenAsync(CancellationToken.None));
+        (await listener.AcceptTcpClientAsync()).Dispose();
+        for (var i = 0; i < 100 && disconnects == 0; i++) await Task.Delay(20);
+        Assert.Equal(1, disconnects);
+
+        Assert.True(await client.OpenAsync(CancellationToken.None));
+        using var peer = await listener.AcceptTcpClientAsync();
+        client.Close();
+        await Task.Delay(300);
+        listener.Stop();
+        Assert.Equal(2, disconnects);
     }
 }
