@@ -35,8 +35,8 @@ namespace JalveLor.Robotics.Models.PublicMessage
 
         /// <summary>
         /// Falls back in order: typed subclass for known codes, then a JSON string list, then the
-        /// raw description. Known codes whose description fails to deserialize keep the raw
-        /// description.
+        /// raw description. Known codes whose description fails to deserialize fall back the same
+        /// way.
         /// </summary>
         public static PublicMessage Parse(string message, string description, bool successful)
         {
@@ -50,19 +50,24 @@ namespace JalveLor.Robotics.Models.PublicMessage
             // Without a description the plain base object is returned even for known codes.
             if (string.IsNullOrEmpty(description)) return publicMessage;
 
+            PublicMessage typedMessage = null;
             switch (messageType)
             {
                 case PublicMessageType.Error:
                     switch (messageCode)
                     {
                         case 1:
-                            return (PublicMessage)CreateBoardsMissingError(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
+                            typedMessage = CreateBoardsMissingError(publicMessage, description);
+                            break;
                         case 2:
-                            return (PublicMessage)CreateNodeMissingError(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
+                            typedMessage = CreateNodeMissingError(publicMessage, description);
+                            break;
                         case 7:
-                            return (PublicMessage)CreateUnableToDetermineFirmware(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
+                            typedMessage = CreateUnableToDetermineFirmware(publicMessage, description);
+                            break;
                         case 9:
-                            return (PublicMessage)CreateFailedToLoginError(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
+                            typedMessage = CreateFailedToLoginError(publicMessage, description);
+                            break;
                         case 13:
                             return CreateInstallationFailedError(publicMessage, description);
                     }
@@ -72,13 +77,17 @@ namespace JalveLor.Robotics.Models.PublicMessage
                     switch (messageCode)
                     {
                         case 12:
-                            return (PublicMessage)CreateSoftwarePackageOnTargetTest(publicMessage, description) ?? new PublicMessageStringDescription(publicMessage, description);
+                            typedMessage = CreateSoftwarePackageOnTargetTest(publicMessage, description);
+                            break;
                     }
 
                     break;
             }
 
-            // Reached for unknown types, unknown codes and message types without a switch entry.
+            if (typedMessage != null) return typedMessage;
+
+            // Reached for unknown types, unknown codes, message types without a switch entry and
+            // known codes whose description could not be read.
             var (parsed, messageStringList) = TryParseToPublicMessageStringList(publicMessage, description);
             if (parsed) return messageStringList;
 
