@@ -4,8 +4,8 @@ using System.Text;
 using JalveLor.AlleZo;
 using JalveLor.RalretraParser;
 using JalveLor.RalretraServer;
-using JalveLor.SerialComWrapper;
 using JalveLor.Robotics;
+using JalveLor.SerialComWrapper;
 using Robotics.DemoMower.Models;
 using Robotics.DemoMower.Sockets;
 using Xunit;
@@ -42,10 +42,10 @@ public class RalretraServerTests
         using var client = new TcpClient();
         await client.ConnectAsync(IPAddress.Loopback, serverPort);
         var stream = client.GetStream();
-        foreach (var part in requestParts)
+        for (var i = 0; i < requestParts.Length; i++)
         {
-            await stream.WriteAsync(Encoding.UTF8.GetBytes(part));
-            await Task.Delay(200);
+            if (i > 0) await Task.Delay(200);
+            await stream.WriteAsync(Encoding.UTF8.GetBytes(requestParts[i]));
         }
         var buffer = new byte[8192];
         var read = await stream.ReadAsync(buffer).AsTask().WaitAsync(TimeSpan.FromSeconds(10));
