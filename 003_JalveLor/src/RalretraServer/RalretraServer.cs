@@ -421,6 +421,8 @@ namespace JalveLor.RalretraServer
         private async Task HandleNormalCommunicationAsync(TcpClient client)
         {
             var stream = client.GetStream();
+            // Events and responses are written one at a time, so their bytes never interleave.
+            var writeLock = new SemaphoreSlim(1, 1);
 
             EventHandler<ProtocolEventArgs> onEventReceived = async (sender, eventArgs) =>
             {
@@ -430,7 +432,20 @@ namespace JalveLor.RalretraServer
                 }
                 var formatted = RalretraFormatter.ConvertEventToJson(eventArgs, Formatting.Indented);
                 var bytes = _encoding.GetBytes(formatted + Environment.NewLine);
-                await stream.WriteAsync(bytes, 0, bytes.Length);
+                await writeLock.WaitAsync();
+                try
+                {
+                    await stream.WriteAsync(bytes, 0, bytes.Length);
+                }
+                catch (Exception e)
+                {
+                    // The client may have gone; an exception here would end the process.
+                    _logger.Error(e);
+                }
+                finally
+                {
+                    writeLock.Release();
+                }
             };
 
             if (_enableEvents)
@@ -473,7 +488,15 @@ namespace JalveLor.RalretraServer
                         }
 
                         var writeBuffer = _encoding.GetBytes(response);
-                        await stream.WriteAsync(writeBuffer, 0, writeBuffer.Length, _cancel.Token);
+                        await writeLock.WaitAsync(_cancel.Token);
+                        try
+                        {
+                            await stream.WriteAsync(writeBuffer, 0, writeBuffer.Length, _cancel.Token);
+                        }
+                        finally
+                        {
+                            writeLock.Release();
+                        }
                     }
 
                     numReadBytes = await stream.ReadAsync(readBuffer, 0, readBuffer.Length, _cancel.Token);
