@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -33,8 +34,8 @@ namespace JalveLor.Protocols.ProductionJigProtocol
         private RalretraElement _activeRalretraElement;
       
         /// <summary>
-        /// Reply lines received since the last OK, ERROR or EVENT line. They are joined with spaces
-        /// to form the response payload.
+        /// Reply lines received since the last OK or ERROR line, EVENT lines left out. They are
+        /// joined with spaces to form the response payload.
         /// </summary>
         private readonly List<string> _receivedStrings = new List<string>();
 
@@ -250,18 +251,27 @@ namespace JalveLor.Protocols.ProductionJigProtocol
                     idx = _currentMessage.IndexOf(End, StringComparison.Ordinal);
                 }
 
-                // Lines are split out first and handled afterwards, so a failure in one line's
-                // handling skips the remaining lines of this chunk. Those lines have already been
-                // removed from the buffer.
+                // Lines are split out first and handled afterwards. A failure in one line's
+                // handling does not skip the remaining lines of this chunk; the first failure is
+                // thrown once they are handled.
+                ExceptionDispatchInfo failure = null;
                 foreach (var message in found_messages)
                 {
-                    CheckResponse(message);
+                    try
+                    {
+                        CheckResponse(message);
+                    }
+                    catch (Exception e)
+                    {
+                        failure ??= ExceptionDispatchInfo.Capture(e);
+                    }
                 }
+                failure?.Throw();
             }
             catch (Exception e)
             {
-                // Any parse or handler exception is wrapped. Text already collected in
-                // _receivedStrings is kept and will prefix the next response.
+                // Any parse or handler exception is wrapped. A closing line has already cleared
+                // _receivedStrings, so no text of this response prefixes the next one.
                 throw new JalveLorException("Failed to parse '" + stringData + "', reason: " + e.Message, e);
             }
         }
@@ -422,6 +432,7 @@ namespace JalveLor.Protocols.ProductionJigProtocol
             if (response == Ok)
             {
                 var fullmessage = string.Join(" ", _receivedStrings);
+                _receivedStrings.Clear();
                 // Cuts the terminator from the end of the joined text. Example: ["12 ab", "OK"]
                 // joins to "12 ab OK", which becomes "12 ab".
                 fullmessage = fullmessage.Remove(fullmessage.Length - response.Length, response.Length).Trim();
@@ -433,11 +444,11 @@ namespace JalveLor.Protocols.ProductionJigProtocol
                     Element = _activeRalretraElement,
                     RawMessage = StringToByteArray(fullmessage)
                 });
-                _receivedStrings.Clear();
             }
             else if (response == Error)
             {
                 var fullmessage = string.Join(" ", _receivedStrings);
+                _receivedStrings.Clear();
                 fullmessage = fullmessage.Remove(fullmessage.Length - response.Length, response.Length).Trim();
 
                 FireHandleResponseNotOk(new ResponseNotOkArgs
@@ -446,7 +457,6 @@ namespace JalveLor.Protocols.ProductionJigProtocol
                     Error = "Error",
                     RawMessage = StringToByteArray(fullmessage)
                 });
-                _receivedStrings.Clear();
             }
             else if (response.StartsWith(Event))
             {
@@ -470,7 +480,8 @@ namespace JalveLor.Protocols.ProductionJigProtocol
                     _logger?.Error("Failed to handle event " + message + ": " + e.Message);
                 }
                 
-                _receivedStrings.Clear();
+                // Only the event line is dropped; reply lines of a pending response stay.
+                _receivedStrings.RemoveAt(_receivedStrings.Count - 1);
             }
         }
     }
