@@ -569,7 +569,7 @@ namespace JalveLor.Protocols.Seltedor
             byte[] lenBytes = BitConverter.GetBytes((UInt16)(9 - 2 - 1 + buffer.PayloadLength + 1 + 1));
             lenBytes.CopyTo(buffer.Data, buffer.LengthOffset);
 
-            byte headerChecksum = Checksum.CalcCrc8(buffer.Data, 1, buffer.PayloadOffset - 2);
+            byte headerChecksum = Checksum.CalcCrc8(buffer.Data, buffer.LengthOffset - 1, buffer.PayloadOffset - 2);
             buffer.Data[buffer.HeaderCrcOffset] = headerChecksum;
         }
 
