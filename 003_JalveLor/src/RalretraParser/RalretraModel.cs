@@ -389,11 +389,10 @@ namespace JalveLor.RalretraParser
                 }
             }
 
-            // Attributes are matched by name only, so an attribute with the same name in a
-            // different family is not added.
+            // Attributes are matched by family and name, as lookups key them.
             foreach (var attribute in model._attributes)
             {
-                if (!HasAttribute(attribute.Name))
+                if (!_attributes.Any(x => x.Family == attribute.Family && x.Name == attribute.Name))
                 {
                     _attributes.Add(attribute);
                     contentChanged = true;
