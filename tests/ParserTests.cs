@@ -34,6 +34,23 @@ public class ParserTests
             RalretraModel.RetargetAttributes(new[] { Attribute(Argument("height", RalretraSimpleType.Ascii, "high")) }, target));
     }
 
+    // Lookups key attributes by family and name, and so does a merge.
+    [Fact]
+    public void MergeAddsAnAttributeWhoseNameStandsInAnotherFamilyOnly()
+    {
+        var model = new RalretraModel("v1");
+        model.Attributes.Add(Attribute(Argument("height", RalretraSimpleType.UInt8)));
+        var other = new RalretraModel("v2");
+        other.Attributes.Add(Attribute(Argument("height", RalretraSimpleType.UInt16)));
+        other.Attributes.Add(Attribute(Argument("height", RalretraSimpleType.UInt8)));
+        other.Attributes.Last().Family = "Blade";
+
+        model.Merge(other);
+
+        Assert.Equal(new[] { ("Settings", RalretraSimpleType.UInt8), ("Blade", RalretraSimpleType.UInt8) },
+            model.Attributes.Select(a => (a.Family, a.Parameters["height"].Type.SimpleType)));
+    }
+
     [Fact]
     public void DecodedResponseValuesReadInTheTypesCallersAsk()
     {
@@ -82,6 +99,8 @@ public class ParserTests
         var decoded = encoder.Decode(frame[1..^1], 0, frame.Length - 2, out _, out _, out var linkId, out _, out _, out _, parser, out _, new List<RalretraElement>());
 
         Assert.Equal((0x02, 0x03), (frame[0], frame[^1]));
+        var shifted = new byte[256];
+        Assert.Equal(frame, shifted[3..(3 + encoder.Encode(request, 0, 0, shifted, 3, PayloadType.RoboticsProtocol1, out _))]);
         Assert.Equal(("LinkManager.Connect", 0u), (decoded.FamilyAndCommand, linkId));
         Assert.Equal(0x01020304u, decoded.InParameters["linkId"].ValueAsUInt32);
         Assert.Equal(40u, decoded.InParameters["nodeType"].ValueAsUInt32);

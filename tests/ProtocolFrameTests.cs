@@ -1,3 +1,4 @@
+using JalveLor.Exceptions;
 using JalveLor.Interfaces;
 using JalveLor.Protocols.ProBatteryProtocol;
 using JalveLor.Protocols.ProductionJigProtocol;
@@ -36,6 +37,12 @@ public class ProtocolFrameTests
               "family": "Jig", "command": "Stamp",
               "inParams": [ { "name": "time", "type": "unixTime" }, { "name": "data", "type": "byteArray" } ],
               "outParams": [],
+              "protocol": []
+            },
+            {
+              "family": "Jig", "command": "Read",
+              "inParams": [],
+              "outParams": [ { "name": "first", "type": "uint16" }, { "name": "second", "type": "uint16" } ],
               "protocol": []
             },
             {
@@ -147,5 +154,24 @@ public class ProtocolFrameTests
         var line = new ProductionJigProtocol(null).RalretraElementToByteArray(element, out _);
 
         Assert.Equal("Jig.Stamp 1700000000 \""u8.ToArray().Concat(new byte[] { 0xC8, 0xFF, 0x41 }).Concat("\"\r\n"u8.ToArray()), line);
+    }
+
+    // Production jig replies: an event line between the data lines of a reply, and a stray OK before any request.
+    [Fact]
+    public void ProductionJigReplyKeepsItsLinesAroundAnEventAndAfterAFailedLine()
+    {
+        var jig = new ProductionJigProtocol(null);
+        var events = new List<string>();
+        RalretraElement? reply = null;
+        jig.HandleEvent += (_, e) => events.Add(e.MessageType);
+        jig.HandleResponse += (_, e) => reply = e.Element;
+
+        Assert.Throws<JalveLorException>(() => jig.Add("OK\r\nEVENT Jig.Tick\r\n"u8.ToArray(), null));
+        var request = Element("Jig.Read()");
+        jig.RalretraElementToByteArray(request, out _);
+        jig.Add("12\r\nEVENT Jig.Tock\r\n34\r\nOK\r\n"u8.ToArray(), request);
+
+        Assert.Equal(new[] { "Jig.Tick", "Jig.Tock" }, events);
+        Assert.Equal((12, 34), (reply!.OutParameters["first"].ValueAsUInt16, reply.OutParameters["second"].ValueAsUInt16));
     }
 }
